@@ -1,0 +1,275 @@
+// Stand-in for the messaging API's message: headers, payload slots, user properties and trace
+// contexts, plus the deep copy the broker makes of every message sent.
+using System;
+using System.Threading;
+using BrarariaSystems.Solclient.Messaging.SDT;
+using BrarariaSystems.Solclient.Messaging.Trace.Propagation;
+
+namespace BrarariaSystems.Solclient.Messaging
+{
+    /// <summary>
+    /// How the broker delivers a message: Direct is fire-and-forget, the others are guaranteed.
+    /// </summary>
+    public enum MessageDeliveryMode
+    {
+        Direct,
+        NonPersistent,
+        Persistent
+    }
+
+    /// <summary>
+    /// How a consumer settles a guaranteed message.
+    /// </summary>
+    public enum MessageOutcome
+    {
+        Accepted,
+        Failed,
+        Rejected
+    }
+
+    /// <summary>
+    /// Class of service of a message.
+    /// </summary>
+    public enum MessageCos
+    {
+        Cos1,
+        Cos2,
+        Cos3
+    }
+
+    /// <summary>
+    /// A message. Made by <see cref="ContextFactory.CreateMessage"/> or handed over by a session;
+    /// dispose it when done. Sending copies it deeply, so the sender may reuse and rewrite it and its
+    /// byte arrays at once.
+    /// </summary>
+    public interface IMessage : IDisposable
+    {
+        /// <summary>
+        /// Where the message is sent.
+        /// </summary>
+        IDestination Destination { get; set; }
+
+        /// <summary>
+        /// Where replies go.
+        /// </summary>
+        IDestination ReplyTo { get; set; }
+
+        /// <summary>
+        /// Direct (the default) or guaranteed.
+        /// </summary>
+        MessageDeliveryMode DeliveryMode { get; set; }
+
+        /// <summary>
+        /// Application message id; "" and null stay apart.
+        /// </summary>
+        string ApplicationMessageId { get; set; }
+
+        /// <summary>
+        /// Application message type.
+        /// </summary>
+        string ApplicationMessageType { get; set; }
+
+        /// <summary>
+        /// Correlation id.
+        /// </summary>
+        string CorrelationId { get; set; }
+
+        /// <summary>
+        /// Sender id.
+        /// </summary>
+        string SenderId { get; set; }
+
+        /// <summary>
+        /// HTTP content type.
+        /// </summary>
+        string HttpContentType { get; set; }
+
+        /// <summary>
+        /// HTTP content encoding.
+        /// </summary>
+        string HttpContentEncoding { get; set; }
+
+        /// <summary>
+        /// Milliseconds since 1970 UTC; -1 when absent.
+        /// </summary>
+        long SenderTimestamp { get; set; }
+
+        /// <summary>
+        /// Sequence number; -1 when absent.
+        /// </summary>
+        long SequenceNumber { get; set; }
+
+        /// <summary>
+        /// When the message expires, milliseconds since 1970 UTC; 0 when never.
+        /// </summary>
+        long Expiration { get; set; }
+
+        /// <summary>
+        /// Priority 0 to 255; -1 when unset.
+        /// </summary>
+        int Priority { get; set; }
+
+        /// <summary>
+        /// Class of service.
+        /// </summary>
+        MessageCos Cos { get; set; }
+
+        /// <summary>
+        /// Asks the consumer's API to acknowledge this message at once.
+        /// </summary>
+        bool AckImmediately { get; set; }
+
+        /// <summary>
+        /// Whether the message may move to a dead message queue.
+        /// </summary>
+        bool DMQEligible { get; set; }
+
+        /// <summary>
+        /// Opaque application bytes carried beside the payload.
+        /// </summary>
+        byte[] UserData { get; set; }
+
+        /// <summary>
+        /// XML content payload.
+        /// </summary>
+        byte[] XmlContent { get; set; }
+
+        /// <summary>
+        /// Binary attachment payload. Structured data (map, stream, text) lives in this same slot, so
+        /// this reads null for a structured message and setting it replaces the structured payload.
+        /// </summary>
+        byte[] BinaryAttachment { get; set; }
+
+        /// <summary>
+        /// How many times the broker has delivered this message; 0 before any delivery.
+        /// </summary>
+        int DeliveryCount { get; }
+
+        /// <summary>
+        /// True when the broker delivered this message before.
+        /// </summary>
+        bool Redelivered { get; }
+
+        /// <summary>
+        /// Replication-group message id given by the broker to guaranteed messages; null otherwise.
+        /// </summary>
+        string ReplicationGroupMessageId { get; }
+
+        /// <summary>
+        /// The broker's id of a guaranteed message, used to acknowledge it; 0 otherwise.
+        /// </summary>
+        long ADMessageId { get; }
+
+        /// <summary>
+        /// A fresh cursor over the user property map, or null when none was created.
+        /// </summary>
+        IMapContainer UserPropertyMap { get; }
+
+        /// <summary>
+        /// Replaces the user property map with an empty one and returns it for filling.
+        /// </summary>
+        IMapContainer CreateUserPropertyMap();
+    }
+
+    internal sealed class MessageImpl : IMessage
+    {
+        private static long outstanding;
+
+        private bool counted;
+        private int released;
+        private SdtData userProperties;
+
+        internal MessageImpl(bool countAsOutstanding)
+        {
+            counted = countAsOutstanding;
+            if (counted)
+            {
+                Interlocked.Increment(ref outstanding);
+            }
+        }
+
+        internal static long Outstanding => Interlocked.Read(ref outstanding);
+
+        public IDestination Destination { get; set; }
+        public IDestination ReplyTo { get; set; }
+        public MessageDeliveryMode DeliveryMode { get; set; }
+        public string ApplicationMessageId { get; set; }
+        public string ApplicationMessageType { get; set; }
+        public string CorrelationId { get; set; }
+        public string SenderId { get; set; }
+        public string HttpContentType { get; set; }
+        public string HttpContentEncoding { get; set; }
+        public long SenderTimestamp { get; set; } = -1;
+        public long SequenceNumber { get; set; } = -1;
+        public long Expiration { get; set; }
+        public int Priority { get; set; } = -1;
+        public MessageCos Cos { get; set; }
+        public bool AckImmediately { get; set; }
+        public bool DMQEligible { get; set; }
+        public byte[] UserData { get; set; }
+        public byte[] XmlContent { get; set; }
+        public int DeliveryCount { get; internal set; }
+        public bool Redelivered { get; internal set; }
+        public string ReplicationGroupMessageId { get; internal set; }
+        public long ADMessageId { get; internal set; }
+
+        /// <summary>
+        /// The attachment slot: null, a byte[] attachment, a string (text) or SdtData (map or stream).
+        /// </summary>
+        internal object Payload { get; set; }
+
+        internal TraceSlot TransportContext { get; private set; } = new TraceSlot();
+        internal TraceSlot CreationContext { get; private set; } = new TraceSlot();
+        internal BaggageHolder Baggage { get; private set; } = new BaggageHolder();
+
+        public byte[] BinaryAttachment
+        {
+            get { return Payload as byte[]; }
+            set { Payload = value; }
+        }
+
+        public IMapContainer UserPropertyMap => userProperties == null ? null : new MapContainer(userProperties);
+
+        public IMapContainer CreateUserPropertyMap()
+        {
+            userProperties = new SdtData(true);
+            return new MapContainer(userProperties);
+        }
+
+        /// <summary>
+        /// A copy sharing nothing mutable with this message; its structured data is sealed. Counted
+        /// copies are those handed to the application, which must dispose them.
+        /// </summary>
+        internal MessageImpl Copy(bool countAsOutstanding)
+        {
+            MessageImpl copy = (MessageImpl)MemberwiseClone();
+            copy.UserData = (byte[])UserData?.Clone();
+            copy.XmlContent = (byte[])XmlContent?.Clone();
+            copy.Payload = Payload switch
+            {
+                byte[] bytes => bytes.Clone(),
+                SdtData data => data.Copy(),
+                _ => Payload
+            };
+            copy.userProperties = userProperties?.Copy();
+            copy.TransportContext = TransportContext.Copy();
+            copy.CreationContext = CreationContext.Copy();
+            copy.Baggage = new BaggageHolder { Baggage = Baggage.Baggage };
+            copy.released = 0;
+            copy.counted = countAsOutstanding;
+            if (countAsOutstanding)
+            {
+                Interlocked.Increment(ref outstanding);
+            }
+            return copy;
+        }
+
+        public void Dispose()
+        {
+            if (counted && Interlocked.Exchange(ref released, 1) == 0)
+            {
+                Interlocked.Decrement(ref outstanding);
+            }
+        }
+    }
+}
