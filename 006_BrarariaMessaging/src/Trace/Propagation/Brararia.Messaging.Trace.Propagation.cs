@@ -26,7 +26,7 @@ namespace Brararia.Messaging.Trace.Propagation
             ISolLogger logger = null;
             if (File.Exists("NLog.config"))
             {
-                logger = new SolLogger("NLog.config");
+                logger = new SolLogger(Path.GetFullPath("NLog.config"));
             }
 
             // _logger must be assigned before the parser is built, because the parser keeps the
