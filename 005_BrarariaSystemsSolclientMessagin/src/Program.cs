@@ -931,7 +931,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       // error line without hiding the others.
       try
       {
-        Brararia.SchemaRegistry.Serdes.Core.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.Core.Version.VersionInfo.GetInfo();
+        Brararia.Serdes.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.Core.Version.VersionInfo.GetInfo();
         version.AppendLine("Brararia.SchemaRegistry.Serdes.Core Version Information:");
         version.AppendFormat("\tVersion  : {0}\n", schemaRegCoreVersion.GetVersion());
         version.AppendFormat("\tRevision : {0}\n", schemaRegCoreVersion.GetRevision());
@@ -944,7 +944,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       version.AppendLine("");
       try
       {
-        Brararia.SchemaRegistry.Serdes.Core.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.JsonSchema.Version.VersionInfo.GetInfo();
+        Brararia.Serdes.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.JsonSchema.Version.VersionInfo.GetInfo();
         version.AppendLine("Brararia.SchemaRegistry.Serdes.JsonSchema Version Information:");
         version.AppendFormat("\tVersion  : {0}\n", schemaRegCoreVersion.GetVersion());
         version.AppendFormat("\tRevision : {0}\n", schemaRegCoreVersion.GetRevision());
@@ -957,7 +957,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       version.AppendLine("");
       try
       {
-        Brararia.SchemaRegistry.Serdes.Core.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.Avro.Version.VersionInfo.GetInfo();
+        Brararia.Serdes.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.Avro.Version.VersionInfo.GetInfo();
         version.AppendLine("Brararia.SchemaRegistry.Serdes.Avro Version Information:");
         version.AppendFormat("\tVersion  : {0}\n", schemaRegCoreVersion.GetVersion());
         version.AppendFormat("\tRevision : {0}\n", schemaRegCoreVersion.GetRevision());

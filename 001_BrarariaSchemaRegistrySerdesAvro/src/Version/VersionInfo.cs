@@ -1,5 +1,5 @@
-using Brararia.SchemaRegistry.Serdes.Core.Version;
-using Brararia.SchemaRegistry.Serdes.Core.Version.Internal;
+using Brararia.Serdes.Version;
+using Brararia.Serdes.Version.Internal;
 
 namespace Brararia.SchemaRegistry.Serdes.Avro.Version
 {

@@ -3,6 +3,7 @@ using Brararia.SchemaRegistry.Serdes.Core.Resolver.Client;
 using Brararia.SchemaRegistry.Serdes.Core.Resolver.Data;
 using Brararia.SchemaRegistry.Serdes.Core.Resolver.Strategy;
 using Brararia.Serdes;
+using ArtifactReference = Brararia.SchemaRegistry.Serdes.Core.Resolver.Strategy.ArtifactReference;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -249,7 +250,7 @@ namespace Brararia.SchemaRegistry.Serdes.Core.Resolver
             string keyForCache = Encoding.UTF8.GetString(parsedSchema.RawSchema);
             return await Cache.GetArtifactByContent(
                 keyForCache,
-                RetryHandler.WrapWithRetry(async cancelToken =>
+                RetryHandler.WrapWithRetry<ISchemaLookupResult<S>>(async cancelToken =>
                 {
                     var foundReference = await Client.ResolveFullReferenceByContent(
                         parsedSchema.RawSchema,
@@ -321,7 +322,7 @@ namespace Brararia.SchemaRegistry.Serdes.Core.Resolver
             string keyForCache = Encoding.UTF8.GetString(parsedSchema.RawSchema);
             return await Cache.GetArtifactByContent(
                 keyForCache,
-                RetryHandler.WrapWithRetry(async cancelToken =>
+                RetryHandler.WrapWithRetry<ISchemaLookupResult<S>>(async cancelToken =>
                 {
                     var foundReference = await Client.AutoRegister(
                         parsedSchema.RawSchema,

@@ -180,10 +180,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils.Serdes
                         serdesProps.Add("brararia.registry.auto-register-artifact-if-exists", SchemaResolverProperties.IfArtifactExists.Fail);
                         break;
                     case "create":
-                        serdesProps.Add("brararia.registry.auto-register-artifact-if-exists", SchemaResolverProperties.IfArtifactExists.CreateNewVersion);
+                        serdesProps.Add("brararia.registry.auto-register-artifact-if-exists", SchemaResolverProperties.IfArtifactExists.CreateVersion);
                         break;
                     case "find":
-                        serdesProps.Add("brararia.registry.auto-register-artifact-if-exists", SchemaResolverProperties.IfArtifactExists.FindExisting);
+                        serdesProps.Add("brararia.registry.auto-register-artifact-if-exists", SchemaResolverProperties.IfArtifactExists.FindOrCreateVersion);
                         break;
                     // An unknown action is only warned about and the key is left out, so the
                     // serializer default applies.
