@@ -123,13 +123,14 @@ namespace Sdkperf.Tests.SchemaRegistry
             var registered = await Serialize(AutoRegister(Props(), "FAIL"), "cached", SchemaA);
             using var deserializer = new TextDeserializer();
             deserializer.Configure(Props((SerdePropertyKeys.CacheTtlMs, 2000), (SerdePropertyKeys.RequestAttempts, 1)));
-            var watch = Stopwatch.StartNew();
             Assert.Equal(SchemaA, await deserializer.DeserializeAsync("cached", default, registered.Headers));
+            // The entry was stored before the read returned, so it expires within 2 s from here.
+            var watch = Stopwatch.StartNew();
 
             // With the registry gone, only the cache can answer.
             server.Dispose();
             Assert.Equal(SchemaA, await deserializer.DeserializeAsync("cached", default, registered.Headers));
-            Assert.True(watch.ElapsedMilliseconds < 2000, "the second read must fall within the TTL");
+            Assert.True(watch.ElapsedMilliseconds < 1900, "the second read must fall within the TTL");
 
             await Task.Delay(TimeSpan.FromMilliseconds(2100) - watch.Elapsed);
             await Assert.ThrowsAsync<SerializationException>(() => deserializer.DeserializeAsync("cached", default, registered.Headers));
