@@ -4,7 +4,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
+using System.Xml.XPath;
 
 namespace BrarariaSystems.Solclient.Messaging
 {
@@ -29,6 +31,10 @@ namespace BrarariaSystems.Solclient.Messaging
         private readonly List<ContextImpl> contexts = new List<ContextImpl>();
         private readonly Dictionary<string, SessionImpl> clients = new Dictionary<string, SessionImpl>();
         private bool shutDown;
+
+        // Replaced whole under the lock, so senders read a consistent set without taking it.
+        private volatile Subscription[] subscriptions = Array.Empty<Subscription>();
+        private int deliverToOneTurn;
 
         internal ContextImpl CreateContext()
         {
@@ -68,6 +74,109 @@ namespace BrarariaSystems.Solclient.Messaging
             lock (sync)
             {
                 clients.Remove(session.ClientName);
+                subscriptions = subscriptions.Where(s => s.Owner != session).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Adds a subscription for the requester or the named connected client; returns the consumer
+        /// id of the new or already present subscription.
+        /// </summary>
+        internal long Subscribe(SessionImpl requester, string expression, bool isXpe, string clientName)
+        {
+            lock (sync)
+            {
+                SessionImpl owner = Owner(requester, clientName);
+                Subscription present = subscriptions.FirstOrDefault(s => s.IsSame(owner, expression, isXpe));
+                if (present != null)
+                {
+                    return present.ConsumerId;
+                }
+                Subscription added = new Subscription(owner, expression, isXpe, owner.NextConsumerId());
+                subscriptions = subscriptions.Append(added).ToArray();
+                return added.ConsumerId;
+            }
+        }
+
+        internal void Unsubscribe(SessionImpl requester, string expression, bool isXpe, string clientName)
+        {
+            lock (sync)
+            {
+                SessionImpl owner = Owner(requester, clientName);
+                subscriptions = subscriptions.Where(s => !s.IsSame(owner, expression, isXpe)).ToArray();
+            }
+        }
+
+        private SessionImpl Owner(SessionImpl requester, string clientName)
+        {
+            requester.ThrowIfDown();
+            if (string.IsNullOrEmpty(clientName))
+            {
+                return requester;
+            }
+            if (!clients.TryGetValue(clientName, out SessionImpl owner))
+            {
+                throw new OperationErrorException(SDKErrorSubCode.UnknownClientName, 400, "Unknown Client Name: " + clientName);
+            }
+            return owner;
+        }
+
+        /// <summary>
+        /// Routes the broker's copy of a sent message.
+        /// </summary>
+        internal void Publish(MessageImpl message)
+        {
+            if (message.Destination is IQueue)
+            {
+                throw new NotSupportedException("publishing to queues: issue 10");
+            }
+            RouteToSubscribers(message);
+        }
+
+        /// <summary>
+        /// Gives each session with a matching subscription one copy, listing the consumer ids of
+        /// all its subscriptions that matched.
+        /// </summary>
+        private void RouteToSubscribers(MessageImpl message)
+        {
+            string topic = message.Destination.Name;
+            XPathNavigator xml = null;
+            bool parsed = false;
+            Dictionary<SessionImpl, List<long>> hits = null;
+            foreach (Subscription subscription in subscriptions)
+            {
+                if (subscription.Owner == message.Publisher && subscription.Owner.NoLocal)
+                {
+                    continue;
+                }
+                if (subscription.IsXpe && !parsed)
+                {
+                    xml = Subscription.ParseXml(message.XmlContent);
+                    parsed = true;
+                }
+                if (subscription.IsXpe ? subscription.MatchesXml(xml) : subscription.MatchesTopic(topic))
+                {
+                    hits ??= new Dictionary<SessionImpl, List<long>>();
+                    if (!hits.TryGetValue(subscription.Owner, out List<long> consumerIds))
+                    {
+                        hits[subscription.Owner] = consumerIds = new List<long>();
+                    }
+                    consumerIds.Add(subscription.ConsumerId);
+                }
+            }
+            if (hits == null)
+            {
+                return;
+            }
+            if (message.DeliverToOne)
+            {
+                KeyValuePair<SessionImpl, List<long>> chosen = hits.ElementAt((int)((uint)Interlocked.Increment(ref deliverToOneTurn) % hits.Count));
+                chosen.Key.DeliverDirect(message, chosen.Value);
+                return;
+            }
+            foreach (KeyValuePair<SessionImpl, List<long>> hit in hits)
+            {
+                hit.Key.DeliverDirect(message, hit.Value);
             }
         }
 
@@ -103,6 +212,11 @@ namespace BrarariaSystems.Solclient.Messaging
             thread = new Thread(Run) { IsBackground = true, Name = "dispatch " + name };
             thread.Start();
         }
+
+        /// <summary>
+        /// Work queued and not yet started.
+        /// </summary>
+        internal int Backlog => work.Count;
 
         /// <summary>
         /// Queues work; false once the dispatcher is stopped, so the caller can release what the work

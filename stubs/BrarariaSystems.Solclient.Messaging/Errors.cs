@@ -13,7 +13,11 @@ namespace BrarariaSystems.Solclient.Messaging
         InitNotCalled,
         ParamConflict,
         ContainerClosed,
-        ClientNameAlreadyInUse
+        ClientNameAlreadyInUse,
+        SessionNotConnected,
+        ParamNullIllegal,
+        UnknownClientName,
+        InvalidSubscription
     }
 
     /// <summary>

@@ -1,6 +1,8 @@
 // Stand-in for the messaging API's message: headers, payload slots, user properties and trace
 // contexts, plus the deep copy the broker makes of every message sent.
 using System;
+using System.Collections.Generic;
+using System.Text;
 using System.Threading;
 using BrarariaSystems.Solclient.Messaging.SDT;
 using BrarariaSystems.Solclient.Messaging.Trace.Propagation;
@@ -161,6 +163,35 @@ namespace BrarariaSystems.Solclient.Messaging
         long ADMessageId { get; }
 
         /// <summary>
+        /// True when the broker discarded messages for the receiving session before this one
+        /// because the session's backlog was full.
+        /// </summary>
+        bool DiscardIndication { get; }
+
+        /// <summary>
+        /// Consumer ids (as returned by <see cref="ISession.Subscribe(ITopic, string)"/>) of the
+        /// receiving session's subscriptions this message matched; empty when it came another way.
+        /// </summary>
+        IList<long> ConsumerIdList { get; }
+
+        /// <summary>
+        /// Time to live in milliseconds, 0 for none. Sending a message that has no
+        /// <see cref="Expiration"/> sets the sent copy's expiration to the send time plus this.
+        /// </summary>
+        long TimeToLive { get; set; }
+
+        /// <summary>
+        /// Whether the broker may elide (skip) this message for slow consumers; carried only.
+        /// </summary>
+        bool ElidingEligible { get; set; }
+
+        /// <summary>
+        /// Delivers the message to one of the sessions whose subscriptions match, in turn, instead
+        /// of to all of them.
+        /// </summary>
+        bool DeliverToOne { get; set; }
+
+        /// <summary>
         /// A fresh cursor over the user property map, or null when none was created.
         /// </summary>
         IMapContainer UserPropertyMap { get; }
@@ -169,6 +200,16 @@ namespace BrarariaSystems.Solclient.Messaging
         /// Replaces the user property map with an empty one and returns it for filling.
         /// </summary>
         IMapContainer CreateUserPropertyMap();
+
+        /// <summary>
+        /// Sets every header, payload and property back to that of a new message, for reuse.
+        /// </summary>
+        void Reset();
+
+        /// <summary>
+        /// A readable listing of the headers that are set and the payload sizes, one per line.
+        /// </summary>
+        string Dump();
     }
 
     internal sealed class MessageImpl : IMessage
@@ -212,6 +253,34 @@ namespace BrarariaSystems.Solclient.Messaging
         public bool Redelivered { get; internal set; }
         public string ReplicationGroupMessageId { get; internal set; }
         public long ADMessageId { get; internal set; }
+        public bool DiscardIndication { get; internal set; }
+        public long TimeToLive { get; set; }
+        public bool ElidingEligible { get; set; }
+        public bool DeliverToOne { get; set; }
+
+        public IList<long> ConsumerIdList => ConsumerIds ?? (IList<long>)Array.Empty<long>();
+
+        /// <summary>
+        /// Set on the copies the broker hands to a receiver.
+        /// </summary>
+        internal List<long> ConsumerIds { get; set; }
+
+        /// <summary>
+        /// The session that sent this message; set on the broker's copy.
+        /// </summary>
+        internal SessionImpl Publisher { get; set; }
+
+        /// <summary>
+        /// Payload bytes: XML content, attachment (text and structured data by their encoded
+        /// size) and user data; what the byte counters and size limits use.
+        /// </summary>
+        internal int Size => (XmlContent?.Length ?? 0) + (UserData?.Length ?? 0) + Payload switch
+        {
+            byte[] bytes => bytes.Length,
+            string text => Encoding.UTF8.GetByteCount(text),
+            SdtData data => data.Size,
+            _ => 0
+        };
 
         /// <summary>
         /// The attachment slot: null, a byte[] attachment, a string (text) or SdtData (map or stream).
@@ -234,6 +303,70 @@ namespace BrarariaSystems.Solclient.Messaging
         {
             userProperties = new SdtData(true);
             return new MapContainer(userProperties);
+        }
+
+        public void Reset()
+        {
+            Destination = ReplyTo = null;
+            DeliveryMode = MessageDeliveryMode.Direct;
+            ApplicationMessageId = ApplicationMessageType = CorrelationId = SenderId = HttpContentType = HttpContentEncoding = null;
+            SenderTimestamp = SequenceNumber = -1;
+            Expiration = TimeToLive = 0;
+            Priority = -1;
+            Cos = MessageCos.Cos1;
+            AckImmediately = DMQEligible = ElidingEligible = DeliverToOne = false;
+            UserData = XmlContent = null;
+            Payload = null;
+            userProperties = null;
+            TransportContext = new TraceSlot();
+            CreationContext = new TraceSlot();
+            Baggage = new BaggageHolder();
+        }
+
+        public string Dump()
+        {
+            StringBuilder text = new StringBuilder();
+            void Line(string name, object value)
+            {
+                if (value != null)
+                {
+                    text.AppendFormat("{0,-28}{1}\n", name + ":", value);
+                }
+            }
+            string Named(IDestination destination) => destination == null ? null : $"{(destination is IQueue ? "Queue" : "Topic")} '{destination}'";
+            Line("Destination", Named(Destination));
+            Line("ReplyTo", Named(ReplyTo));
+            Line("Delivery Mode", DeliveryMode);
+            Line("Application Message Id", ApplicationMessageId);
+            Line("Application Message Type", ApplicationMessageType);
+            Line("Correlation Id", CorrelationId);
+            Line("Sender Id", SenderId);
+            Line("HTTP Content Type", HttpContentType);
+            Line("HTTP Content Encoding", HttpContentEncoding);
+            Line("Sender Timestamp", SenderTimestamp < 0 ? null : SenderTimestamp);
+            Line("Sequence Number", SequenceNumber < 0 ? null : SequenceNumber);
+            Line("Expiration", Expiration == 0 ? null : Expiration);
+            Line("Priority", Priority < 0 ? null : Priority);
+            Line("Class Of Service", Cos);
+            Line("Message Id", ADMessageId == 0 ? null : ADMessageId);
+            Line("Replication Group Message Id", ReplicationGroupMessageId);
+            Line("Delivery Count", DeliveryCount == 0 ? null : DeliveryCount);
+            Line("Redelivered", Redelivered ? true : null);
+            Line("Discard Indication", DiscardIndication ? true : null);
+            Line("Ack Immediately", AckImmediately ? true : null);
+            Line("DMQ Eligible", DMQEligible ? true : null);
+            Line("Consumer Ids", ConsumerIds == null ? null : string.Join(",", ConsumerIds));
+            Line("User Property Map", userProperties == null ? null : $"{userProperties.Entries.Count} fields");
+            Line("User Data", UserData == null ? null : $"len={UserData.Length}");
+            Line("XML", XmlContent == null ? null : $"len={XmlContent.Length}");
+            Line("Binary Attachment", Payload switch
+            {
+                byte[] bytes => $"len={bytes.Length}",
+                string value => $"text, len={value.Length}",
+                SdtData data => $"{(data.IsMap ? "map" : "stream")}, {data.Entries.Count} fields",
+                _ => null
+            });
+            return text.ToString();
         }
 
         /// <summary>

@@ -42,10 +42,41 @@ namespace BrarariaSystems.Solclient.Messaging
 
     /// <summary>
     /// Indexes of a session's receive counters for <see cref="ISession.GetRxStat"/>. The numbers are
-    /// fixed; gaps belong to counters added later.
+    /// fixed; gaps belong to counters added later. Indexes 0 to 7 are laid out as in
+    /// <see cref="SessionTxStat"/>.
     /// </summary>
     public enum SessionRxStat
     {
+        /// <summary>Direct messages received.</summary>
+        DirectMessages = 0,
+
+        /// <summary>Payload bytes of direct messages received.</summary>
+        DirectBytes = 1,
+
+        /// <summary>Messages received, every delivery mode.</summary>
+        TotalMessages = 2,
+
+        /// <summary>Payload bytes received, every delivery mode.</summary>
+        TotalBytes = 3,
+
+        /// <summary>Persistent messages received.</summary>
+        PersistentMessages = 4,
+
+        /// <summary>Payload bytes of persistent messages received.</summary>
+        PersistentBytes = 5,
+
+        /// <summary>Non-persistent messages received.</summary>
+        NonPersistentMessages = 6,
+
+        /// <summary>Payload bytes of non-persistent messages received.</summary>
+        NonPersistentBytes = 7,
+
+        /// <summary>Messages received with <see cref="IMessage.DiscardIndication"/> set.</summary>
+        DiscardIndications = 8,
+
+        /// <summary>Direct messages the broker dropped for this session because its backlog was full.</summary>
+        DiscardedMessages = 9,
+
         CacheResponsesDiscarded = 22,
         SettledAccepted = 37,
         SettledFailed = 38,
@@ -58,7 +89,29 @@ namespace BrarariaSystems.Solclient.Messaging
     /// </summary>
     public enum SessionTxStat
     {
-        TotalMessages = 2
+        /// <summary>Direct messages sent.</summary>
+        DirectMessages = 0,
+
+        /// <summary>Payload bytes of direct messages sent.</summary>
+        DirectBytes = 1,
+
+        /// <summary>Messages sent, every delivery mode.</summary>
+        TotalMessages = 2,
+
+        /// <summary>Payload bytes sent, every delivery mode.</summary>
+        TotalBytes = 3,
+
+        /// <summary>Persistent messages sent.</summary>
+        PersistentMessages = 4,
+
+        /// <summary>Payload bytes of persistent messages sent.</summary>
+        PersistentBytes = 5,
+
+        /// <summary>Non-persistent messages sent.</summary>
+        NonPersistentMessages = 6,
+
+        /// <summary>Payload bytes of non-persistent messages sent.</summary>
+        NonPersistentBytes = 7
     }
 
     /// <summary>
@@ -73,7 +126,7 @@ namespace BrarariaSystems.Solclient.Messaging
     }
 
     /// <summary>
-    /// Settings of a session. Apart from the client name and the generate options they are kept
+    /// Settings of a session. Apart from the client name, no-local and the generate options they are kept
     /// for the application to read back: the in-process broker needs no address, login or TLS.
     /// </summary>
     public class SessionProperties
@@ -167,6 +220,9 @@ namespace BrarariaSystems.Solclient.Messaging
 
         /// <summary>Stamp a per-session SequenceNumber on sent messages that lack one.</summary>
         public bool GenerateSequenceNumber { get; set; }
+
+        /// <summary>The session's own messages are not delivered to its topic subscriptions.</summary>
+        public bool NoLocal { get; set; }
     }
 
     /// <summary>
@@ -250,6 +306,45 @@ namespace BrarariaSystems.Solclient.Messaging
 
         /// <summary>A transmit counter, indexed by <see cref="SessionTxStat"/>.</summary>
         long GetTxStat(int index);
+
+        /// <summary>
+        /// Adds a topic subscription (wildcards allowed, see the README) for this session, or for the
+        /// connected session named <paramref name="clientName"/>. Adding one the session has is a
+        /// no-op. Returns the subscription's consumer id, unique within its session.
+        /// </summary>
+        /// <exception cref="OperationErrorException">Not connected, or no connected client has that name.</exception>
+        long Subscribe(ITopic topic, string clientName = null);
+
+        /// <summary>
+        /// Removes a topic subscription of this session or of the named client; no-op when absent.
+        /// </summary>
+        void Unsubscribe(ITopic topic, string clientName = null);
+
+        /// <summary>
+        /// Adds an XPE subscription: an XPath expression matching messages, on any topic, whose XML
+        /// content it selects nodes in or evaluates true on. Returns its consumer id.
+        /// </summary>
+        /// <exception cref="OperationErrorException">Not connected, unknown client name, or the expression is not XPath.</exception>
+        long SubscribeXpe(string expression, string clientName = null);
+
+        /// <summary>
+        /// Removes an XPE subscription; no-op when absent.
+        /// </summary>
+        void UnsubscribeXpe(string expression, string clientName = null);
+
+        /// <summary>
+        /// Sends a copy of the message (the caller keeps and may reuse it) to every session with a
+        /// matching subscription, each receiving its own copy once however many of its subscriptions
+        /// match. Sessions with no-local set do not receive their own messages.
+        /// </summary>
+        /// <exception cref="OperationErrorException">Not connected, or the message has no destination.</exception>
+        void Send(IMessage message);
+
+        /// <summary>
+        /// Sends the messages in order, as <see cref="Send"/> does; none is sent when one has no
+        /// destination.
+        /// </summary>
+        void SendMultiple(IMessage[] messages);
     }
 
     internal sealed class ContextImpl : IContext
@@ -306,6 +401,10 @@ namespace BrarariaSystems.Solclient.Messaging
 
     internal sealed class SessionImpl : ISession
     {
+        // Direct messages queued for the handler beyond this are dropped, as a broker drops them for
+        // a consumer that does not keep up; the next one delivered carries a discard indication.
+        private const int MaxBacklog = 100_000;
+
         private static long generatedNames;
 
         private readonly object sync = new object();
@@ -314,8 +413,11 @@ namespace BrarariaSystems.Solclient.Messaging
         private readonly EventHandler<MessageEventArgs> messageHandler;
         private readonly EventHandler<SessionEventArgs> sessionEventHandler;
         private readonly Dispatcher dispatcher;
-        private bool connected;
+        private volatile bool connected;
         private bool disposed;
+        private long consumerIds;
+        private long sequenceNumbers;
+        private int discardPending;
 
         internal SessionImpl(ContextImpl context, SessionProperties properties, EventHandler<MessageEventArgs> messageHandler, EventHandler<SessionEventArgs> sessionEventHandler)
         {
@@ -330,6 +432,8 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         public string ClientName { get; }
+
+        internal bool NoLocal => properties.NoLocal;
 
         /// <summary>Counters indexed by <see cref="SessionRxStat"/>; update with Interlocked.</summary>
         internal long[] RxStats { get; } = new long[StatCount<SessionRxStat>()];
@@ -384,13 +488,159 @@ namespace BrarariaSystems.Solclient.Messaging
             return Interlocked.Read(ref TxStats[index]);
         }
 
-        /// <summary>
-        /// Hands a message the broker routed to this session to the message handler, after every
-        /// event and message queued before it; false when the session is disposed.
-        /// </summary>
-        internal bool Deliver(IMessage message)
+        public long Subscribe(ITopic topic, string clientName = null)
         {
-            return dispatcher.Post(() => messageHandler?.Invoke(this, new MessageEventArgs(message)));
+            return context.Broker.Subscribe(this, topic.Name, false, clientName);
+        }
+
+        public void Unsubscribe(ITopic topic, string clientName = null)
+        {
+            context.Broker.Unsubscribe(this, topic.Name, false, clientName);
+        }
+
+        public long SubscribeXpe(string expression, string clientName = null)
+        {
+            return context.Broker.Subscribe(this, expression, true, clientName);
+        }
+
+        public void UnsubscribeXpe(string expression, string clientName = null)
+        {
+            context.Broker.Unsubscribe(this, expression, true, clientName);
+        }
+
+        public void Send(IMessage message)
+        {
+            ThrowIfDown();
+            Publish(Prepare(message));
+        }
+
+        public void SendMultiple(IMessage[] messages)
+        {
+            ThrowIfDown();
+            foreach (MessageImpl prepared in messages.Select(Prepare).ToArray())
+            {
+                Publish(prepared);
+            }
+        }
+
+        internal long NextConsumerId()
+        {
+            return Interlocked.Increment(ref consumerIds);
+        }
+
+        internal void ThrowIfDown()
+        {
+            if (!connected)
+            {
+                throw new OperationErrorException(SDKErrorSubCode.SessionNotConnected, 0, "session " + ClientName + " is not connected");
+            }
+        }
+
+        /// <summary>
+        /// The broker's copy of a message being sent: no delivery state, stamped as the session
+        /// properties ask.
+        /// </summary>
+        private MessageImpl Prepare(IMessage message)
+        {
+            if (message.Destination == null)
+            {
+                throw new OperationErrorException(SDKErrorSubCode.ParamNullIllegal, 0, "the message has no destination");
+            }
+            MessageImpl copy = ((MessageImpl)message).Copy(false);
+            copy.Publisher = this;
+            copy.ConsumerIds = null;
+            copy.DiscardIndication = copy.Redelivered = false;
+            copy.DeliveryCount = 0;
+            copy.ADMessageId = 0;
+            copy.ReplicationGroupMessageId = null;
+            long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            if (properties.GenerateSendTimestamps && copy.SenderTimestamp < 0)
+            {
+                copy.SenderTimestamp = now;
+            }
+            if (properties.GenerateSequenceNumber && copy.SequenceNumber < 0)
+            {
+                copy.SequenceNumber = Interlocked.Increment(ref sequenceNumbers);
+            }
+            if (copy.TimeToLive > 0 && copy.Expiration == 0)
+            {
+                copy.Expiration = now + copy.TimeToLive;
+            }
+            return copy;
+        }
+
+        private void Publish(MessageImpl message)
+        {
+            context.Broker.Publish(message);
+            Count(TxStats, message);
+        }
+
+        /// <summary>
+        /// Hands the session a copy of a message matching its subscriptions, unless its backlog is
+        /// full.
+        /// </summary>
+        internal void DeliverDirect(MessageImpl routed, List<long> consumerIdList)
+        {
+            if (dispatcher.Backlog >= MaxBacklog)
+            {
+                Interlocked.Increment(ref RxStats[(int)SessionRxStat.DiscardedMessages]);
+                Volatile.Write(ref discardPending, 1);
+                return;
+            }
+            MessageImpl copy = routed.Copy(true);
+            copy.ConsumerIds = consumerIdList;
+            copy.DiscardIndication = Interlocked.Exchange(ref discardPending, 0) == 1;
+            Deliver(copy, messageHandler, null);
+        }
+
+        /// <summary>
+        /// Counts a message handed to this session and queues the handler call, after every event
+        /// and message queued before it, then <paramref name="after"/> (on the dispatcher thread).
+        /// A message the session can no longer take is disposed; false then.
+        /// </summary>
+        internal bool Deliver(MessageImpl copy, EventHandler<MessageEventArgs> handler, Action after)
+        {
+            Count(RxStats, copy);
+            if (copy.DiscardIndication)
+            {
+                Interlocked.Increment(ref RxStats[(int)SessionRxStat.DiscardIndications]);
+            }
+            bool posted = dispatcher.Post(() =>
+            {
+                if (handler == null)
+                {
+                    copy.Dispose();
+                }
+                else
+                {
+                    handler(this, new MessageEventArgs(copy));
+                }
+                after?.Invoke();
+            });
+            if (!posted)
+            {
+                copy.Dispose();
+            }
+            return posted;
+        }
+
+        /// <summary>
+        /// Counts a message in the per-mode and total counters, laid out alike for rx and tx, each
+        /// message counter followed by its byte counter.
+        /// </summary>
+        private static void Count(long[] stats, MessageImpl message)
+        {
+            int byMode = (int)(message.DeliveryMode switch
+            {
+                MessageDeliveryMode.Persistent => SessionTxStat.PersistentMessages,
+                MessageDeliveryMode.NonPersistent => SessionTxStat.NonPersistentMessages,
+                _ => SessionTxStat.DirectMessages
+            });
+            foreach (int index in new[] { byMode, (int)SessionTxStat.TotalMessages })
+            {
+                Interlocked.Increment(ref stats[index]);
+                Interlocked.Add(ref stats[index + 1], message.Size);
+            }
         }
 
         private void Raise(SessionEvent sessionEvent, int responseCode, string info)

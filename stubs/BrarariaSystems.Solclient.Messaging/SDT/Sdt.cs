@@ -264,6 +264,23 @@ namespace BrarariaSystems.Solclient.Messaging.SDT
 
         internal bool Sealed { get; set; }
 
+        /// <summary>
+        /// Encoded size estimate: names, strings and byte arrays by length, nested data by its own
+        /// size, other values as 8 bytes.
+        /// </summary>
+        internal int Size
+        {
+            get
+            {
+                int size = 0;
+                foreach (KeyValuePair<string, SdtField> entry in Entries)
+                {
+                    size += (entry.Key?.Length ?? 0) + entry.Value.Size;
+                }
+                return size;
+            }
+        }
+
         internal ISDTContainer Cursor()
         {
             return IsMap ? new MapContainer(this) : new StreamContainer(this);
@@ -303,6 +320,14 @@ namespace BrarariaSystems.Solclient.Messaging.SDT
             SdtData data => data.Cursor(),
             byte[] bytes => bytes.Clone(),
             _ => stored
+        };
+
+        internal int Size => stored switch
+        {
+            SdtData data => data.Size,
+            byte[] bytes => bytes.Length,
+            string text => System.Text.Encoding.UTF8.GetByteCount(text),
+            _ => 8
         };
 
         internal SdtField Copy()
