@@ -14,7 +14,7 @@ namespace BrarariaSystems.Solclient.Messaging
     /// The process-wide broker: its contexts and its connected clients by name. Routing state
     /// (subscriptions, endpoints, caches) lives here too, under the same lock.
     /// </summary>
-    internal sealed class Broker
+    internal sealed partial class Broker
     {
         // What this broker offers; compression is off because nothing is sent over a wire.
         internal static readonly IReadOnlyDictionary<CapabilityType, object> Capabilities = new Dictionary<CapabilityType, object>
@@ -75,6 +75,7 @@ namespace BrarariaSystems.Solclient.Messaging
             {
                 clients.Remove(session.ClientName);
                 subscriptions = subscriptions.Where(s => s.Owner != session).ToArray();
+                ReleaseEndpoints(session);
             }
         }
 
@@ -122,15 +123,24 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         /// <summary>
-        /// Routes the broker's copy of a sent message.
+        /// Routes the broker's copy of a sent message: guaranteed messages and any sent to a queue are
+        /// spooled first, and topic messages then reach the matching subscribers unless refused.
+        /// Returns 0 for direct messages, else the status for the publisher's acknowledgement (200)
+        /// or rejection, with <paramref name="info"/> saying why.
         /// </summary>
-        internal void Publish(MessageImpl message)
+        internal int Publish(MessageImpl message, out string info)
         {
-            if (message.Destination is IQueue)
+            int status = 200;
+            info = "OK";
+            if (message.DeliveryMode != MessageDeliveryMode.Direct || message.Destination is IQueue)
             {
-                throw new NotSupportedException("publishing to queues: issue 10");
+                status = Spool(message, out info);
             }
-            RouteToSubscribers(message);
+            if (status == 200 && message.Destination is ITopic)
+            {
+                RouteToSubscribers(message);
+            }
+            return message.DeliveryMode == MessageDeliveryMode.Direct ? 0 : status;
         }
 
         /// <summary>

@@ -209,6 +209,14 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         /// <summary>
+        /// A durable topic endpoint by name (provision it with <see cref="ISession.Provision"/>).
+        /// </summary>
+        public ITopicEndpoint CreateDurableTopicEndpoint(string name)
+        {
+            return new TopicEndpointImpl(name);
+        }
+
+        /// <summary>
         /// A new empty message, counted in <see cref="OutstandingMessageCount"/> until disposed.
         /// </summary>
         public IMessage CreateMessage()

@@ -1,4 +1,5 @@
-// Stand-in for the messaging API's destinations: topics and queues, compared by kind and name.
+// Stand-in for the messaging API's destinations and endpoints: topics, queues and topic endpoints,
+// compared by kind and name.
 using System;
 
 namespace BrarariaSystems.Solclient.Messaging
@@ -23,14 +24,42 @@ namespace BrarariaSystems.Solclient.Messaging
     }
 
     /// <summary>
-    /// A queue, made by <see cref="ContextFactory.CreateQueue"/>.
+    /// A queue or topic endpoint: where the broker keeps guaranteed messages for consumer flows.
     /// </summary>
-    public interface IQueue : IDestination
+    public interface IEndpoint
     {
         /// <summary>
-        /// True when the name starts with <see cref="ContextFactory.TemporaryQueueNamePrefix"/>.
+        /// The endpoint's name.
+        /// </summary>
+        string Name { get; }
+
+        /// <summary>
+        /// True for a temporary endpoint: its name starts with
+        /// <see cref="ContextFactory.TemporaryQueueNamePrefix"/> (queues) or "#P2P/TTMP/" (topic
+        /// endpoints).
         /// </summary>
         bool IsTemporary { get; }
+    }
+
+    /// <summary>
+    /// A queue, made by <see cref="ContextFactory.CreateQueue"/> or
+    /// <see cref="ISession.CreateTemporaryQueue"/>; messages may be sent to it by name.
+    /// </summary>
+    public interface IQueue : IDestination, IEndpoint
+    {
+        /// <summary>
+        /// The queue's name.
+        /// </summary>
+        new string Name { get; }
+    }
+
+    /// <summary>
+    /// A topic endpoint, made by <see cref="ContextFactory.CreateDurableTopicEndpoint"/> or
+    /// <see cref="ISession.CreateTemporaryTopicEndpoint"/>: it keeps the messages of the one topic
+    /// its flow binds it to.
+    /// </summary>
+    public interface ITopicEndpoint : IEndpoint
+    {
     }
 
     internal abstract class NamedDestination : IDestination
@@ -74,5 +103,17 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         public bool IsTemporary => Name.StartsWith(ContextFactory.TemporaryQueueNamePrefix, StringComparison.Ordinal);
+    }
+
+    internal sealed class TopicEndpointImpl : NamedDestination, ITopicEndpoint
+    {
+        internal const string TemporaryNamePrefix = "#P2P/TTMP/";
+
+        internal TopicEndpointImpl(string name)
+            : base(name)
+        {
+        }
+
+        public bool IsTemporary => Name.StartsWith(TemporaryNamePrefix, StringComparison.Ordinal);
     }
 }

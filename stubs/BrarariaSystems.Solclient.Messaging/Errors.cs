@@ -17,7 +17,13 @@ namespace BrarariaSystems.Solclient.Messaging
         SessionNotConnected,
         ParamNullIllegal,
         UnknownClientName,
-        InvalidSubscription
+        InvalidSubscription,
+        EndpointAlreadyExists,
+        UnknownEndpoint,
+        PermissionNotAllowed,
+        InvalidSelector,
+        ReplayStartNotFound,
+        OutcomeNotAllowed
     }
 
     /// <summary>

@@ -202,6 +202,12 @@ namespace BrarariaSystems.Solclient.Messaging
         IMapContainer CreateUserPropertyMap();
 
         /// <summary>
+        /// The application's key for this message, handed back with the publisher's acknowledgement
+        /// or rejection event of a guaranteed send; not sent.
+        /// </summary>
+        object CorrelationKey { get; set; }
+
+        /// <summary>
         /// Sets every header, payload and property back to that of a new message, for reuse.
         /// </summary>
         void Reset();
@@ -257,6 +263,7 @@ namespace BrarariaSystems.Solclient.Messaging
         public long TimeToLive { get; set; }
         public bool ElidingEligible { get; set; }
         public bool DeliverToOne { get; set; }
+        public object CorrelationKey { get; set; }
 
         public IList<long> ConsumerIdList => ConsumerIds ?? (IList<long>)Array.Empty<long>();
 
@@ -318,6 +325,7 @@ namespace BrarariaSystems.Solclient.Messaging
             UserData = XmlContent = null;
             Payload = null;
             userProperties = null;
+            CorrelationKey = null;
             TransportContext = new TraceSlot();
             CreationContext = new TraceSlot();
             Baggage = new BaggageHolder();

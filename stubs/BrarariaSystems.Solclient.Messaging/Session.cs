@@ -37,7 +37,14 @@ namespace BrarariaSystems.Solclient.Messaging
         Reconnecting,
 
         /// <summary>The session connected again after Reconnecting.</summary>
-        Reconnected
+        Reconnected,
+
+        /// <summary>The broker took a guaranteed message; CorrelationKey is the message's.</summary>
+        Acknowledgement,
+
+        /// <summary>The broker refused a guaranteed message (ResponseCode and Info say why);
+        /// CorrelationKey is the message's.</summary>
+        RejectedMessageError
     }
 
     /// <summary>
@@ -345,6 +352,57 @@ namespace BrarariaSystems.Solclient.Messaging
         /// destination.
         /// </summary>
         void SendMultiple(IMessage[] messages);
+
+        /// <summary>
+        /// Creates a durable queue or topic endpoint owned by this client.
+        /// </summary>
+        /// <exception cref="OperationErrorException">EndpointAlreadyExists when one of that kind and name exists.</exception>
+        void Provision(IEndpoint endpoint, EndpointProperties properties);
+
+        /// <summary>
+        /// Deletes an endpoint with its messages; its flows get a Down event.
+        /// </summary>
+        /// <exception cref="OperationErrorException">UnknownEndpoint, or PermissionNotAllowed for a non-owner below Delete.</exception>
+        void Deprovision(IEndpoint endpoint);
+
+        /// <summary>
+        /// Creates a temporary queue owned by this session (null properties: defaults); it is
+        /// deleted when a flow bound to it is disposed or the session disconnects. Any session may
+        /// send to it by name.
+        /// </summary>
+        IQueue CreateTemporaryQueue(EndpointProperties properties = null);
+
+        /// <summary>
+        /// Creates a temporary topic endpoint owned by this session, deleted as a temporary queue is.
+        /// </summary>
+        ITopicEndpoint CreateTemporaryTopicEndpoint(EndpointProperties properties = null);
+
+        /// <summary>
+        /// Adds a topic subscription (wildcards allowed) to a queue: guaranteed messages sent to
+        /// matching topics are spooled to it. Adding one it has is a no-op.
+        /// </summary>
+        /// <exception cref="OperationErrorException">UnknownEndpoint, or PermissionNotAllowed for a non-owner below ModifyTopic.</exception>
+        void Subscribe(IQueue queue, ITopic topic);
+
+        /// <summary>
+        /// Removes a topic subscription from a queue; no-op when absent.
+        /// </summary>
+        void Unsubscribe(IQueue queue, ITopic topic);
+
+        /// <summary>
+        /// Removes a topic endpoint's topic and the messages it keeps.
+        /// </summary>
+        /// <exception cref="OperationErrorException">UnknownEndpoint, or ParamConflict while a flow is bound.</exception>
+        void Unsubscribe(ITopicEndpoint endpoint);
+
+        /// <summary>
+        /// Binds a consumer flow to a queue (topic null) or topic endpoint (topic required: binding
+        /// with another topic or selector than before empties the endpoint). The flow starts
+        /// delivering at once; it raises Up, then Active or Inactive when it asked for active flow
+        /// indication.
+        /// </summary>
+        /// <exception cref="OperationErrorException">UnknownEndpoint, PermissionNotAllowed (below Consume), InvalidSelector, ReplayStartNotFound, ParamNullIllegal, ParamConflict.</exception>
+        IFlow CreateFlow(FlowProperties properties, IEndpoint endpoint, ITopic topic, EventHandler<MessageEventArgs> messageHandler, EventHandler<FlowEventArgs> flowEventHandler);
     }
 
     internal sealed class ContextImpl : IContext
@@ -511,16 +569,66 @@ namespace BrarariaSystems.Solclient.Messaging
         public void Send(IMessage message)
         {
             ThrowIfDown();
-            Publish(Prepare(message));
+            Publish(Prepare(message), message.CorrelationKey);
         }
 
         public void SendMultiple(IMessage[] messages)
         {
             ThrowIfDown();
-            foreach (MessageImpl prepared in messages.Select(Prepare).ToArray())
+            MessageImpl[] prepared = messages.Select(Prepare).ToArray();
+            for (int i = 0; i < prepared.Length; i++)
             {
-                Publish(prepared);
+                Publish(prepared[i], messages[i].CorrelationKey);
             }
+        }
+
+        public void Provision(IEndpoint endpoint, EndpointProperties properties)
+        {
+            context.Broker.Provision(this, endpoint, properties, false);
+        }
+
+        public void Deprovision(IEndpoint endpoint)
+        {
+            context.Broker.Deprovision(this, endpoint);
+        }
+
+        public IQueue CreateTemporaryQueue(EndpointProperties properties = null)
+        {
+            IQueue queue = new QueueImpl(ContextFactory.TemporaryQueueNamePrefix + TemporaryName());
+            context.Broker.Provision(this, queue, properties, true);
+            return queue;
+        }
+
+        public ITopicEndpoint CreateTemporaryTopicEndpoint(EndpointProperties properties = null)
+        {
+            ITopicEndpoint endpoint = new TopicEndpointImpl(TopicEndpointImpl.TemporaryNamePrefix + TemporaryName());
+            context.Broker.Provision(this, endpoint, properties, true);
+            return endpoint;
+        }
+
+        public void Subscribe(IQueue queue, ITopic topic)
+        {
+            context.Broker.MapTopic(this, queue, topic, true);
+        }
+
+        public void Unsubscribe(IQueue queue, ITopic topic)
+        {
+            context.Broker.MapTopic(this, queue, topic, false);
+        }
+
+        public void Unsubscribe(ITopicEndpoint endpoint)
+        {
+            context.Broker.UnsubscribeEndpoint(this, endpoint);
+        }
+
+        public IFlow CreateFlow(FlowProperties properties, IEndpoint endpoint, ITopic topic, EventHandler<MessageEventArgs> messageHandler, EventHandler<FlowEventArgs> flowEventHandler)
+        {
+            return context.Broker.CreateFlow(this, properties, endpoint, topic, messageHandler, flowEventHandler);
+        }
+
+        private string TemporaryName()
+        {
+            return ClientName + "/" + Guid.NewGuid().ToString("N");
         }
 
         internal long NextConsumerId()
@@ -548,6 +656,7 @@ namespace BrarariaSystems.Solclient.Messaging
             }
             MessageImpl copy = ((MessageImpl)message).Copy(false);
             copy.Publisher = this;
+            copy.CorrelationKey = null;
             copy.ConsumerIds = null;
             copy.DiscardIndication = copy.Redelivered = false;
             copy.DeliveryCount = 0;
@@ -569,10 +678,14 @@ namespace BrarariaSystems.Solclient.Messaging
             return copy;
         }
 
-        private void Publish(MessageImpl message)
+        private void Publish(MessageImpl message, object correlationKey)
         {
-            context.Broker.Publish(message);
+            int status = context.Broker.Publish(message, out string info);
             Count(TxStats, message);
+            if (status != 0)
+            {
+                Raise(status == 200 ? SessionEvent.Acknowledgement : SessionEvent.RejectedMessageError, status, info, correlationKey);
+            }
         }
 
         /// <summary>
@@ -605,7 +718,7 @@ namespace BrarariaSystems.Solclient.Messaging
             {
                 Interlocked.Increment(ref RxStats[(int)SessionRxStat.DiscardIndications]);
             }
-            bool posted = dispatcher.Post(() =>
+            bool posted = Post(() =>
             {
                 if (handler == null)
                 {
@@ -643,10 +756,18 @@ namespace BrarariaSystems.Solclient.Messaging
             }
         }
 
-        private void Raise(SessionEvent sessionEvent, int responseCode, string info)
+        /// <summary>
+        /// Queues work for the session's dispatcher thread; false once the session is disposed.
+        /// </summary>
+        internal bool Post(Action action)
         {
-            SessionEventArgs args = new SessionEventArgs(sessionEvent, responseCode, info, null);
-            dispatcher.Post(() => sessionEventHandler?.Invoke(this, args));
+            return dispatcher.Post(action);
+        }
+
+        private void Raise(SessionEvent sessionEvent, int responseCode, string info, object correlationKey = null)
+        {
+            SessionEventArgs args = new SessionEventArgs(sessionEvent, responseCode, info, correlationKey);
+            Post(() => sessionEventHandler?.Invoke(this, args));
         }
 
         public void Dispose()

@@ -1,0 +1,570 @@
+// Stand-in for the broker's guaranteed messaging: queues and topic endpoints holding messages until
+// they are settled, publisher acknowledgements, consumer flows with windows, selectors, active flow
+// indication, redelivery and replay. All of it is guarded by one lock, the spool lock.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace BrarariaSystems.Solclient.Messaging
+{
+    internal sealed partial class Broker
+    {
+        private readonly object spool = new object();
+        private readonly Dictionary<(bool IsQueue, string Name), Endpoint> endpoints = new Dictionary<(bool, string), Endpoint>();
+        private readonly string instance = Guid.NewGuid().ToString("N").Substring(0, 12);
+        private long nextMessageId;
+        private long nextReplicationId;
+
+        /// <summary>
+        /// Creates an endpoint owned by the requester; a temporary one goes when the requester leaves.
+        /// </summary>
+        internal void Provision(SessionImpl requester, IEndpoint endpoint, EndpointProperties properties, bool temporary)
+        {
+            requester.ThrowIfDown();
+            lock (spool)
+            {
+                (bool, string) key = (endpoint is IQueue, endpoint.Name);
+                if (endpoints.ContainsKey(key))
+                {
+                    throw new OperationErrorException(SDKErrorSubCode.EndpointAlreadyExists, 400, "Already Exists: " + endpoint.Name);
+                }
+                endpoints[key] = new Endpoint(endpoint, properties ?? new EndpointProperties(), requester.ClientName, temporary ? requester : null);
+            }
+        }
+
+        internal void Deprovision(SessionImpl requester, IEndpoint endpoint)
+        {
+            requester.ThrowIfDown();
+            lock (spool)
+            {
+                Delete(Find(endpoint, requester, EndpointProperties.EndpointPermission.Delete), "Endpoint Deprovisioned");
+            }
+        }
+
+        /// <summary>
+        /// Adds or removes a topic subscription of a queue.
+        /// </summary>
+        internal void MapTopic(SessionImpl requester, IQueue queue, ITopic topic, bool add)
+        {
+            requester.ThrowIfDown();
+            lock (spool)
+            {
+                Endpoint found = Find(queue, requester, EndpointProperties.EndpointPermission.ModifyTopic);
+                found.Topics.RemoveAll(s => s.Expression == topic.Name);
+                if (add)
+                {
+                    found.Topics.Add(new Subscription(null, topic.Name, false, 0));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Removes a topic endpoint's topic and the messages it kept; it must have no flow bound.
+        /// </summary>
+        internal void UnsubscribeEndpoint(SessionImpl requester, ITopicEndpoint endpoint)
+        {
+            requester.ThrowIfDown();
+            lock (spool)
+            {
+                Endpoint found = Find(endpoint, requester, EndpointProperties.EndpointPermission.ModifyTopic);
+                if (found.Flows.Count > 0)
+                {
+                    throw new OperationErrorException(SDKErrorSubCode.ParamConflict, 400, "Endpoint In Use: " + endpoint.Name);
+                }
+                found.Bind(null, null, null);
+            }
+        }
+
+        internal FlowImpl CreateFlow(SessionImpl session, FlowProperties properties, IEndpoint endpoint, ITopic topic, EventHandler<MessageEventArgs> messageHandler, EventHandler<FlowEventArgs> flowEventHandler)
+        {
+            session.ThrowIfDown();
+            Func<MessageImpl, bool> selector = Selector.Compile(properties.Selector);
+            lock (spool)
+            {
+                Endpoint found = Find(endpoint, session, EndpointProperties.EndpointPermission.Consume);
+                if (!found.IsQueue)
+                {
+                    if (topic == null)
+                    {
+                        throw new OperationErrorException(SDKErrorSubCode.ParamNullIllegal, 0, "a topic endpoint flow needs a topic");
+                    }
+                    if (found.Topics.FirstOrDefault()?.Expression != topic.Name || found.SelectorText != properties.Selector)
+                    {
+                        if (found.Flows.Count > 0)
+                        {
+                            throw new OperationErrorException(SDKErrorSubCode.ParamConflict, 400, "Endpoint In Use With Another Topic: " + endpoint.Name);
+                        }
+                        found.Bind(topic.Name, properties.Selector, selector);
+                    }
+                    selector = null;
+                }
+                if (properties.ReplayStart != null)
+                {
+                    found.Replay(properties.ReplayStart, () => ++nextMessageId);
+                }
+                FlowImpl flow = new FlowImpl(this, session, found, properties, selector, messageHandler, flowEventHandler);
+                found.Flows.Add(flow);
+                flow.Active = !found.Exclusive || found.Flows.Count == 1;
+                flow.Raise(FlowEvent.Up, 200, "OK");
+                flow.RaiseActivity();
+                found.Pump();
+                return flow;
+            }
+        }
+
+        /// <summary>
+        /// Unbinds a flow: its unsettled messages become available again, a standby flow of an
+        /// exclusive endpoint takes over, and a temporary endpoint is deleted.
+        /// </summary>
+        internal void CloseFlow(FlowImpl flow)
+        {
+            lock (spool)
+            {
+                Endpoint endpoint = flow.Endpoint;
+                if (endpoint == null)
+                {
+                    return;
+                }
+                flow.Unbind();
+                endpoint.Flows.Remove(flow);
+                foreach (Spooled held in endpoint.Messages.Where(m => m.InFlightTo == flow))
+                {
+                    held.InFlightTo = null;
+                }
+                if (endpoint.Temporary)
+                {
+                    Delete(endpoint, "Temporary Endpoint Unbound");
+                    return;
+                }
+                if (flow.Active && endpoint.Exclusive && endpoint.Flows.Count > 0)
+                {
+                    endpoint.Flows[0].Active = true;
+                    endpoint.Flows[0].RaiseActivity();
+                }
+                endpoint.Pump();
+            }
+        }
+
+        internal void Settle(FlowImpl flow, long adMessageId, MessageOutcome outcome)
+        {
+            if ((outcome == MessageOutcome.Failed && !flow.Properties.RequiredOutcomeFailed) || (outcome == MessageOutcome.Rejected && !flow.Properties.RequiredOutcomeRejected))
+            {
+                throw new OperationErrorException(SDKErrorSubCode.OutcomeNotAllowed, 0, "the flow properties do not allow the outcome " + outcome);
+            }
+            lock (spool)
+            {
+                Endpoint endpoint = flow.Endpoint;
+                if (endpoint == null || !endpoint.ById.TryGetValue(adMessageId, out LinkedListNode<Spooled> node) || node.Value.InFlightTo != flow)
+                {
+                    return;
+                }
+                node.Value.InFlightTo = null;
+                flow.InFlight--;
+                Interlocked.Increment(ref flow.Session.RxStats[(int)SessionRxStat.SettledAccepted + (int)outcome]);
+                int maxRedelivery = endpoint.Properties.MaxMsgRedelivery;
+                if (outcome != MessageOutcome.Failed || (maxRedelivery > 0 && node.Value.DeliveryCount > maxRedelivery))
+                {
+                    endpoint.Remove(node);
+                }
+                endpoint.Pump();
+            }
+        }
+
+        internal void Resume(FlowImpl flow, bool started)
+        {
+            lock (spool)
+            {
+                flow.Started = started;
+                flow.Endpoint?.Pump();
+            }
+        }
+
+        /// <summary>
+        /// Spools a sent message to the queue it names, or to every endpoint whose topic matches.
+        /// Returns 200 when every endpoint took it, or the status of a refusal the sender is told of,
+        /// with <paramref name="info"/> saying why.
+        /// </summary>
+        private int Spool(MessageImpl message, out string info)
+        {
+            lock (spool)
+            {
+                message.ReplicationGroupMessageId = $"rmid1:{instance}-{++nextReplicationId:x16}";
+                bool toQueue = message.Destination is IQueue;
+                List<Endpoint> targets = endpoints.Values.Where(e => toQueue ? e.IsQueue && e.Name == message.Destination.Name : e.Wants(message)).ToList();
+                info = toQueue && targets.Count == 0 ? "Unknown Queue" : "OK";
+                int status = info == "OK" ? 200 : 503;
+                foreach (Endpoint endpoint in targets)
+                {
+                    string refusal = endpoint.Refusal(message, out int refusedStatus);
+                    if (refusal == null)
+                    {
+                        endpoint.Enqueue(message, ++nextMessageId, true);
+                        endpoint.Pump();
+                    }
+                    else if (toQueue || endpoint.Properties.DiscardBehavior == EndpointProperties.EndpointDiscardBehavior.NotifySenderOn)
+                    {
+                        (status, info) = (refusedStatus, refusal);
+                    }
+                }
+                return status;
+            }
+        }
+
+        /// <summary>
+        /// Closes a leaving session's flows and deletes its temporary endpoints.
+        /// </summary>
+        private void ReleaseEndpoints(SessionImpl session)
+        {
+            lock (spool)
+            {
+                foreach (FlowImpl flow in endpoints.Values.SelectMany(e => e.Flows).Where(f => f.Session == session).ToList())
+                {
+                    CloseFlow(flow);
+                }
+                foreach (Endpoint endpoint in endpoints.Values.Where(e => e.TemporaryOwner == session).ToList())
+                {
+                    Delete(endpoint, "Temporary Endpoint Owner Left");
+                }
+            }
+        }
+
+        private Endpoint Find(IEndpoint endpoint, SessionImpl requester, EndpointProperties.EndpointPermission needed)
+        {
+            if (!endpoints.TryGetValue((endpoint is IQueue, endpoint.Name), out Endpoint found))
+            {
+                throw new OperationErrorException(SDKErrorSubCode.UnknownEndpoint, 503, "Unknown Endpoint: " + endpoint.Name);
+            }
+            if (!found.Allows(requester, needed))
+            {
+                throw new OperationErrorException(SDKErrorSubCode.PermissionNotAllowed, 403, "Permission Not Allowed: " + endpoint.Name);
+            }
+            return found;
+        }
+
+        private void Delete(Endpoint endpoint, string why)
+        {
+            endpoints.Remove((endpoint.IsQueue, endpoint.Name));
+            foreach (FlowImpl flow in endpoint.Flows)
+            {
+                flow.Unbind();
+                flow.Raise(FlowEvent.Down, 503, why);
+            }
+            endpoint.Flows.Clear();
+            endpoint.Bind(null, null, null);
+        }
+    }
+
+    /// <summary>
+    /// A message kept by an endpoint, with its delivery state.
+    /// </summary>
+    internal sealed class Spooled
+    {
+        internal Spooled(MessageImpl message, long id)
+        {
+            Message = message;
+            Id = id;
+        }
+
+        internal MessageImpl Message { get; }
+
+        internal long Id { get; }
+
+        internal int DeliveryCount { get; set; }
+
+        /// <summary>The flow holding it unsettled, or null when it is available.</summary>
+        internal FlowImpl InFlightTo { get; set; }
+    }
+
+    /// <summary>
+    /// A queue or topic endpoint on the broker. Used only under the broker's spool lock.
+    /// </summary>
+    internal sealed class Endpoint
+    {
+        private const int ReplayLogSize = 10_000;
+
+        private readonly Queue<(MessageImpl Message, DateTime SpooledAt)> replayLog = new Queue<(MessageImpl, DateTime)>();
+        private Func<MessageImpl, bool> selector;
+        private long bytes;
+        private int turn;
+
+        internal Endpoint(IEndpoint endpoint, EndpointProperties properties, string ownerName, SessionImpl temporaryOwner)
+        {
+            IsQueue = endpoint is IQueue;
+            Name = endpoint.Name;
+            Properties = properties.Copy();
+            OwnerName = ownerName;
+            TemporaryOwner = temporaryOwner;
+        }
+
+        internal bool IsQueue { get; }
+
+        internal string Name { get; }
+
+        internal EndpointProperties Properties { get; }
+
+        internal string OwnerName { get; }
+
+        internal SessionImpl TemporaryOwner { get; }
+
+        internal bool Temporary => TemporaryOwner != null;
+
+        internal bool Exclusive => Properties.AccessType == EndpointProperties.EndpointAccessType.Exclusive;
+
+        /// <summary>A queue's topic subscriptions, or the one topic a topic endpoint is bound to.</summary>
+        internal List<Subscription> Topics { get; } = new List<Subscription>();
+
+        /// <summary>A topic endpoint's selector, applied when messages are spooled.</summary>
+        internal string SelectorText { get; private set; }
+
+        internal LinkedList<Spooled> Messages { get; } = new LinkedList<Spooled>();
+
+        internal Dictionary<long, LinkedListNode<Spooled>> ById { get; } = new Dictionary<long, LinkedListNode<Spooled>>();
+
+        internal List<FlowImpl> Flows { get; } = new List<FlowImpl>();
+
+        internal bool Allows(SessionImpl session, EndpointProperties.EndpointPermission needed)
+        {
+            return session.ClientName == OwnerName || Properties.Permission >= needed;
+        }
+
+        /// <summary>
+        /// Whether a message sent to a topic belongs here.
+        /// </summary>
+        internal bool Wants(MessageImpl message)
+        {
+            return Topics.Any(t => t.MatchesTopic(message.Destination.Name)) && (selector == null || selector(message));
+        }
+
+        /// <summary>
+        /// Why the endpoint refuses a message, or null when it takes it.
+        /// </summary>
+        internal string Refusal(MessageImpl message, out int status)
+        {
+            status = 403;
+            if (!Allows(message.Publisher, EndpointProperties.EndpointPermission.ReadOnly))
+            {
+                return "Permission Not Allowed";
+            }
+            status = 400;
+            if (message.Size > Properties.MaxMsgSize)
+            {
+                return "Message Size Exceeds Endpoint Limit";
+            }
+            status = 503;
+            return Properties.QuotaMB >= 0 && bytes + message.Size > Properties.QuotaMB * 1048576L ? "Spool Over Quota" : null;
+        }
+
+        internal void Enqueue(MessageImpl message, long id, bool logged)
+        {
+            if (logged)
+            {
+                replayLog.Enqueue((message, DateTime.UtcNow));
+                if (replayLog.Count > ReplayLogSize)
+                {
+                    replayLog.Dequeue();
+                }
+            }
+            if (!Expired(message))
+            {
+                ById[id] = Messages.AddLast(new Spooled(message, id));
+                bytes += message.Size;
+            }
+        }
+
+        internal void Remove(LinkedListNode<Spooled> node)
+        {
+            Messages.Remove(node);
+            ById.Remove(node.Value.Id);
+            bytes -= node.Value.Message.Size;
+        }
+
+        /// <summary>
+        /// Sets a topic endpoint's topic and selector (none: unbound); its messages are dropped.
+        /// </summary>
+        internal void Bind(string topic, string selectorText, Func<MessageImpl, bool> compiled)
+        {
+            Messages.Clear();
+            ById.Clear();
+            bytes = 0;
+            Topics.Clear();
+            if (topic != null)
+            {
+                Topics.Add(new Subscription(null, topic, false, 0));
+            }
+            SelectorText = selectorText;
+            selector = compiled;
+        }
+
+        /// <summary>
+        /// Replaces the available messages with the replay log's from the start location on.
+        /// </summary>
+        internal void Replay(ReplayStartLocation start, Func<long> nextId)
+        {
+            List<(MessageImpl Message, DateTime SpooledAt)> log = replayLog.ToList();
+            int first = 0;
+            if (start.AfterReplicationGroupMessageId != null)
+            {
+                first = log.FindIndex(e => e.Message.ReplicationGroupMessageId == start.AfterReplicationGroupMessageId) + 1;
+                if (first == 0)
+                {
+                    throw new OperationErrorException(SDKErrorSubCode.ReplayStartNotFound, 400, "Replay Start Message Not Available: " + start.AfterReplicationGroupMessageId);
+                }
+            }
+            foreach (LinkedListNode<Spooled> node in ById.Values.Where(n => n.Value.InFlightTo == null).ToList())
+            {
+                Remove(node);
+            }
+            foreach ((MessageImpl message, DateTime spooledAt) in log.Skip(first).Where(e => start.From == null || e.SpooledAt >= start.From))
+            {
+                Enqueue(message, nextId(), false);
+            }
+        }
+
+        /// <summary>
+        /// Hands available messages, in order, to flows with room: the active flow of an exclusive
+        /// endpoint, or the flows of a non-exclusive one in turn. Expired messages are dropped on the
+        /// way when the endpoint respects TTL.
+        /// </summary>
+        internal void Pump()
+        {
+            for (LinkedListNode<Spooled> node = Messages.First; node != null && Flows.Any(f => f.HasRoom); )
+            {
+                LinkedListNode<Spooled> next = node.Next;
+                if (node.Value.InFlightTo == null)
+                {
+                    if (Expired(node.Value.Message))
+                    {
+                        Remove(node);
+                    }
+                    else
+                    {
+                        for (int i = 0; i < Flows.Count; i++)
+                        {
+                            FlowImpl flow = Flows[(turn + i) % Flows.Count];
+                            if (flow.Accepts(node.Value))
+                            {
+                                turn = (turn + i + 1) % Flows.Count;
+                                flow.Deliver(node.Value);
+                                break;
+                            }
+                        }
+                    }
+                }
+                node = next;
+            }
+        }
+
+        private bool Expired(MessageImpl message)
+        {
+            return Properties.RespectsTTL && message.Expiration > 0 && message.Expiration <= DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        }
+    }
+
+    internal sealed class FlowImpl : IFlow
+    {
+        private readonly Broker broker;
+        private readonly Func<MessageImpl, bool> selector;
+        private readonly EventHandler<MessageEventArgs> messageHandler;
+        private readonly EventHandler<FlowEventArgs> flowEventHandler;
+        private readonly IEndpoint boundTo;
+
+        internal FlowImpl(Broker broker, SessionImpl session, Endpoint endpoint, FlowProperties properties, Func<MessageImpl, bool> selector, EventHandler<MessageEventArgs> messageHandler, EventHandler<FlowEventArgs> flowEventHandler)
+        {
+            this.broker = broker;
+            Session = session;
+            Endpoint = endpoint;
+            Properties = properties;
+            this.selector = selector;
+            this.messageHandler = messageHandler;
+            this.flowEventHandler = flowEventHandler;
+            boundTo = endpoint.IsQueue ? new QueueImpl(endpoint.Name) : new TopicEndpointImpl(endpoint.Name);
+        }
+
+        IEndpoint IFlow.Endpoint => boundTo;
+
+        internal SessionImpl Session { get; }
+
+        /// <summary>The endpoint while bound; null once unbound.</summary>
+        internal Endpoint Endpoint { get; private set; }
+
+        internal FlowProperties Properties { get; }
+
+        internal bool Active { get; set; }
+
+        internal bool Started { get; set; } = true;
+
+        internal int InFlight { get; set; }
+
+        internal bool HasRoom => Started && Active && InFlight < Properties.WindowSize;
+
+        public void Start()
+        {
+            broker.Resume(this, true);
+        }
+
+        public void Stop()
+        {
+            broker.Resume(this, false);
+        }
+
+        public void Ack(long adMessageId)
+        {
+            Settle(adMessageId, MessageOutcome.Accepted);
+        }
+
+        public void Settle(long adMessageId, MessageOutcome outcome)
+        {
+            broker.Settle(this, adMessageId, outcome);
+        }
+
+        public void Dispose()
+        {
+            broker.CloseFlow(this);
+        }
+
+        internal void Unbind()
+        {
+            Endpoint = null;
+        }
+
+        internal bool Accepts(Spooled held)
+        {
+            return HasRoom && (selector == null || selector(held.Message)) && !(Properties.NoLocal && held.Message.Publisher == Session);
+        }
+
+        /// <summary>
+        /// Hands the flow a copy of a held message; an auto-acknowledging flow accepts it once the
+        /// handler returns.
+        /// </summary>
+        internal void Deliver(Spooled held)
+        {
+            held.InFlightTo = this;
+            held.DeliveryCount++;
+            InFlight++;
+            MessageImpl copy = held.Message.Copy(true);
+            copy.ADMessageId = held.Id;
+            copy.DeliveryCount = held.DeliveryCount;
+            copy.Redelivered = held.DeliveryCount > 1;
+            long id = held.Id;
+            Session.Deliver(copy, messageHandler, Properties.AckMode == MessageAckMode.AutoAck ? () => broker.Settle(this, id, MessageOutcome.Accepted) : null);
+        }
+
+        internal void Raise(FlowEvent flowEvent, int responseCode, string info)
+        {
+            FlowEventArgs args = new FlowEventArgs(flowEvent, responseCode, info);
+            Session.Post(() => flowEventHandler?.Invoke(this, args));
+        }
+
+        /// <summary>
+        /// Tells the flow whether it receives, when it asked for active flow indication.
+        /// </summary>
+        internal void RaiseActivity()
+        {
+            if (Properties.ActiveFlowIndication)
+            {
+                Raise(Active ? FlowEvent.Active : FlowEvent.Inactive, 200, Active ? "Flow Active" : "Flow Inactive");
+            }
+        }
+    }
+}
