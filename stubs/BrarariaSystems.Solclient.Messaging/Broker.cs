@@ -134,7 +134,10 @@ namespace BrarariaSystems.Solclient.Messaging
             info = "OK";
             if (message.DeliveryMode != MessageDeliveryMode.Direct || message.Destination is IQueue)
             {
-                status = Spool(message, out info);
+                lock (spool)
+                {
+                    status = SpoolLocked(new[] { message }, out info);
+                }
             }
             if (status == 200 && message.Destination is ITopic)
             {

@@ -23,7 +23,9 @@ namespace BrarariaSystems.Solclient.Messaging
         PermissionNotAllowed,
         InvalidSelector,
         ReplayStartNotFound,
-        OutcomeNotAllowed
+        OutcomeNotAllowed,
+        TransactionClosed,
+        CommitFailed
     }
 
     /// <summary>

@@ -403,6 +403,18 @@ namespace BrarariaSystems.Solclient.Messaging
         /// </summary>
         /// <exception cref="OperationErrorException">UnknownEndpoint, PermissionNotAllowed (below Consume), InvalidSelector, ReplayStartNotFound, ParamNullIllegal, ParamConflict.</exception>
         IFlow CreateFlow(FlowProperties properties, IEndpoint endpoint, ITopic topic, EventHandler<MessageEventArgs> messageHandler, EventHandler<FlowEventArgs> flowEventHandler);
+
+        /// <summary>
+        /// Opens a transacted session on this session (null properties: defaults); it closes, rolling
+        /// back, when this session disconnects.
+        /// </summary>
+        ITransactedSession CreateTransactedSession(TransactedSessionProperties properties);
+
+        /// <summary>
+        /// A browser over a queue's messages (null properties: defaults).
+        /// </summary>
+        /// <exception cref="OperationErrorException">UnknownEndpoint, PermissionNotAllowed (a non-owner below ReadOnly), InvalidSelector.</exception>
+        IBrowser CreateBrowser(IQueue queue, BrowserProperties properties);
     }
 
     internal sealed class ContextImpl : IContext
@@ -626,6 +638,16 @@ namespace BrarariaSystems.Solclient.Messaging
             return context.Broker.CreateFlow(this, properties, endpoint, topic, messageHandler, flowEventHandler);
         }
 
+        public ITransactedSession CreateTransactedSession(TransactedSessionProperties properties)
+        {
+            return context.Broker.CreateTransaction(this, properties);
+        }
+
+        public IBrowser CreateBrowser(IQueue queue, BrowserProperties properties)
+        {
+            return context.Broker.CreateBrowser(this, queue, properties ?? new BrowserProperties());
+        }
+
         private string TemporaryName()
         {
             return ClientName + "/" + Guid.NewGuid().ToString("N");
@@ -648,7 +670,7 @@ namespace BrarariaSystems.Solclient.Messaging
         /// The broker's copy of a message being sent: no delivery state, stamped as the session
         /// properties ask.
         /// </summary>
-        private MessageImpl Prepare(IMessage message)
+        internal MessageImpl Prepare(IMessage message)
         {
             if (message.Destination == null)
             {
@@ -741,7 +763,7 @@ namespace BrarariaSystems.Solclient.Messaging
         /// Counts a message in the per-mode and total counters, laid out alike for rx and tx, each
         /// message counter followed by its byte counter.
         /// </summary>
-        private static void Count(long[] stats, MessageImpl message)
+        internal static void Count(long[] stats, MessageImpl message)
         {
             int byMode = (int)(message.DeliveryMode switch
             {

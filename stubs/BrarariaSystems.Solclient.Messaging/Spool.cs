@@ -1,6 +1,6 @@
 // Stand-in for the broker's guaranteed messaging: queues and topic endpoints holding messages until
 // they are settled, publisher acknowledgements, consumer flows with windows, selectors, active flow
-// indication, redelivery and replay. All of it is guarded by one lock, the spool lock.
+// indication, redelivery, replay and queue browsing. All of it is guarded by one lock, the spool lock.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,12 +76,13 @@ namespace BrarariaSystems.Solclient.Messaging
             }
         }
 
-        internal FlowImpl CreateFlow(SessionImpl session, FlowProperties properties, IEndpoint endpoint, ITopic topic, EventHandler<MessageEventArgs> messageHandler, EventHandler<FlowEventArgs> flowEventHandler)
+        internal FlowImpl CreateFlow(SessionImpl session, FlowProperties properties, IEndpoint endpoint, ITopic topic, EventHandler<MessageEventArgs> messageHandler, EventHandler<FlowEventArgs> flowEventHandler, TransactedSessionImpl transaction = null)
         {
             session.ThrowIfDown();
             Func<MessageImpl, bool> selector = Selector.Compile(properties.Selector);
             lock (spool)
             {
+                transaction?.Use();
                 Endpoint found = Find(endpoint, session, EndpointProperties.EndpointPermission.Consume);
                 if (!found.IsQueue)
                 {
@@ -103,7 +104,8 @@ namespace BrarariaSystems.Solclient.Messaging
                 {
                     found.Replay(properties.ReplayStart, () => ++nextMessageId);
                 }
-                FlowImpl flow = new FlowImpl(this, session, found, properties, selector, messageHandler, flowEventHandler);
+                FlowImpl flow = new FlowImpl(this, session, found, properties, selector, messageHandler, flowEventHandler) { Transaction = transaction };
+                transaction?.Flows.Add(flow);
                 found.Flows.Add(flow);
                 flow.Active = !found.Exclusive || found.Flows.Count == 1;
                 flow.Raise(FlowEvent.Up, 200, "OK");
@@ -181,43 +183,66 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         /// <summary>
-        /// Spools a sent message to the queue it names, or to every endpoint whose topic matches.
-        /// Returns 200 when every endpoint took it, or the status of a refusal the sender is told of,
-        /// with <paramref name="info"/> saying why.
+        /// Spools sent messages, each to the queue it names or to every endpoint whose topic matches:
+        /// all of them, or none when an endpoint refuses one and the sender must be told. Returns 200,
+        /// or the refusal's status with <paramref name="info"/> saying why. Call under the spool lock.
         /// </summary>
-        private int Spool(MessageImpl message, out string info)
+        private int SpoolLocked(IReadOnlyList<MessageImpl> messages, out string info)
         {
-            lock (spool)
+            List<(Endpoint Endpoint, MessageImpl Message)> plan = new List<(Endpoint, MessageImpl)>();
+            Dictionary<Endpoint, long> planned = new Dictionary<Endpoint, long>();
+            foreach (MessageImpl message in messages)
             {
-                message.ReplicationGroupMessageId = $"rmid1:{instance}-{++nextReplicationId:x16}";
                 bool toQueue = message.Destination is IQueue;
                 List<Endpoint> targets = endpoints.Values.Where(e => toQueue ? e.IsQueue && e.Name == message.Destination.Name : e.Wants(message)).ToList();
-                info = toQueue && targets.Count == 0 ? "Unknown Queue" : "OK";
-                int status = info == "OK" ? 200 : 503;
+                if (toQueue && targets.Count == 0)
+                {
+                    info = "Unknown Queue";
+                    return 503;
+                }
                 foreach (Endpoint endpoint in targets)
                 {
-                    string refusal = endpoint.Refusal(message, out int refusedStatus);
+                    string refusal = endpoint.Refusal(message, planned.GetValueOrDefault(endpoint), out int status);
                     if (refusal == null)
                     {
-                        endpoint.Enqueue(message, ++nextMessageId, true);
-                        endpoint.Pump();
+                        plan.Add((endpoint, message));
+                        planned[endpoint] = planned.GetValueOrDefault(endpoint) + message.Size;
                     }
                     else if (toQueue || endpoint.Properties.DiscardBehavior == EndpointProperties.EndpointDiscardBehavior.NotifySenderOn)
                     {
-                        (status, info) = (refusedStatus, refusal);
+                        info = refusal;
+                        return status;
                     }
                 }
-                return status;
             }
+            foreach (MessageImpl message in messages)
+            {
+                message.ReplicationGroupMessageId = $"rmid1:{instance}-{++nextReplicationId:x16}";
+            }
+            foreach ((Endpoint endpoint, MessageImpl message) in plan)
+            {
+                endpoint.Enqueue(message, ++nextMessageId, true);
+            }
+            foreach (Endpoint endpoint in planned.Keys)
+            {
+                endpoint.Pump();
+            }
+            info = "OK";
+            return 200;
         }
 
         /// <summary>
-        /// Closes a leaving session's flows and deletes its temporary endpoints.
+        /// Rolls back a leaving session's transactions, closes its flows and deletes its temporary
+        /// endpoints.
         /// </summary>
         private void ReleaseEndpoints(SessionImpl session)
         {
             lock (spool)
             {
+                foreach (TransactedSessionImpl transaction in transactions.Where(t => t.Session == session).ToList())
+                {
+                    CloseTransaction(transaction);
+                }
                 foreach (FlowImpl flow in endpoints.Values.SelectMany(e => e.Flows).Where(f => f.Session == session).ToList())
                 {
                     CloseFlow(flow);
@@ -225,6 +250,58 @@ namespace BrarariaSystems.Solclient.Messaging
                 foreach (Endpoint endpoint in endpoints.Values.Where(e => e.TemporaryOwner == session).ToList())
                 {
                     Delete(endpoint, "Temporary Endpoint Owner Left");
+                }
+            }
+        }
+
+        internal BrowserImpl CreateBrowser(SessionImpl session, IQueue queue, BrowserProperties properties)
+        {
+            session.ThrowIfDown();
+            Func<MessageImpl, bool> selector = Selector.Compile(properties.Selector);
+            lock (spool)
+            {
+                Find(queue, session, EndpointProperties.EndpointPermission.ReadOnly);
+                return new BrowserImpl(this, session, queue, selector);
+            }
+        }
+
+        /// <summary>
+        /// The next message after the browser's last one that matches its selector, or null at the
+        /// tail. Messages are held in id order, so later arrivals follow the last one browsed.
+        /// </summary>
+        internal IMessage Browse(BrowserImpl browser)
+        {
+            lock (spool)
+            {
+                Endpoint endpoint = Find(browser.Queue, browser.Session, EndpointProperties.EndpointPermission.ReadOnly);
+                LinkedListNode<Spooled> node = browser.Cursor?.List == endpoint.Messages ? browser.Cursor.Next : endpoint.Messages.First;
+                for (; node != null; node = node.Next)
+                {
+                    if (node.Value.Id > browser.LastId)
+                    {
+                        browser.Cursor = node;
+                        browser.LastId = node.Value.Id;
+                        if (browser.Selector == null || browser.Selector(node.Value.Message))
+                        {
+                            return node.Value.CopyOut();
+                        }
+                    }
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Deletes a browsed message from its queue, unless a flow holds it unsettled.
+        /// </summary>
+        internal void RemoveBrowsed(BrowserImpl browser, long adMessageId)
+        {
+            lock (spool)
+            {
+                Endpoint endpoint = Find(browser.Queue, browser.Session, EndpointProperties.EndpointPermission.Consume);
+                if (endpoint.ById.TryGetValue(adMessageId, out LinkedListNode<Spooled> node) && node.Value.InFlightTo == null)
+                {
+                    endpoint.Remove(node);
                 }
             }
         }
@@ -274,6 +351,18 @@ namespace BrarariaSystems.Solclient.Messaging
 
         /// <summary>The flow holding it unsettled, or null when it is available.</summary>
         internal FlowImpl InFlightTo { get; set; }
+
+        /// <summary>
+        /// A copy for the application (counted until disposed) carrying the broker's delivery state.
+        /// </summary>
+        internal MessageImpl CopyOut()
+        {
+            MessageImpl copy = Message.Copy(true);
+            copy.ADMessageId = Id;
+            copy.DeliveryCount = DeliveryCount;
+            copy.Redelivered = DeliveryCount > 1;
+            return copy;
+        }
     }
 
     /// <summary>
@@ -339,7 +428,7 @@ namespace BrarariaSystems.Solclient.Messaging
         /// <summary>
         /// Why the endpoint refuses a message, or null when it takes it.
         /// </summary>
-        internal string Refusal(MessageImpl message, out int status)
+        internal string Refusal(MessageImpl message, long plannedBytes, out int status)
         {
             status = 403;
             if (!Allows(message.Publisher, EndpointProperties.EndpointPermission.ReadOnly))
@@ -352,7 +441,7 @@ namespace BrarariaSystems.Solclient.Messaging
                 return "Message Size Exceeds Endpoint Limit";
             }
             status = 503;
-            return Properties.QuotaMB >= 0 && bytes + message.Size > Properties.QuotaMB * 1048576L ? "Spool Over Quota" : null;
+            return Properties.QuotaMB >= 0 && bytes + plannedBytes + message.Size > Properties.QuotaMB * 1048576L ? "Spool Over Quota" : null;
         }
 
         internal void Enqueue(MessageImpl message, long id, bool logged)
@@ -496,6 +585,9 @@ namespace BrarariaSystems.Solclient.Messaging
 
         internal int InFlight { get; set; }
 
+        /// <summary>The transacted session whose transactions settle this flow's messages, or null.</summary>
+        internal TransactedSessionImpl Transaction { get; init; }
+
         internal bool HasRoom => Started && Active && InFlight < Properties.WindowSize;
 
         public void Start()
@@ -534,20 +626,20 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         /// <summary>
-        /// Hands the flow a copy of a held message; an auto-acknowledging flow accepts it once the
-        /// handler returns.
+        /// Hands the flow a copy of a held message; once the handler returns, a transacted flow
+        /// counts it consumed and an auto-acknowledging one accepts it.
         /// </summary>
         internal void Deliver(Spooled held)
         {
             held.InFlightTo = this;
             held.DeliveryCount++;
             InFlight++;
-            MessageImpl copy = held.Message.Copy(true);
-            copy.ADMessageId = held.Id;
-            copy.DeliveryCount = held.DeliveryCount;
-            copy.Redelivered = held.DeliveryCount > 1;
+            MessageImpl copy = held.CopyOut();
             long id = held.Id;
-            Session.Deliver(copy, messageHandler, Properties.AckMode == MessageAckMode.AutoAck ? () => broker.Settle(this, id, MessageOutcome.Accepted) : null);
+            Action after = Transaction != null ? () => broker.Consumed(this, id)
+                : Properties.AckMode == MessageAckMode.AutoAck ? () => broker.Settle(this, id, MessageOutcome.Accepted)
+                : null;
+            Session.Deliver(copy, messageHandler, after);
         }
 
         internal void Raise(FlowEvent flowEvent, int responseCode, string info)
@@ -565,6 +657,48 @@ namespace BrarariaSystems.Solclient.Messaging
             {
                 Raise(Active ? FlowEvent.Active : FlowEvent.Inactive, 200, Active ? "Flow Active" : "Flow Inactive");
             }
+        }
+    }
+
+    internal sealed class BrowserImpl : IBrowser
+    {
+        private readonly Broker broker;
+        private bool disposed;
+
+        internal BrowserImpl(Broker broker, SessionImpl session, IQueue queue, Func<MessageImpl, bool> selector)
+        {
+            this.broker = broker;
+            Session = session;
+            Queue = queue;
+            Selector = selector;
+        }
+
+        internal SessionImpl Session { get; }
+
+        internal IQueue Queue { get; }
+
+        internal Func<MessageImpl, bool> Selector { get; }
+
+        // Where browsing got to; used under the broker's spool lock.
+        internal LinkedListNode<Spooled> Cursor { get; set; }
+
+        internal long LastId { get; set; }
+
+        public IMessage GetNextNoWait()
+        {
+            ObjectDisposedException.ThrowIf(disposed, this);
+            return broker.Browse(this);
+        }
+
+        public void Remove(IMessage message)
+        {
+            ObjectDisposedException.ThrowIf(disposed, this);
+            broker.RemoveBrowsed(this, message.ADMessageId);
+        }
+
+        public void Dispose()
+        {
+            disposed = true;
         }
     }
 }
