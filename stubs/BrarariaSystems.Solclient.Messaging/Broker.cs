@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Xml.XPath;
+using BrarariaSystems.Solclient.Messaging.Cache;
 
 namespace BrarariaSystems.Solclient.Messaging
 {
@@ -35,6 +36,8 @@ namespace BrarariaSystems.Solclient.Messaging
         // Replaced whole under the lock, so senders read a consistent set without taking it.
         private volatile Subscription[] subscriptions = Array.Empty<Subscription>();
         private int deliverToOneTurn;
+        private readonly Dictionary<string, CacheStore> caches = new Dictionary<string, CacheStore>();
+        private volatile CacheStore[] cacheFeed = Array.Empty<CacheStore>();
 
         internal ContextImpl CreateContext()
         {
@@ -76,6 +79,28 @@ namespace BrarariaSystems.Solclient.Messaging
                 clients.Remove(session.ClientName);
                 subscriptions = subscriptions.Where(s => s.Owner != session).ToArray();
                 ReleaseEndpoints(session);
+            }
+            foreach (CacheRequest request in session.CacheRequests.Keys)
+            {
+                request.Complete(CacheRequestResult.Error, null);
+            }
+        }
+
+        /// <summary>
+        /// The store of a cache name, made on first use and fed from then on; it keeps at least
+        /// <paramref name="perTopic"/> messages per topic.
+        /// </summary>
+        internal CacheStore Cache(string name, int perTopic)
+        {
+            lock (sync)
+            {
+                if (!caches.TryGetValue(name ?? "", out CacheStore store))
+                {
+                    caches[name ?? ""] = store = new CacheStore();
+                    cacheFeed = caches.Values.ToArray();
+                }
+                store.Widen(perTopic);
+                return store;
             }
         }
 
@@ -147,11 +172,15 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         /// <summary>
-        /// Gives each session with a matching subscription one copy, listing the consumer ids of
-        /// all its subscriptions that matched.
+        /// Feeds the caches and gives each session with a matching subscription one copy, listing
+        /// the consumer ids of all its subscriptions that matched.
         /// </summary>
         private void RouteToSubscribers(MessageImpl message)
         {
+            foreach (CacheStore store in cacheFeed)
+            {
+                store.Add(message);
+            }
             string topic = message.Destination.Name;
             XPathNavigator xml = null;
             bool parsed = false;

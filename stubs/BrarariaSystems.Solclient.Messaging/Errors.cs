@@ -25,7 +25,8 @@ namespace BrarariaSystems.Solclient.Messaging
         ReplayStartNotFound,
         OutcomeNotAllowed,
         TransactionClosed,
-        CommitFailed
+        CommitFailed,
+        Timeout
     }
 
     /// <summary>

@@ -30,6 +30,17 @@ namespace BrarariaSystems.Solclient.Messaging
     }
 
     /// <summary>
+    /// Where a received message comes from: published now, or from a cache (suspect when the cache
+    /// cannot vouch that it is current).
+    /// </summary>
+    public enum MessageCacheStatus
+    {
+        Live,
+        Cached,
+        Suspect
+    }
+
+    /// <summary>
     /// Class of service of a message.
     /// </summary>
     public enum MessageCos
@@ -202,6 +213,17 @@ namespace BrarariaSystems.Solclient.Messaging
         IMapContainer CreateUserPropertyMap();
 
         /// <summary>
+        /// Live for a message as published; Cached or Suspect for one delivered from a cache in
+        /// answer to <see cref="CacheRequestId"/>.
+        /// </summary>
+        MessageCacheStatus CacheStatus { get; }
+
+        /// <summary>
+        /// The id of the cache request a cached message answers; 0 for live messages.
+        /// </summary>
+        long CacheRequestId { get; }
+
+        /// <summary>
         /// The application's key for this message, handed back with the publisher's acknowledgement
         /// or rejection event of a guaranteed send; not sent.
         /// </summary>
@@ -264,6 +286,8 @@ namespace BrarariaSystems.Solclient.Messaging
         public bool ElidingEligible { get; set; }
         public bool DeliverToOne { get; set; }
         public object CorrelationKey { get; set; }
+        public MessageCacheStatus CacheStatus { get; internal set; }
+        public long CacheRequestId { get; internal set; }
 
         public IList<long> ConsumerIdList => ConsumerIds ?? (IList<long>)Array.Empty<long>();
 

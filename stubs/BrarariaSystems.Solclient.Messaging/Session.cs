@@ -2,10 +2,13 @@
 // in-process broker whatever host its settings name; nothing crosses a network, so two processes
 // never see each other's messages. Each session calls its handlers on its own dispatcher thread.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using System.Threading.Tasks;
+using BrarariaSystems.Solclient.Messaging.Cache;
 
 namespace BrarariaSystems.Solclient.Messaging
 {
@@ -411,6 +414,31 @@ namespace BrarariaSystems.Solclient.Messaging
         ITransactedSession CreateTransactedSession(TransactedSessionProperties properties);
 
         /// <summary>
+        /// A cache session asking the cache named in the properties; the completion handler runs on
+        /// this session's dispatcher thread.
+        /// </summary>
+        ICacheSession CreateCacheSession(CacheSessionProperties properties, EventHandler<CacheRequestEventArgs> completionHandler);
+
+        /// <summary>
+        /// This session's inbox, "#P2P/inbox/" and the client name: where replies to its requests go.
+        /// </summary>
+        ITopic ReplyToTopic { get; }
+
+        /// <summary>
+        /// Sends a copy of the request with ReplyTo set to <see cref="ReplyToTopic"/> and a generated
+        /// CorrelationId when it has none, and waits for the reply carrying that correlation id. The
+        /// reply is not passed to the message handler; the caller disposes it.
+        /// </summary>
+        /// <exception cref="OperationErrorException">Timeout when no reply arrives in time; ParamConflict when a request with that correlation id is outstanding; as Send.</exception>
+        IMessage SendRequest(IMessage request, int timeoutMs);
+
+        /// <summary>
+        /// Sends a copy of the reply to the request's ReplyTo with the request's CorrelationId.
+        /// </summary>
+        /// <exception cref="OperationErrorException">ParamNullIllegal when the request has no ReplyTo; as Send.</exception>
+        void SendReply(IMessage request, IMessage reply);
+
+        /// <summary>
         /// A browser over a queue's messages (null properties: defaults).
         /// </summary>
         /// <exception cref="OperationErrorException">UnknownEndpoint, PermissionNotAllowed (a non-owner below ReadOnly), InvalidSelector.</exception>
@@ -487,7 +515,9 @@ namespace BrarariaSystems.Solclient.Messaging
         private bool disposed;
         private long consumerIds;
         private long sequenceNumbers;
+        private long requestIds;
         private int discardPending;
+        private readonly ConcurrentDictionary<string, TaskCompletionSource<MessageImpl>> pendingReplies = new ConcurrentDictionary<string, TaskCompletionSource<MessageImpl>>();
 
         internal SessionImpl(ContextImpl context, SessionProperties properties, EventHandler<MessageEventArgs> messageHandler, EventHandler<SessionEventArgs> sessionEventHandler)
         {
@@ -499,11 +529,19 @@ namespace BrarariaSystems.Solclient.Messaging
                 ? $"{Environment.MachineName}/{Environment.ProcessId}/#{Interlocked.Increment(ref generatedNames):D8}"
                 : properties.ClientName;
             dispatcher = new Dispatcher(ClientName);
+            ReplyToTopic = new TopicImpl("#P2P/inbox/" + ClientName);
         }
 
         public string ClientName { get; }
 
+        public ITopic ReplyToTopic { get; }
+
         internal bool NoLocal => properties.NoLocal;
+
+        internal bool IsConnected => connected;
+
+        /// <summary>Outstanding cache requests of this session's cache sessions.</summary>
+        internal ConcurrentDictionary<CacheRequest, byte> CacheRequests { get; } = new ConcurrentDictionary<CacheRequest, byte>();
 
         /// <summary>Counters indexed by <see cref="SessionRxStat"/>; update with Interlocked.</summary>
         internal long[] RxStats { get; } = new long[StatCount<SessionRxStat>()];
@@ -587,7 +625,7 @@ namespace BrarariaSystems.Solclient.Messaging
         public void SendMultiple(IMessage[] messages)
         {
             ThrowIfDown();
-            MessageImpl[] prepared = messages.Select(Prepare).ToArray();
+            MessageImpl[] prepared = messages.Select(m => Prepare(m)).ToArray();
             for (int i = 0; i < prepared.Length; i++)
             {
                 Publish(prepared[i], messages[i].CorrelationKey);
@@ -648,6 +686,53 @@ namespace BrarariaSystems.Solclient.Messaging
             return context.Broker.CreateBrowser(this, queue, properties ?? new BrowserProperties());
         }
 
+        public ICacheSession CreateCacheSession(CacheSessionProperties properties, EventHandler<CacheRequestEventArgs> completionHandler)
+        {
+            return new CacheSessionImpl(this, properties, context.Broker.Cache(properties.CacheName, properties.MaxMessagesPerTopic), completionHandler);
+        }
+
+        public IMessage SendRequest(IMessage request, int timeoutMs)
+        {
+            ThrowIfDown();
+            Subscribe(ReplyToTopic);
+            MessageImpl prepared = Prepare(request);
+            prepared.ReplyTo = ReplyToTopic;
+            prepared.CorrelationId ??= "#REQ" + Interlocked.Increment(ref requestIds);
+            string id = prepared.CorrelationId;
+            TaskCompletionSource<MessageImpl> reply = new TaskCompletionSource<MessageImpl>(TaskCreationOptions.RunContinuationsAsynchronously);
+            if (!pendingReplies.TryAdd(id, reply))
+            {
+                throw new OperationErrorException(SDKErrorSubCode.ParamConflict, 0, "a request with correlation id " + id + " is outstanding");
+            }
+            try
+            {
+                Publish(prepared, request.CorrelationKey);
+            }
+            catch
+            {
+                pendingReplies.TryRemove(id, out _);
+                throw;
+            }
+            // Once the reply's deliverer has taken the entry, the reply is being set: wait for it.
+            if (reply.Task.Wait(timeoutMs) || !pendingReplies.TryRemove(id, out _))
+            {
+                return reply.Task.Result;
+            }
+            throw new OperationErrorException(SDKErrorSubCode.Timeout, 0, $"no reply to request {id} within {timeoutMs} ms");
+        }
+
+        public void SendReply(IMessage request, IMessage reply)
+        {
+            ThrowIfDown();
+            if (request.ReplyTo == null)
+            {
+                throw new OperationErrorException(SDKErrorSubCode.ParamNullIllegal, 0, "the request has no reply-to destination");
+            }
+            MessageImpl prepared = Prepare(reply, request.ReplyTo);
+            prepared.CorrelationId = request.CorrelationId;
+            Publish(prepared, reply.CorrelationKey);
+        }
+
         private string TemporaryName()
         {
             return ClientName + "/" + Guid.NewGuid().ToString("N");
@@ -670,13 +755,15 @@ namespace BrarariaSystems.Solclient.Messaging
         /// The broker's copy of a message being sent: no delivery state, stamped as the session
         /// properties ask.
         /// </summary>
-        internal MessageImpl Prepare(IMessage message)
+        internal MessageImpl Prepare(IMessage message, IDestination destination = null)
         {
-            if (message.Destination == null)
+            destination ??= message.Destination;
+            if (destination == null)
             {
                 throw new OperationErrorException(SDKErrorSubCode.ParamNullIllegal, 0, "the message has no destination");
             }
             MessageImpl copy = ((MessageImpl)message).Copy(false);
+            copy.Destination = destination;
             copy.Publisher = this;
             copy.CorrelationKey = null;
             copy.ConsumerIds = null;
@@ -716,6 +803,13 @@ namespace BrarariaSystems.Solclient.Messaging
         /// </summary>
         internal void DeliverDirect(MessageImpl routed, List<long> consumerIdList)
         {
+            if (routed.CorrelationId != null && routed.Destination.Equals(ReplyToTopic) && pendingReplies.TryRemove(routed.CorrelationId, out TaskCompletionSource<MessageImpl> waiting))
+            {
+                MessageImpl reply = routed.Copy(true);
+                Count(RxStats, reply);
+                waiting.SetResult(reply);
+                return;
+            }
             if (dispatcher.Backlog >= MaxBacklog)
             {
                 Interlocked.Increment(ref RxStats[(int)SessionRxStat.DiscardedMessages]);
@@ -725,6 +819,14 @@ namespace BrarariaSystems.Solclient.Messaging
             MessageImpl copy = routed.Copy(true);
             copy.ConsumerIds = consumerIdList;
             copy.DiscardIndication = Interlocked.Exchange(ref discardPending, 0) == 1;
+            if (!CacheRequests.Keys.Any(request => request.TakeLive(copy)))
+            {
+                DeliverToHandler(copy);
+            }
+        }
+
+        internal void DeliverToHandler(MessageImpl copy)
+        {
             Deliver(copy, messageHandler, null);
         }
 
