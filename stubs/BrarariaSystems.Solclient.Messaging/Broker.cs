@@ -80,9 +80,9 @@ namespace BrarariaSystems.Solclient.Messaging
                 subscriptions = subscriptions.Where(s => s.Owner != session).ToArray();
                 ReleaseEndpoints(session);
             }
-            foreach (CacheRequest request in session.CacheRequests.Keys)
+            foreach (KeyValuePair<CacheRequest, byte> outstanding in session.CacheRequests)
             {
-                request.Complete(CacheRequestResult.Error, null);
+                outstanding.Key.Complete(CacheRequestResult.Error, null);
             }
         }
 

@@ -819,7 +819,8 @@ namespace BrarariaSystems.Solclient.Messaging
             MessageImpl copy = routed.Copy(true);
             copy.ConsumerIds = consumerIdList;
             copy.DiscardIndication = Interlocked.Exchange(ref discardPending, 0) == 1;
-            if (!CacheRequests.Keys.Any(request => request.TakeLive(copy)))
+            // Enumerating the dictionary itself takes no snapshot, which matters on this path.
+            if (CacheRequests.IsEmpty || !CacheRequests.Any(entry => entry.Key.TakeLive(copy)))
             {
                 DeliverToHandler(copy);
             }
