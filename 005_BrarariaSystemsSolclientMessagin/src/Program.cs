@@ -553,7 +553,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
               // CacheRequest.
               long suspectMessages = -1;
               long timeout = -1;
-              clients.CacheRequest(topics, subscribeAndCacheRequest, (long)cliProperties.CacheLiveData, 
+              clients.CacheRequest(topics, subscribeAndCacheRequest, cliProperties.CacheLiveData, 
                 usePubsubOverSolcache, suspectMessages, timeout,
                 index);
             }
