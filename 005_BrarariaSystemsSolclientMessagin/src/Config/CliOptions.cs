@@ -84,7 +84,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         private int NumPubsPerClient { get => ClientProperties.NumPubsPerClient; set => ClientProperties.NumPubsPerClient = value; }
         [CommandLineOption("cnp", "prefix of the generated client names and usernames", GroupId = Clients)]
         private string ClientNamePrefix { get => ClientProperties.ClientNamePrefix; set => ClientProperties.ClientNamePrefix = value; }
-        [CommandLineOption("ccn", "give each session its generated client name after it connects", GroupId = Clients)]
+        [CommandLineOption("ccn", "connect under an API-given name, then rename each session to its generated client name", GroupId = Clients)]
         private bool WantChangeClientName { get => ClientProperties.WantChangeClientName; set => ClientProperties.WantChangeClientName = value; }
         [CommandLineOption("cu", "username shared by all clients (empty: one generated per client)", GroupId = Clients)]
         private string Username { get => ClientProperties.Username; set => ClientProperties.Username = value; }
@@ -667,7 +667,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             Console.WriteLine("100 cache requests at 10/s on topic a/b:");
             Console.WriteLine("  sdkperf_cs -cip=localhost -cn=cache1 -ptl=a/b -cnr=100 -mr=10");
             Console.WriteLine("Avro objects through a schema registry, registering the schema:");
-            Console.WriteLine("  sdkperf_cs -cip=localhost -sru=http://127.0.0.1:8080 -srsf=user.avsc -srar -ptl=a/b -stl=a/b -mn=10");
+            Console.WriteLine("  sdkperf_cs -cip=localhost -sru=http://127.0.0.1:8080/apis/registry/v3 -srsf=user.avsc -srar -ptl=a/b -stl=a/b -mn=10");
             Console.WriteLine("Trace context and baggage on published messages, spans exported over OTLP:");
             Console.WriteLine("  sdkperf_cs -cip=localhost -tcp -ttc -tb=k1=v1,k2=v2 -tec=http://127.0.0.1:4317 -ptl=a/b -mn=10");
         }

@@ -90,9 +90,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 Host = p.Host,
                 VPNName = p.Vpn,
-                UserName = p.GenerateClientUsername(clientId),
                 Password = p.Password,
-                ClientName = p.GenerateClientName(clientId),
                 ClientDescription = p.Description,
                 ReconnectRetries = p.ReconnectRetries,
                 ReconnectRetriesWaitInMsecs = p.ReeconnectWaitTimeInMsecs,
@@ -111,6 +109,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 OAuth2IssuerIdentifier = p.OauthIssuerId,
                 OidcIdToken = p.OauthIdToken,
             };
+            // As DisplayUtils.ClientNameDetails reports them: without a username, certificate and
+            // Kerberos logins take the router's; without a prefix the API names the session.
+            bool routerUsername = p.Username == "" && (p.AuthenticationScheme == "client-certificate" || p.AuthenticationScheme == "kerberos");
+            props.UserName = routerUsername ? null : p.GenerateClientUsername(clientId);
+            props.ClientName = (p.ClientNamePrefix == "" || p.WantChangeClientName) ? null : p.GenerateClientName(clientId);
             // -1 leaves the API's default in place.
             if (p.KeepAliveIntervalInMsecs != -1)
             {
