@@ -13,7 +13,19 @@ namespace BrarariaSystems.Solclient.Messaging
         InitNotCalled,
         ParamConflict,
         ContainerClosed,
-        ClientNameAlreadyInUse
+        ClientNameAlreadyInUse,
+        SessionNotConnected,
+        ParamNullIllegal,
+        UnknownClientName,
+        InvalidSubscription,
+        EndpointAlreadyExists,
+        UnknownEndpoint,
+        PermissionNotAllowed,
+        InvalidSelector,
+        ReplayStartNotFound,
+        OutcomeNotAllowed,
+        TransactionClosed,
+        CommitFailed
     }
 
     /// <summary>
