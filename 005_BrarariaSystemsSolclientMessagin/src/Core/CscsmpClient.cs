@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO.Hashing;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
 using BrarariaSystems.Solclient.Messaging.Cache;
+using BrarariaSystems.Solclient.Messaging.Common;
+using BrarariaSystems.Solclient.Messaging.SDT;
 using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config;
 using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils;
 using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils.DataTypes;
@@ -36,9 +41,49 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
         private static PubSubLog.Logger logger = PubSubLog.LogManager.GetCurrentClassLogger();
 
+        /// <summary>
+        /// User property naming the object type a message was published as, for the receivers'
+        /// object type check; one character, like the ToolData property names.
+        /// </summary>
+        private const string PROP_OBJECT_TYPE = "o";
+        /// <summary>
+        /// User property carrying a message's partition key (the JMS group id queues partition by).
+        /// </summary>
+        private const string PROP_PARTITION_KEY = "JMSXGroupID";
+        /// <summary>
+        /// Map field, or the first stream entry, holding the payload of map and stream messages.
+        /// </summary>
+        private const string PAYLOAD_FIELD = "payload";
+
         private readonly object m_lock = new object();
         private readonly ISession m_session;
         private volatile ClientStateType m_state = ClientStateType.Down;
+        private readonly int m_clientId;
+        private readonly StatsProperties m_rxStatsProps;
+        /// <summary>
+        /// Guards RxStats and the receive scratch state: flows, browsers and cache replies may
+        /// reach the receive path from other threads than the session's dispatcher.
+        /// </summary>
+        private readonly object m_rxLock = new object();
+        private readonly ToolData m_rxToolData = new ToolData();
+        private readonly Queue<LastMessageDetails> m_lastMessages = new Queue<LastMessageDetails>();
+        private readonly ConcurrentDictionary<int, Producer> m_producers = new ConcurrentDictionary<int, Producer>();
+        private StatsProperties m_txStatsProps = new StatsProperties();
+        private PublishProperties m_publishProps = new PublishProperties();
+        private volatile bool m_asyncExceptionOccured;
+        private volatile bool m_dataStopped;
+        private bool m_sdmTestsInitialized;
+
+        /// <summary>
+        /// One publisher of the client: its settings and the messages it rebuilds for every send.
+        /// </summary>
+        private sealed class Producer
+        {
+            public PublishProperties Props = new PublishProperties();
+            public string TransactedSessionName = "";
+            public int StreamId;
+            public readonly List<IMessage> Msgs = new List<IMessage>();
+        }
 
         /// <summary>
         /// Creates the client's session from the context; it connects on Connect.
@@ -49,7 +94,15 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             ClientProps = clientProps;
             RxStats = rxStats;
             IdStr = clientProps.GenerateClientIdStr(clientId);
+            m_clientId = clientId;
+            m_rxStatsProps = rxStatsProps;
             m_session = context.CreateSession(CreateSessionProperties(clientId), OnMessage, OnSessionEvent);
+            if (rxStatsProps.WantSdmCheck)
+            {
+                // The reference messages are shared by every client and freed by the last Dispose.
+                InteropTest.initTests();
+                m_sdmTestsInitialized = true;
+            }
         }
 
         /// <summary>
@@ -108,6 +161,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 OAuth2AccessToken = p.OauthAccessToken,
                 OAuth2IssuerIdentifier = p.OauthIssuerId,
                 OidcIdToken = p.OauthIdToken,
+                NoLocal = p.WantNoLocal,
+                // The interop messages expect the API to stamp the send time they leave unset.
+                GenerateSendTimestamps = m_rxStatsProps.WantSdmCheck,
             };
             // As DisplayUtils.ClientNameDetails reports them: without a username, certificate and
             // Kerberos logins take the router's; without a prefix the API names the session.
@@ -196,6 +252,15 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         {
             m_session.Dispose();
             m_state = ClientStateType.Down;
+            foreach (Producer producer in m_producers.Values)
+            {
+                producer.Msgs.ForEach(msg => msg.Dispose());
+            }
+            if (m_sdmTestsInitialized)
+            {
+                InteropTest.cleanupTests();
+                m_sdmTestsInitialized = false;
+            }
         }
 
         private void OnSessionEvent(object sender, SessionEventArgs args)
@@ -212,6 +277,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 case SessionEvent.Down:
                     m_state = ClientStateType.Down;
                     break;
+                case SessionEvent.RejectedMessageError:
+                    // Counting acks and nacks comes with issue 10; a rejection is an asynchronous
+                    // publish error either way, which stops publishers under -eel.
+                    m_asyncExceptionOccured = true;
+                    break;
             }
             if (logger.IsDebugEnabled)
             {
@@ -221,7 +291,365 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
         private void OnMessage(object sender, MessageEventArgs args)
         {
-            throw NotYet(9);
+            using (IMessage message = args.Message)
+            {
+                // Direct messages cannot be paused at the broker, so StopData drops them here.
+                if (!m_dataStopped)
+                {
+                    ProcessReceivedMessage(message, null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The one receive path: every message the client receives (direct, from a flow, a browser
+        /// or a cache reply) is counted and checked here. The flow is null for direct messages. The
+        /// caller keeps the message: it acknowledges and disposes it afterwards.
+        /// </summary>
+        private void ProcessReceivedMessage(IMessage message, IFlow flow)
+        {
+            DateTime timeRecvd = DateTime.UtcNow;
+            long rxTicks = HighResolutionCounter.GetTickCount();
+            lock (m_rxLock)
+            {
+                RxStats.IncStatWithTime(PerfStats.StatType.NumMsgsRecv, timeRecvd);
+                ExtractTrace(message);
+                ReceiveSerdes(message);
+                if (message.Redelivered)
+                {
+                    RxStats.IncStat(PerfStats.StatType.NumMsgsRedelivered);
+                }
+                if (ClientProps.WantDIStats && message.DiscardIndication)
+                {
+                    RxStats.IncStat(PerfStats.StatType.NumMsgsDiSet);
+                }
+                if (flow != null)
+                {
+                    // A session's guaranteed messages are demultiplexed to their flows.
+                    RxStats.IncDemuxStats(flow.Endpoint.Name);
+                }
+                if (m_rxStatsProps.WantCIDStats)
+                {
+                    RxStats.IncCidStats(message.ConsumerIdList);
+                }
+                if (m_rxStatsProps.WantFullMsgCheck)
+                {
+                    CountContent(message);
+                }
+                if (ClientProps.WantMessageObjTypeCheck)
+                {
+                    string expected = message.UserPropertyMap?.GetField(PROP_OBJECT_TYPE)?.Value as string;
+                    RxStats.IncStat((ObjectTypeOf(message).ToString() == expected) ? PerfStats.StatType.numMsgsReceivedObjectTypeOk : PerfStats.StatType.numMsgsReceivedObjectTypeFail);
+                }
+                int payloadStart = 0;
+                ToolData toolData = (m_rxStatsProps.WantToolData || ClientProps.WantMsgDump) ? DecodeToolData(message, out payloadStart) : null;
+                if (toolData != null)
+                {
+                    CheckToolData(message, toolData, timeRecvd, rxTicks);
+                }
+                CheckIntegrity(message, toolData, payloadStart);
+                if (ClientProps.WantPerMessageDetails)
+                {
+                    KeepMessageDetails(message);
+                }
+                if (ClientProps.WantMsgDump)
+                {
+                    DumpMessage(message, toolData);
+                }
+            }
+            if (ClientProps.SlowSubDelayInMsec > 0)
+            {
+                Thread.Sleep(ClientProps.SlowSubDelayInMsec);
+            }
+        }
+
+        private void CountContent(IMessage message)
+        {
+            if (message.XmlContent?.Length > 0)
+            {
+                RxStats.IncStat(PerfStats.StatType.NumMsgsXmlPayload);
+            }
+            // Structured payloads share the attachment slot.
+            if (message.BinaryAttachment?.Length > 0 || ObjectTypeOf(message) != MessageObjectType.Binary)
+            {
+                RxStats.IncStat(PerfStats.StatType.NumMsgsBinAttach);
+            }
+            if (message.UserData?.Length > 0)
+            {
+                RxStats.IncStat(PerfStats.StatType.NumMsgsUd);
+            }
+            if (message.ConsumerIdList.Count > 0)
+            {
+                RxStats.IncStat(PerfStats.StatType.NumMsgsCid);
+            }
+            if (message.Destination is ITopic)
+            {
+                RxStats.IncStat(PerfStats.StatType.NumMsgsTopic);
+            }
+        }
+
+        /// <summary>
+        /// The message's tool data, from its user properties or the front of its attachment; null
+        /// when it carries none. payloadStart is where the attachment's own bytes begin.
+        /// </summary>
+        private ToolData DecodeToolData(IMessage message, out int payloadStart)
+        {
+            ToolData toolData = m_rxToolData;
+            payloadStart = 0;
+            IMapContainer props = message.UserPropertyMap;
+            if (props?.GetField(ToolData.PROP_MESSAGE_ID) != null)
+            {
+                toolData.Clear();
+                toolData.MsgId = Convert.ToInt64(props.GetField(ToolData.PROP_MESSAGE_ID).Value);
+                toolData.StreamId = Convert.ToInt32(props.GetField(ToolData.PROP_STREAM_ID)?.Value ?? -1);
+                toolData.CrcXmlPayload = Convert.ToInt32(props.GetField(ToolData.PROP_CRC_XML_PAYLOAD)?.Value ?? 0);
+                toolData.CrcBinAttach = Convert.ToInt32(props.GetField(ToolData.PROP_CRC_BIN_ATTACH)?.Value ?? 0);
+                toolData.Republished = props.GetField(ToolData.PROP_REPUBLISHED) != null;
+                if (props.GetField(ToolData.PROP_LATENCY) != null)
+                {
+                    toolData.Latency = Convert.ToInt64(props.GetField(ToolData.PROP_LATENCY).Value);
+                }
+                return toolData;
+            }
+            byte[] attachment = message.BinaryAttachment;
+            if (attachment == null)
+            {
+                return null;
+            }
+            try
+            {
+                toolData.Decode(attachment);
+            }
+            catch (IndexOutOfRangeException ex)
+            {
+                logger.Warn("CLIENT {0}: {1}", IdStr, ex.Message);
+                return null;
+            }
+            payloadStart = toolData.DecodedSize;
+            return toolData.HasData() ? toolData : null;
+        }
+
+        private void CheckToolData(IMessage message, ToolData toolData, DateTime timeRecvd, long rxTicks)
+        {
+            if (m_rxStatsProps.WantLatency && toolData.HasLatency())
+            {
+                RxStats.IncLatency(timeRecvd, rxTicks - toolData.Latency);
+            }
+            if (!toolData.HasMsgId())
+            {
+                return;
+            }
+            int streamId = toolData.HasStreamId() ? toolData.StreamId : PerfStats.DEFAULT_STREAM_ID;
+            if (m_rxStatsProps.WantOrderCheck)
+            {
+                RxStats.CheckOrder(streamId, toolData.MsgId, message.Redelivered, toolData.Republished);
+                RxStats.IncStat(PerfStats.StatType.NumMsgsOrderChecked);
+            }
+            if (m_rxStatsProps.WantOrderMemory)
+            {
+                RxStats.UpdateOrderMemory(toolData.MsgId, streamId);
+            }
+        }
+
+        /// <summary>
+        /// Payload CRCs from the tool data, the user data CRC and the structured-data interop check;
+        /// a message counts as OK when every check made on it passed.
+        /// </summary>
+        private void CheckIntegrity(IMessage message, ToolData toolData, int payloadStart)
+        {
+            int checks = 0;
+            int failures = 0;
+            void Count(bool ok, PerfStats.StatType okStat, PerfStats.StatType failStat)
+            {
+                checks++;
+                failures += ok ? 0 : 1;
+                RxStats.IncStat(ok ? okStat : failStat);
+            }
+            if (m_rxStatsProps.WantPayloadCheck && toolData != null)
+            {
+                if (toolData.HasCrcXmlPayload())
+                {
+                    Count(Crc(message.XmlContent, 0) == toolData.CrcXmlPayload, PerfStats.StatType.NumMsgsCrcXmlPayloadOk, PerfStats.StatType.NumMsgsCrcXmlPayloadFail);
+                }
+                if (toolData.HasCrcBinAttach())
+                {
+                    Count(Crc(PayloadBytes(message), payloadStart) == toolData.CrcBinAttach, PerfStats.StatType.NumMsgsCrcBinAttachOk, PerfStats.StatType.NumMsgsCrcBinAttachFail);
+                }
+            }
+            // The interop messages carry their test number as user data.
+            if (m_rxStatsProps.WantUDCheck && !m_rxStatsProps.WantSdmCheck && message.UserData != null)
+            {
+                Count(message.UserData.AsSpan().SequenceEqual(UserDataCrc(message.XmlContent, PayloadBytes(message))), PerfStats.StatType.NumMsgsCrcUdOk, PerfStats.StatType.NumMsgsCrcUdFail);
+            }
+            if (m_rxStatsProps.WantSdmCheck)
+            {
+                Count(ValidateInteropMessage(message), PerfStats.StatType.NumMsgsCrcSdmOk, PerfStats.StatType.NumMsgsCrcSdmFail);
+            }
+            if (checks > 0)
+            {
+                RxStats.IncStat((failures == 0) ? PerfStats.StatType.NumMsgsCrcOk : PerfStats.StatType.NumMsgsCrcFail);
+            }
+        }
+
+        private bool ValidateInteropMessage(IMessage message)
+        {
+            try
+            {
+                InteropTest.validateRecvMsg(message);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                logger.Error("CLIENT {0}: structured data check failed: {1}", IdStr, ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Keeps the details of the last LastMessageQueueDepth messages (at least the last one);
+        /// values the message does not carry stay null.
+        /// </summary>
+        private void KeepMessageDetails(IMessage message)
+        {
+            byte[] payload = PayloadBytes(message);
+            LastMessageDetails details = new LastMessageDetails
+            {
+                Destination = message.Destination,
+                ReplyToDestination = message.ReplyTo,
+                HttpContentType = message.HttpContentType,
+                HttpContentEncoding = message.HttpContentEncoding,
+                CorrelationId = message.CorrelationId,
+                CustomPropertyList = UserPropertyList(message.UserPropertyMap),
+                Expiration = (message.Expiration != 0) ? message.Expiration : null,
+                Priority = (message.Priority >= 0) ? message.Priority : null,
+                AppMessageId = message.ApplicationMessageId,
+                AppMessageType = message.ApplicationMessageType,
+                SenderTimestamp = (message.SenderTimestamp >= 0) ? message.SenderTimestamp : null,
+                Cos = message.Cos.ToString(),
+                DeliveryMode = message.DeliveryMode.ToString(),
+                DeliveryCount = (message.DeliveryCount > 0) ? message.DeliveryCount : null,
+                Redelivered = message.Redelivered,
+                ReplicationGroupMsgId = message.ReplicationGroupMessageId,
+                MessageId = (message.ADMessageId != 0) ? message.ADMessageId.ToString() : null,
+                Payload = payload,
+                BinaryPayloadSize = payload?.Length,
+                AckImmediately = message.AckImmediately,
+                DmqEligible = message.DMQEligible,
+            };
+            lock (m_lastMessages)
+            {
+                m_lastMessages.Enqueue(details);
+                while (m_lastMessages.Count > Math.Max(1, ClientProps.LastMessageQueueDepth))
+                {
+                    m_lastMessages.Dequeue();
+                }
+            }
+        }
+
+        private static string UserPropertyList(IMapContainer props)
+        {
+            if (props == null)
+            {
+                return null;
+            }
+            List<string> entries = new List<string>();
+            while (props.HasNext())
+            {
+                KeyValuePair<string, ISDTField> entry = props.GetNext();
+                entries.Add(entry.Key + "=" + entry.Value.Value);
+            }
+            return string.Join(",", entries);
+        }
+
+        private void DumpMessage(IMessage message, ToolData toolData)
+        {
+            StringBuilder dump = new StringBuilder();
+            dump.AppendFormat("^^^^^^^^^^^^^^^^^^ Start Message (CLIENT {0}) ^^^^^^^^^^^^^^^^^^\n", IdStr);
+            dump.Append(message.Dump());
+            string props = UserPropertyList(message.UserPropertyMap);
+            if (!string.IsNullOrEmpty(props))
+            {
+                dump.AppendFormat("User Properties:            {0}\n", props);
+            }
+            if (message.XmlContent != null)
+            {
+                dump.AppendFormat("XML Content:\n{0}\n", Encoding.UTF8.GetString(message.XmlContent));
+            }
+            if (toolData != null)
+            {
+                dump.Append("Tool Data:\n").Append(toolData);
+            }
+            dump.Append("^^^^^^^^^^^^^^^^^^ End Message ^^^^^^^^^^^^^^^^^^^^^^^^^^^\n");
+            Console.Write(dump.ToString());
+        }
+
+        /// <summary>
+        /// What the attachment slot holds as bytes, whatever object type the message is.
+        /// </summary>
+        private static byte[] PayloadBytes(IMessage message)
+        {
+            switch (SDTUtils.GetContainer(message))
+            {
+                case IMapContainer map:
+                    return map.GetField(PAYLOAD_FIELD)?.Value as byte[];
+                case IStreamContainer stream:
+                    return stream.HasNext() ? stream.GetNext().Value as byte[] : null;
+            }
+            string text = SDTUtils.GetText(message);
+            return (text != null) ? Encoding.Latin1.GetBytes(text) : message.BinaryAttachment;
+        }
+
+        private static MessageObjectType ObjectTypeOf(IMessage message)
+        {
+            ISDTContainer container = SDTUtils.GetContainer(message);
+            if (container != null)
+            {
+                return (container is IMapContainer) ? MessageObjectType.Map : MessageObjectType.Stream;
+            }
+            return (SDTUtils.GetText(message) != null) ? MessageObjectType.Text : MessageObjectType.Binary;
+        }
+
+        /// <summary>
+        /// CRC-32 of the bytes from offset on; 0 (which tool data treats as absent) when there are none.
+        /// </summary>
+        private static int Crc(byte[] data, int offset)
+        {
+            return (data == null || offset >= data.Length) ? 0 : (int)Crc32.HashToUInt32(data.AsSpan(offset));
+        }
+
+        /// <summary>
+        /// The user data the user data check expects: the CRC-32 of XML content and payload.
+        /// </summary>
+        private static byte[] UserDataCrc(byte[] xml, byte[] payload)
+        {
+            Crc32 crc = new Crc32();
+            crc.Append(xml ?? Array.Empty<byte>());
+            crc.Append(payload ?? Array.Empty<byte>());
+            return crc.GetCurrentHash();
+        }
+
+        /// <summary>
+        /// Deserializes a received message's payload through the schema registry and counts the
+        /// result; nothing to do without serdes.
+        /// </summary>
+        private void ReceiveSerdes(IMessage message)
+        {
+            if (ClientProps.WantSERDES)
+            {
+                throw NotYet(13);
+            }
+        }
+
+        /// <summary>
+        /// Extracts a received message's trace context and starts its receive span; nothing to do
+        /// without trace propagation.
+        /// </summary>
+        private void ExtractTrace(IMessage message)
+        {
+            if (ClientProps.WantTraceContextProp)
+            {
+                throw NotYet(14);
+            }
         }
 
         /// <summary>
@@ -256,20 +684,342 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             return new NotSupportedException("CscsmpClient." + member + " comes with issue " + issue);
         }
 
-        #region Members of later issues
+        #region Publishing and subscribing
         /// <summary>Settings of the transmit statistics (tool data wanted or not).</summary>
         public StatsProperties TxStatsProps
         {
-            set { throw NotYet(9); }
+            set { m_txStatsProps = value; }
         }
 
         /// <summary>Set when an asynchronous publish error was reported.</summary>
         public bool AsyncExceptionOccured
         {
-            get { throw NotYet(9); }
-            set { throw NotYet(9); }
+            get { return m_asyncExceptionOccured; }
+            set { m_asyncExceptionOccured = value; }
         }
 
+        /// <summary>Clears the receive statistics.</summary>
+        public void ResetStats()
+        {
+            lock (m_rxLock)
+            {
+                RxStats.ResetStats();
+            }
+        }
+
+        /// <summary>Resumes handing received messages to the statistics.</summary>
+        public void StartData()
+        {
+            m_dataStopped = false;
+        }
+
+        /// <summary>Stops handing received messages to the statistics; they are dropped meanwhile.</summary>
+        public void StopData()
+        {
+            m_dataStopped = true;
+        }
+
+        /// <summary>Adds or removes topic or XPath subscriptions, on behalf of clientName when given.</summary>
+        public void SubscriptionUpdate(List<string> subscriptions, bool isAdding, string clientName, SubscriptionType subscriptionType)
+        {
+            string owner = string.IsNullOrEmpty(clientName) ? null : clientName;
+            foreach (string subscription in subscriptions)
+            {
+                if (subscriptionType == SubscriptionType.Xpe)
+                {
+                    if (isAdding)
+                    {
+                        m_session.SubscribeXpe(subscription, owner);
+                    }
+                    else
+                    {
+                        m_session.UnsubscribeXpe(subscription, owner);
+                    }
+                }
+                else if (isAdding)
+                {
+                    m_session.Subscribe(ContextFactory.Instance.CreateTopic(subscription), owner);
+                }
+                else
+                {
+                    m_session.Unsubscribe(ContextFactory.Instance.CreateTopic(subscription), owner);
+                }
+            }
+        }
+
+        /// <summary>Applies the publish settings to the producer's messages.</summary>
+        public void UpdatePublishProps(PublishProperties publishProps, int producerIdx, string transactedSessionName)
+        {
+            Producer producer = GetProducer(producerIdx);
+            producer.Props = publishProps;
+            producer.TransactedSessionName = transactedSessionName ?? "";
+            // Every publisher numbers its messages from 1, so each needs a stream of its own in
+            // the receivers' order check.
+            producer.StreamId = Math.Max(publishProps.StreamIdOffset, 0) + (m_clientId - 1) * ClientProps.NumPubsPerClient + producerIdx;
+            m_publishProps = publishProps;
+        }
+
+        /// <summary>Resets the producer's reusable messages.</summary>
+        public void ResetMsg(int producerIdx)
+        {
+            GetProducer(producerIdx).Msgs.ForEach(msg => msg.Reset());
+        }
+
+        /// <summary>
+        /// Sets the tool data of the next message: its id, latency stamp (sendTicks, the scheduled
+        /// tick of a smooth publisher; 0: now) and transaction position (txId -1: none). It is
+        /// encoded when the message is published, so later changes (Republished) still count.
+        /// </summary>
+        public void UpdateToolData(MsgProperties msg, long msgId, long sendTicks, long txId, int txMsgIdx, int txSize)
+        {
+            ToolData toolData = msg.ToolData;
+            toolData.Clear();
+            toolData.MsgId = msgId + m_publishProps.OrderOffset;
+            if (m_txStatsProps.WantLatency)
+            {
+                toolData.Latency = (sendTicks != 0) ? sendTicks : HighResolutionCounter.GetTickCount();
+            }
+            if (txId != -1)
+            {
+                toolData.SetTransactionInfo(txId, txMsgIdx, txSize);
+            }
+        }
+
+        /// <summary>Builds and sends one message.</summary>
+        public void PublishMsg(MsgProperties msg, int producerIdx)
+        {
+            Producer producer = GetProducer(producerIdx);
+            IMessage message = BuildMessage(msg, producer, ReusableMessage(producer, 0), false);
+            try
+            {
+                CheckNotTransacted(producer);
+                m_session.Send(message);
+            }
+            finally
+            {
+                DisposeUnlessReusable(producer, message);
+            }
+        }
+
+        /// <summary>Sends the messages in one call.</summary>
+        public void publishSendMultiple(List<MsgProperties> msgs, int producerIdx)
+        {
+            Producer producer = GetProducer(producerIdx);
+            IMessage[] messages = new IMessage[msgs.Count];
+            // PubThread adds one message per message id, so a vector holds consecutive ids ending
+            // with the last one's; a message listed twice has kept only its last tool data.
+            long lastMsgId = msgs[msgs.Count - 1].ToolData.MsgId;
+            try
+            {
+                for (int i = 0; i < msgs.Count; i++)
+                {
+                    if (lastMsgId != 0)
+                    {
+                        msgs[i].ToolData.MsgId = lastMsgId - (msgs.Count - 1 - i);
+                    }
+                    messages[i] = BuildMessage(msgs[i], producer, ReusableMessage(producer, i), true);
+                }
+                CheckNotTransacted(producer);
+                m_session.SendMultiple(messages);
+            }
+            finally
+            {
+                foreach (IMessage message in messages.Where(m => m != null))
+                {
+                    DisposeUnlessReusable(producer, message);
+                }
+            }
+        }
+
+        private Producer GetProducer(int producerIdx)
+        {
+            return m_producers.GetOrAdd(producerIdx, idx => new Producer());
+        }
+
+        private static IMessage ReusableMessage(Producer producer, int index)
+        {
+            while (producer.Msgs.Count <= index)
+            {
+                producer.Msgs.Add(ContextFactory.Instance.CreateMessage());
+            }
+            return producer.Msgs[index];
+        }
+
+        /// <summary>
+        /// Interop messages are made for one send; the producer's own are kept for the next.
+        /// </summary>
+        private static void DisposeUnlessReusable(Producer producer, IMessage message)
+        {
+            if (!producer.Msgs.Contains(message))
+            {
+                message.Dispose();
+            }
+        }
+
+        private void CheckNotTransacted(Producer producer)
+        {
+            if (producer.TransactedSessionName != "")
+            {
+                throw NotYet(11, "PublishMsg on a transacted session");
+            }
+        }
+
+        /// <summary>
+        /// The message to send for msg: the structured-data interop message it names, or the
+        /// producer's message rebuilt from msg and the publish settings. copyPayload gives it its
+        /// own attachment when several messages are built before one send.
+        /// </summary>
+        private IMessage BuildMessage(MsgProperties msg, Producer producer, IMessage reusable, bool copyPayload)
+        {
+            PublishProperties props = producer.Props;
+            IMessage message = reusable;
+            if (msg.SdmId != 0)
+            {
+                // The receiver compares it field by field with its own copy, so nothing is added.
+                message = InteropTest.createMessageByNumber(msg.SdmId);
+            }
+            else
+            {
+                message.Reset();
+                IMapContainer userProps = null;
+                IMapContainer UserProps() => userProps ??= message.CreateUserPropertyMap();
+                message.XmlContent = msg.XmlPayload;
+                message.AckImmediately = msg.ADAckImmediately;
+                message.HttpContentType = msg.HttpContentType;
+                message.HttpContentEncoding = msg.HttpContentEncoding;
+                if (msg.ToolData.HasData())
+                {
+                    // Only a binary attachment can carry tool data in front of the payload.
+                    bool toolDataInProps = ClientProps.WantUserPropToolData || msg.MessageObejctType != MessageObjectType.Binary;
+                    EncodeToolData(msg, producer.StreamId, toolDataInProps ? UserProps() : null);
+                }
+                SetPayload(message, msg.MessageObejctType, msg.Attachment, copyPayload);
+                if (m_txStatsProps.WantUDCheck)
+                {
+                    message.UserData = UserDataCrc(msg.XmlPayload, msg.Attachment);
+                }
+                if (ClientProps.WantMessageObjTypeCheck)
+                {
+                    UserProps().AddString(PROP_OBJECT_TYPE, msg.MessageObejctType.ToString());
+                }
+                if (!string.IsNullOrEmpty(msg.PartitionKey))
+                {
+                    UserProps().AddString(PROP_PARTITION_KEY, msg.PartitionKey);
+                }
+                ApplySerdes(message, msg);
+            }
+            message.Destination = msg.Topic ?? msg.Queue;
+            message.DeliveryMode = props.MsgType;
+            message.Cos = (MessageCos)(int)props.UserCos;
+            message.DMQEligible = props.DMQEligible;
+            message.ElidingEligible = props.Eliding;
+            message.DeliverToOne = props.PubToOne;
+            message.TimeToLive = Math.Max(props.TTL, 0);
+            InjectTrace(message, props);
+            return message;
+        }
+
+        /// <summary>
+        /// Completes the tool data (stream id, CRCs) and writes it to the front of the attachment,
+        /// or to the user properties when props is given.
+        /// </summary>
+        private void EncodeToolData(MsgProperties msg, int streamId, IMapContainer props)
+        {
+            ToolData toolData = msg.ToolData;
+            toolData.StreamId = streamId;
+            if (m_txStatsProps.WantPayloadCheck)
+            {
+                toolData.CrcXmlPayload = Crc(msg.XmlPayload, 0);
+                // In the attachment the CRC covers what follows the tool data, whose size counts
+                // the CRC field itself.
+                toolData.CrcBinAttach = 1;
+                toolData.CrcBinAttach = Crc(msg.Attachment, (props == null) ? toolData.EncodedSize : 0);
+            }
+            if (props == null)
+            {
+                msg.UpdateAttachmentForToolData();
+                return;
+            }
+            props.AddInt64(ToolData.PROP_MESSAGE_ID, toolData.MsgId);
+            props.AddInt32(ToolData.PROP_STREAM_ID, toolData.StreamId);
+            if (toolData.HasLatency())
+            {
+                props.AddInt64(ToolData.PROP_LATENCY, toolData.Latency);
+            }
+            if (toolData.HasCrcXmlPayload())
+            {
+                props.AddInt32(ToolData.PROP_CRC_XML_PAYLOAD, toolData.CrcXmlPayload);
+            }
+            if (toolData.HasCrcBinAttach())
+            {
+                props.AddInt32(ToolData.PROP_CRC_BIN_ATTACH, toolData.CrcBinAttach);
+            }
+            if (toolData.Republished)
+            {
+                props.AddBool(ToolData.PROP_REPUBLISHED, true);
+            }
+        }
+
+        /// <summary>
+        /// Puts the payload bytes in the attachment slot as the object type says: raw, as text
+        /// (Latin-1, so every byte survives), or as the one field of a map or stream.
+        /// </summary>
+        private static void SetPayload(IMessage message, MessageObjectType type, byte[] payload, bool copyPayload)
+        {
+            switch (type)
+            {
+                case MessageObjectType.Text:
+                    SDTUtils.SetText(message, (payload == null) ? "" : Encoding.Latin1.GetString(payload));
+                    break;
+                case MessageObjectType.Map:
+                    IMapContainer map = SDTUtils.CreateMap(message, 0);
+                    if (payload != null)
+                    {
+                        map.AddByteArray(PAYLOAD_FIELD, payload);
+                    }
+                    map.Close();
+                    break;
+                case MessageObjectType.Stream:
+                    IStreamContainer stream = SDTUtils.CreateStream(message, 0);
+                    if (payload != null)
+                    {
+                        stream.AddByteArray(payload);
+                    }
+                    stream.Close();
+                    break;
+                default:
+                    message.BinaryAttachment = (copyPayload && payload != null) ? (byte[])payload.Clone() : payload;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Serializes the message's schema object into its payload through the schema registry;
+        /// nothing to do without serdes.
+        /// </summary>
+        private void ApplySerdes(IMessage message, MsgProperties msg)
+        {
+            if (msg.SchemaHelper != null || ClientProps.WantSERDES)
+            {
+                throw NotYet(13);
+            }
+        }
+
+        /// <summary>
+        /// Injects the trace context and baggage into a message being published; nothing to do
+        /// without trace propagation.
+        /// </summary>
+        private void InjectTrace(IMessage message, PublishProperties publishProps)
+        {
+            if (ClientProps.WantTraceContextProp)
+            {
+                throw NotYet(14);
+            }
+        }
+
+        #endregion
+
+        #region Members of later issues
         /// <summary>Set when the session reconnected after a replication failover.</summary>
         public bool ReplicationReconnecting
         {
@@ -294,60 +1044,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         public void ClearLastErrorResponse()
         {
             throw NotYet(11);
-        }
-
-        /// <summary>Clears the receive statistics.</summary>
-        public void ResetStats()
-        {
-            throw NotYet(9);
-        }
-
-        /// <summary>Starts delivery of received messages.</summary>
-        public void StartData()
-        {
-            throw NotYet(9);
-        }
-
-        /// <summary>Stops delivery of received messages.</summary>
-        public void StopData()
-        {
-            throw NotYet(9);
-        }
-
-        /// <summary>Adds or removes topic or XPath subscriptions, on behalf of clientName when given.</summary>
-        public void SubscriptionUpdate(List<string> subscriptions, bool isAdding, string clientName, SubscriptionType subscriptionType)
-        {
-            throw NotYet(9);
-        }
-
-        /// <summary>Applies the publish settings to the producer's message.</summary>
-        public void UpdatePublishProps(PublishProperties publishProps, int producerIdx, string transactedSessionName)
-        {
-            throw NotYet(9);
-        }
-
-        /// <summary>Resets the producer's reusable message.</summary>
-        public void ResetMsg(int producerIdx)
-        {
-            throw NotYet(9);
-        }
-
-        /// <summary>Writes the tool data (ids, latency stamp, transaction position) into the message.</summary>
-        public void UpdateToolData(MsgProperties msg, long msgId, long sendTicks, long txId, int txMsgIdx, int txSize)
-        {
-            throw NotYet(9);
-        }
-
-        /// <summary>Builds and sends one message.</summary>
-        public void PublishMsg(MsgProperties msg, int producerIdx)
-        {
-            throw NotYet(9);
-        }
-
-        /// <summary>Sends the messages in one call.</summary>
-        public void publishSendMultiple(List<MsgProperties> msgs, int producerIdx)
-        {
-            throw NotYet(9);
         }
 
         /// <summary>Binds or unbinds flows on durable topic endpoints.</summary>
