@@ -1,0 +1,81 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Sdkperf.Tests.Tool
+{
+    /// <summary>
+    /// Direct publish/subscribe runs of the tool as a process: publishers and subscribers share
+    /// the in-process broker, so one run both sends and receives.
+    /// </summary>
+    public class PubSubTests
+    {
+        private static string Run(params string[] args)
+        {
+            (int exitCode, string output) = ToolProcess.Run(args);
+            Assert.True(exitCode == 0, output);
+            Assert.DoesNotContain("Memory error detected", output);
+            return output;
+        }
+
+        private static void AssertLine(string output, string label, string value)
+        {
+            Assert.Matches(new Regex("^" + Regex.Escape(label) + @"\s*[:=] " + value + @" ?\r?$", RegexOptions.Multiline), output);
+        }
+
+        [Fact]
+        public void TwoClientsOnTwoTopicsReceiveEveryMessageWithAllChecksPassing()
+        {
+            // Client 1 subscribes to both topics, client 2 to a wildcard over them; each of the two
+            // publishers (one per client) sends 100 messages cycling over the topics and the
+            // four object types.
+            string output = Run("-cc=2", "-stl=t/a,t/b;t/>", "-ptl=t/a,t/b", "-mn=200", "-mr=2000",
+                "-msa=100", "-msx=50", "-l", "-lw=0", "-oc", "-pc", "-udc", "-cmot", "-motl=Binary,Text,Map,Stream", "-cid");
+
+            AssertLine(output, "Total Messages transmitted", "200");
+            AssertLine(output, "Total Messages received accross all subscribers", "400");
+            AssertLine(output, "Total Msgs Order Checked", "400");
+            AssertLine(output, "Total Out of Order Msgs", "0");
+            AssertLine(output, "Total Missing Msgs", "0");
+            AssertLine(output, "Total Duplicate Msgs", "0");
+            AssertLine(output, "Total Messages with ERRORS", "0");
+            AssertLine(output, "Msgs with xml payload OK", "400");
+            AssertLine(output, "Msgs with attachment OK", "400");
+            AssertLine(output, "Msgs with userdata OK", "400");
+            AssertLine(output, "Latency Messages received", "400");
+            AssertLine(output, "Total Messages OK", "400");
+            // Consumer id 1 is t/a on client 1 and t/> on client 2, id 2 is t/b on client 1.
+            AssertLine(output, "CID:          1 - Msgs", "300");
+            AssertLine(output, "CID:          2 - Msgs", "100");
+        }
+
+        [Fact]
+        public void StructuredDataInteropMessagesValidate()
+        {
+            string output = Run("-cc=2", "-stl=s/1", "-ptl=s/1", "-mn=30", "-mr=1000", "-sdm");
+
+            AssertLine(output, "Total Messages received accross all subscribers", "60");
+            AssertLine(output, "Msgs with stuctured data OK", "60");
+            AssertLine(output, "Msgs with stuctured data ERRORS", "0");
+        }
+
+        [Fact]
+        public void MessageDumpShowsThePayloadFileAsPublished()
+        {
+            string payload = Path.GetTempFileName();
+            File.WriteAllText(payload, "<order id=\"7\"><item>widget</item></order>");
+            try
+            {
+                string output = Run("-stl=o/>", "-ptl=o/new", "-mn=2", "-mr=100", "-xmf=" + payload, "-md");
+
+                Assert.Equal(2, Regex.Matches(output, "Start Message").Count);
+                Assert.Equal(2, Regex.Matches(output, "Destination: +Topic 'o/new'").Count);
+                Assert.Equal(2, Regex.Matches(output, "XML Content:\r?\n<order id=\"7\"><item>widget</item></order>\r?\n").Count);
+            }
+            finally
+            {
+                File.Delete(payload);
+            }
+        }
+    }
+}
