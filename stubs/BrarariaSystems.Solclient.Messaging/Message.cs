@@ -388,6 +388,11 @@ namespace BrarariaSystems.Solclient.Messaging
             Line("Ack Immediately", AckImmediately ? true : null);
             Line("DMQ Eligible", DMQEligible ? true : null);
             Line("Consumer Ids", ConsumerIds == null ? null : string.Join(",", ConsumerIds));
+            string Context(TraceSlot slot) => slot.TraceId == null ? null : $"trace id {Convert.ToHexStringLower(slot.TraceId)}, span id "
+                + $"{Convert.ToHexStringLower(slot.SpanId ?? Array.Empty<byte>())}, sampled {slot.Sampled}{(slot.TraceState == null ? "" : ", state " + slot.TraceState)}";
+            Line("Creation Context", Context(CreationContext));
+            Line("Transport Context", Context(TransportContext));
+            Line("Baggage", Baggage.Baggage);
             Line("User Property Map", userProperties == null ? null : $"{userProperties.Entries.Count} fields");
             Line("User Data", UserData == null ? null : $"len={UserData.Length}");
             Line("XML", XmlContent == null ? null : $"len={XmlContent.Length}");
