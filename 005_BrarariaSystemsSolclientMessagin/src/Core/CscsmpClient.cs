@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO.Hashing;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -12,6 +13,7 @@ using BrarariaSystems.Solclient.Messaging.SDT;
 using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config;
 using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils;
 using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils.DataTypes;
+using BrarariaSystems.Solclient.Messaging.Trace.Propagation;
 using static BrarariaSystems.Solclient.Messaging.EndpointProperties;
 
 namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
@@ -97,6 +99,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             m_clientId = clientId;
             m_rxStatsProps = rxStatsProps;
             m_session = context.CreateSession(CreateSessionProperties(clientId), OnMessage, OnSessionEvent);
+            if (clientProps.WantTraceContextProp)
+            {
+                // Once per process: later clients find it set up.
+                TraceUtils.InitTracing(clientProps.TraceExporterConnectionString, clientProps.TraceExporterBatchSize,
+                    clientProps.TraceExporterQueueSize, clientProps.TraceExporterScheduleDelay);
+            }
             if (rxStatsProps.WantSdmCheck)
             {
                 // The reference messages are shared by every client and freed by the last Dispose.
@@ -512,6 +520,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         private void KeepMessageDetails(IMessage message)
         {
             byte[] payload = PayloadBytes(message);
+            ITraceContext creation = message.GetCreationContext();
+            ITraceContext transport = message.GetTransportContext();
             LastMessageDetails details = new LastMessageDetails
             {
                 Destination = message.Destination,
@@ -535,6 +545,15 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 BinaryPayloadSize = payload?.Length,
                 AckImmediately = message.AckImmediately,
                 DmqEligible = message.DMQEligible,
+                CreationContextTraceId = (creation == null) ? null : TraceUtils.ConvertByteArrayToHextString(creation.TraceId),
+                CreationContextSpanId = (creation == null) ? null : TraceUtils.ConvertByteArrayToHextString(creation.SpanId),
+                CreationContextSampled = creation?.Sampled,
+                CreationContextTraceState = creation?.TraceState,
+                TransportContextTraceId = (transport == null) ? null : TraceUtils.ConvertByteArrayToHextString(transport.TraceId),
+                TransportContextSpanId = (transport == null) ? null : TraceUtils.ConvertByteArrayToHextString(transport.SpanId),
+                TransportContextSampled = transport?.Sampled,
+                TransportContextTraceState = transport?.TraceState,
+                Baggage = message.GetBaggage().Baggage,
             };
             lock (m_lastMessages)
             {
@@ -648,7 +667,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         {
             if (ClientProps.WantTraceContextProp)
             {
-                throw NotYet(14);
+                ActivityContext sent = TraceUtils.ExtractContext(message).ActivityContext;
+                // Copied, the sender's context parents the receive span, which joins its trace;
+                // otherwise the receive span starts a trace of its own that links to it.
+                bool copy = ClientProps.WantTraceCopyReceiveContext;
+                ActivityLink[] links = (!copy && sent != default) ? new[] { new ActivityLink(sent) } : null;
+                s_activitySource.StartActivity(message.Destination + " receive", ActivityKind.Consumer, copy ? sent : default, null, links)?.Dispose();
             }
         }
 
@@ -1006,6 +1030,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         }
 
         /// <summary>
+        /// The source of the publish and receive spans; TraceUtils.InitTracing listens to it by this
+        /// name.
+        /// </summary>
+        private static readonly ActivitySource s_activitySource = new ActivitySource("sdkperf_cs");
+
+        /// <summary>
         /// Injects the trace context and baggage into a message being published; nothing to do
         /// without trace propagation.
         /// </summary>
@@ -1013,7 +1043,20 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         {
             if (ClientProps.WantTraceContextProp)
             {
-                throw NotYet(14);
+                using (Activity activity = s_activitySource.StartActivity(message.Destination + " publish", ActivityKind.Producer))
+                {
+                    // The carrier writes the transport context; an empty context leaves it unset
+                    // and still writes the baggage.
+                    TraceUtils.InjectContext(publishProps.WantTraceTransportContext ? activity.Context : default, message, publishProps.TraceBaggage);
+                    if (publishProps.WantTraceCreationContext)
+                    {
+                        ITraceContextSetter creation = message.GetCreationContextSetter();
+                        creation.TraceId = Convert.FromHexString(activity.TraceId.ToHexString());
+                        creation.SpanId = Convert.FromHexString(activity.SpanId.ToHexString());
+                        creation.Sampled = activity.Recorded;
+                        creation.TraceState = activity.TraceStateString;
+                    }
+                }
             }
         }
 

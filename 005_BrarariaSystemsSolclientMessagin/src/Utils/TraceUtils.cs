@@ -18,6 +18,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
     {
         private static readonly object syncLock = new object();
         private static bool isInit = false;
+        private const int ExitFlushTimeoutMs = 2000;
         /// <summary>
         /// W3C trace context and baggage are combined so that one Inject or Extract call carries
         /// both.
@@ -62,7 +63,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
                         };
                     });
             }
-            traceProvider.Build();
+            TracerProvider tracerProvider = traceProvider.Build();
+            // The exporter sends in batches, so the spans of the last one would be lost at exit;
+            // the wait is bounded so that an unreachable collector does not hold the exit.
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) => tracerProvider.Shutdown(ExitFlushTimeoutMs);
 
             // Forces W3C ids so span and trace ids match the traceparent format the propagator
             // writes.
