@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO.Hashing;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -72,6 +73,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         private PublishProperties m_publishProps = new PublishProperties();
         private volatile bool m_asyncExceptionOccured;
         private volatile bool m_dataStopped;
+        private volatile bool m_replicationReconnecting;
+        private long m_lastAckedMsgId;
+        /// <summary>
+        /// The client's consumer flows, temporary endpoints' included; lock on the list.
+        /// </summary>
+        private readonly List<FlowEntry> m_flows = new List<FlowEntry>();
         private bool m_sdmTestsInitialized;
 
         /// <summary>
@@ -269,6 +276,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 case SessionEvent.Up:
                 case SessionEvent.Reconnected:
+                    if (args.Event == SessionEvent.Reconnected && ClientProps.WantReplicationReconnect)
+                    {
+                        // Set before the state, which publishers wait for: after a failover the
+                        // messages not yet acknowledged are published again.
+                        m_replicationReconnecting = true;
+                    }
                     m_state = ClientStateType.Connected;
                     break;
                 case SessionEvent.Reconnecting:
@@ -277,15 +290,38 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 case SessionEvent.Down:
                     m_state = ClientStateType.Down;
                     break;
+                case SessionEvent.Acknowledgement:
+                    CountAck(args.CorrelationKey);
+                    break;
                 case SessionEvent.RejectedMessageError:
-                    // Counting acks and nacks comes with issue 10; a rejection is an asynchronous
-                    // publish error either way, which stops publishers under -eel.
+                    // A rejection is an asynchronous publish error, which stops publishers under -eel.
                     m_asyncExceptionOccured = true;
+                    lock (m_rxLock)
+                    {
+                        RxStats.IncStat(PerfStats.StatType.NumNackEvents);
+                    }
                     break;
             }
             if (logger.IsDebugEnabled)
             {
                 logger.Debug("CLIENT {0}: session event {1} ({2} {3})", IdStr, args.Event, args.ResponseCode, args.Info);
+            }
+        }
+
+        /// <summary>
+        /// Counts an ack event; the correlation key, when the message carried tool data, is the
+        /// publisher's id of the acknowledged message.
+        /// </summary>
+        private void CountAck(object correlationKey)
+        {
+            lock (m_rxLock)
+            {
+                RxStats.IncStat(PerfStats.StatType.NumAckEvents);
+                if (correlationKey is long msgId)
+                {
+                    RxStats.IncStat(PerfStats.StatType.NumPubMsgsAcked);
+                    m_lastAckedMsgId = Math.Max(m_lastAckedMsgId, msgId);
+                }
             }
         }
 
@@ -327,6 +363,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 {
                     // A session's guaranteed messages are demultiplexed to their flows.
                     RxStats.IncDemuxStats(flow.Endpoint.Name);
+                    if (m_rxStatsProps.WantOrderCheck)
+                    {
+                        CheckReplicationGroupMessageId(flow.Endpoint.Name, message);
+                    }
                 }
                 if (m_rxStatsProps.WantCIDStats)
                 {
@@ -449,6 +489,27 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 RxStats.UpdateOrderMemory(toolData.MsgId, streamId);
             }
+        }
+
+        /// <summary>
+        /// An endpoint hands out its messages in spool order, so within one spool (the id up to its
+        /// last '-') the replication-group ids of a flow's messages rise: a lower or equal one is a
+        /// duplicate, and one from a spool not seen before is a spool change. Redeliveries repeat
+        /// their ids by design.
+        /// </summary>
+        private void CheckReplicationGroupMessageId(string endpointName, IMessage message)
+        {
+            string id = message.ReplicationGroupMessageId;
+            if (id == null || message.Redelivered)
+            {
+                return;
+            }
+            int split = id.LastIndexOf('-') + 1;
+            long Sequence(string rmid) => long.Parse(rmid.AsSpan(split), NumberStyles.HexNumber);
+            List<string> seen = RxStats.GetReplicationGroupMessageOOODetectionList(endpointName);
+            int index = seen?.FindIndex(known => string.CompareOrdinal(known, 0, id, 0, split) == 0) ?? -1;
+            bool duplicate = index >= 0 && Sequence(id) <= Sequence(seen[index]);
+            RxStats.UpdateReplicationGroupMessageOOODetection(endpointName, id, Math.Max(index, 0), duplicate, seen != null && index < 0);
         }
 
         /// <summary>
@@ -707,16 +768,21 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             }
         }
 
-        /// <summary>Resumes handing received messages to the statistics.</summary>
+        /// <summary>Resumes handing received messages to the statistics, and the flows' deliveries.</summary>
         public void StartData()
         {
             m_dataStopped = false;
+            ForEachFlow(flow => flow.Start());
         }
 
-        /// <summary>Stops handing received messages to the statistics; they are dropped meanwhile.</summary>
+        /// <summary>
+        /// Stops handing received direct messages to the statistics (they are dropped meanwhile)
+        /// and pauses the flows, whose messages wait at the broker.
+        /// </summary>
         public void StopData()
         {
             m_dataStopped = true;
+            ForEachFlow(flow => flow.Stop());
         }
 
         /// <summary>Adds or removes topic or XPath subscriptions, on behalf of clientName when given.</summary>
@@ -916,6 +982,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             message.DeliverToOne = props.PubToOne;
             message.TimeToLive = Math.Max(props.TTL, 0);
             InjectTrace(message, props);
+            // Ack events return the key: with tool data, the publisher's id of the message.
+            message.CorrelationKey = msg.ToolData.HasMsgId() ? msg.ToolData.MsgId - m_publishProps.OrderOffset : null;
             return message;
         }
 
@@ -1023,14 +1091,14 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         /// <summary>Set when the session reconnected after a replication failover.</summary>
         public bool ReplicationReconnecting
         {
-            get { throw NotYet(10); }
-            set { throw NotYet(10); }
+            get { return m_replicationReconnecting; }
+            set { m_replicationReconnecting = value; }
         }
 
         /// <summary>Id of the last published message the broker acknowledged.</summary>
         public long LastAckedMsgId
         {
-            get { throw NotYet(10); }
+            get { return Interlocked.Read(ref m_lastAckedMsgId); }
         }
 
         /// <summary>The last error response received.</summary>
@@ -1046,12 +1114,41 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             throw NotYet(11);
         }
 
-        /// <summary>Binds or unbinds flows on durable topic endpoints.</summary>
+        /// <summary>
+        /// A consumer flow of the client, with what its handlers need.
+        /// </summary>
+        private sealed class FlowEntry
+        {
+            public IEndpoint Endpoint;
+            /// <summary>Null until CreateFlow returns; lock on the entry to read it.</summary>
+            public IFlow Flow;
+            public readonly FlowStatus Status = new FlowStatus();
+            /// <summary>Outcomes to settle with in turn; null: accept.</summary>
+            public SettlementUtil Settlement;
+            /// <summary>The tool settles each message; otherwise the API or the transaction does.</summary>
+            public bool ClientAck;
+        }
+
+        /// <summary>
+        /// Binds flows on durable topic endpoints, each on topic i (cycled); or unbinds them,
+        /// with unsubscribe also dropping each endpoint's topic and messages.
+        /// </summary>
         public void TopicUpdate(List<string> dteList, List<string> topicList, List<string> selectorList, bool isAdding, bool unsubscribe,
             bool noLocal, bool wantActiveFlowIndication, string transactedSessionName, int flowReconnectAttempts, int flowReconnectIntervalInMsecs,
             bool wantReplay, string wantReplayFromDate, string wantReplayFromMsgId, List<string> settlementPatterns, List<string> requiredSettlements)
         {
-            throw NotYet(10);
+            List<IEndpoint> endpoints = dteList.Select(dte => (IEndpoint)ContextFactory.Instance.CreateDurableTopicEndpoint(dte)).ToList();
+            if (isAdding)
+            {
+                BindFlows(endpoints, topicList, selectorList, noLocal, wantActiveFlowIndication, transactedSessionName, flowReconnectAttempts,
+                    flowReconnectIntervalInMsecs, wantReplay, wantReplayFromDate, wantReplayFromMsgId, settlementPatterns, requiredSettlements);
+                return;
+            }
+            UnbindFlows(endpoints.Contains);
+            if (unsubscribe)
+            {
+                endpoints.ForEach(endpoint => m_session.Unsubscribe((ITopicEndpoint)endpoint));
+            }
         }
 
         /// <summary>Binds or unbinds flows on queues.</summary>
@@ -1059,42 +1156,288 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             string transactedSessionName, int flowReconnectAttempts, int flowReconnectIntervalInMsecs, bool wantReplay, string wantReplayFromDate,
             string wantReplayFromMsgId, List<string> settlementPatterns, List<string> requiredSettlements)
         {
-            throw NotYet(10);
+            List<IEndpoint> endpoints = queueList.Select(queue => (IEndpoint)ContextFactory.Instance.CreateQueue(queue)).ToList();
+            if (!isAdding)
+            {
+                UnbindFlows(endpoints.Contains);
+                return;
+            }
+            BindFlows(endpoints, null, selectorList, noLocal, wantActiveFlowIndication, transactedSessionName, flowReconnectAttempts,
+                flowReconnectIntervalInMsecs, wantReplay, wantReplayFromDate, wantReplayFromMsgId, settlementPatterns, requiredSettlements);
         }
 
-        /// <summary>Creates and binds temporary topic endpoints or queues; returns their names.</summary>
+        /// <summary>
+        /// Creates numEndpoints temporary topic endpoints (on the topics, cycled) or queues and binds
+        /// a flow to each; returns their names, which any client may publish to.
+        /// </summary>
         public List<string> TempEndpointUpdate(bool isTopic, int numEndpoints, List<string> topicsList, List<string> selectorsList, int maxMsgSize,
             int quota, EndpointPermission? permission, int respectTTL, bool noLocal, bool wantActiveFlowIndication,
             EndpointDiscardBehavior? discardNotifySender, int maxMsgRedelivery, string transactedSessionName, int flowReconnectAttempts,
             int flowReconnectIntervalInMsecs, bool wantReplay, string wantReplayFromDate, string wantReplayFromMsgId,
             List<string> settlementPatterns, List<string> requiredSettlements)
         {
-            throw NotYet(10);
+            EndpointProperties props = CreateEndpointProperties(null, maxMsgSize, quota, permission, respectTTL, discardNotifySender, maxMsgRedelivery);
+            List<IEndpoint> endpoints = new List<IEndpoint>();
+            for (int i = 0; i < numEndpoints; i++)
+            {
+                endpoints.Add(isTopic ? m_session.CreateTemporaryTopicEndpoint(props) : m_session.CreateTemporaryQueue(props));
+            }
+            BindFlows(endpoints, topicsList, selectorsList, noLocal, wantActiveFlowIndication, transactedSessionName, flowReconnectAttempts,
+                flowReconnectIntervalInMsecs, wantReplay, wantReplayFromDate, wantReplayFromMsgId, settlementPatterns, requiredSettlements);
+            return endpoints.Select(endpoint => endpoint.Name).ToList();
         }
 
-        /// <summary>Provisions or removes durable queues or topic endpoints.</summary>
+        /// <summary>
+        /// Provisions or removes durable queues or topic endpoints. With IgnoreExistsErrors an
+        /// endpoint that already exists (or is already gone) is passed over: several clients given
+        /// the same endpoints each try.
+        /// </summary>
         public void EndpointProvisioning(List<string> endpointList, bool isTopic, bool isAdding, EndpointAccessType? accessType, int maxMsgSize,
             int quota, EndpointPermission? permission, int respectTTL, EndpointDiscardBehavior? discardNotifySender, int maxMsgRedelivery)
         {
-            throw NotYet(10);
+            EndpointProperties props = CreateEndpointProperties(accessType, maxMsgSize, quota, permission, respectTTL, discardNotifySender, maxMsgRedelivery);
+            foreach (string name in endpointList)
+            {
+                IEndpoint endpoint = isTopic ? ContextFactory.Instance.CreateDurableTopicEndpoint(name) : ContextFactory.Instance.CreateQueue(name);
+                if (UnlessExistsError(isAdding, name, () =>
+                    {
+                        if (isAdding)
+                        {
+                            m_session.Provision(endpoint, props);
+                        }
+                        else
+                        {
+                            m_session.Deprovision(endpoint);
+                        }
+                    }))
+                {
+                    logger.Info("CLIENT {0}: {1} {2}", IdStr, isAdding ? "provisioned" : "deprovisioned", name);
+                }
+            }
         }
 
-        /// <summary>Adds or removes topic subscriptions on a queue.</summary>
+        /// <summary>
+        /// Adds or removes topic subscriptions on a queue; removing them from a queue already gone
+        /// is passed over with IgnoreExistsErrors.
+        /// </summary>
         public void MapTopics(string queueName, List<string> topicsList, bool isAdding)
         {
-            throw NotYet(10);
+            IQueue queue = ContextFactory.Instance.CreateQueue(queueName);
+            foreach (string topic in topicsList)
+            {
+                ITopic subscription = ContextFactory.Instance.CreateTopic(topic);
+                if (isAdding)
+                {
+                    m_session.Subscribe(queue, subscription);
+                }
+                else
+                {
+                    UnlessExistsError(false, queueName, () => m_session.Unsubscribe(queue, subscription));
+                }
+            }
         }
 
-        /// <summary>Unbinds and removes the client's temporary endpoints.</summary>
+        /// <summary>Unbinds the flows of the client's temporary endpoints, which removes them.</summary>
         public void UnbindAllTempEndpoints()
         {
-            throw NotYet(10);
+            UnbindFlows(endpoint => endpoint.IsTemporary);
         }
 
-        /// <summary>Up/down and active-flow state of the flow on an endpoint.</summary>
+        /// <summary>
+        /// Up/down and active-flow state of the client's flow on an endpoint, as its flow events
+        /// told; down and unknown when the client has none there.
+        /// </summary>
         public FlowStatus GetFlowStatus(string epName, EndpointType epType)
         {
-            throw NotYet(10);
+            lock (m_flows)
+            {
+                FlowEntry entry = m_flows.FirstOrDefault(e => e.Endpoint.Name == epName && (e.Endpoint is IQueue) == (epType == EndpointType.Queue));
+                return (entry == null) ? new FlowStatus() : new FlowStatus(entry.Status.IsUp, entry.Status.AfiState);
+            }
+        }
+
+        /// <summary>
+        /// Runs an endpoint operation; returns false when it failed because the endpoint already
+        /// exists (adding) or does not (removing) and IgnoreExistsErrors says to go on.
+        /// </summary>
+        private bool UnlessExistsError(bool isAdding, string name, Action operation)
+        {
+            try
+            {
+                operation();
+                return true;
+            }
+            catch (OperationErrorException ex) when (ClientProps.IgnoreExistsErrors
+                && ex.ErrorInfo.SubCode == (isAdding ? SDKErrorSubCode.EndpointAlreadyExists : SDKErrorSubCode.UnknownEndpoint))
+            {
+                logger.Info("CLIENT {0}: {1}: {2}", IdStr, name, ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Endpoint settings from the tool's options; null and -1 leave the API's defaults.
+        /// </summary>
+        private static EndpointProperties CreateEndpointProperties(EndpointAccessType? accessType, int maxMsgSize, int quota,
+            EndpointPermission? permission, int respectTTL, EndpointDiscardBehavior? discardNotifySender, int maxMsgRedelivery)
+        {
+            EndpointProperties props = new EndpointProperties();
+            props.AccessType = accessType ?? props.AccessType;
+            props.Permission = permission ?? props.Permission;
+            props.DiscardBehavior = discardNotifySender ?? props.DiscardBehavior;
+            props.MaxMsgSize = (maxMsgSize != -1) ? maxMsgSize : props.MaxMsgSize;
+            props.QuotaMB = (quota != -1) ? quota : props.QuotaMB;
+            props.RespectsTTL = (respectTTL != -1) ? (respectTTL == 1) : props.RespectsTTL;
+            props.MaxMsgRedelivery = (maxMsgRedelivery != -1) ? maxMsgRedelivery : props.MaxMsgRedelivery;
+            return props;
+        }
+
+        /// <summary>
+        /// Binds a flow to each endpoint; a topic endpoint's takes topic i, every flow selector i
+        /// and settlement pattern i (all cycled; the client's patterns without a list).
+        /// </summary>
+        private void BindFlows(List<IEndpoint> endpoints, List<string> topicList, List<string> selectorList, bool noLocal, bool wantActiveFlowIndication,
+            string transactedSessionName, int flowReconnectAttempts, int flowReconnectIntervalInMsecs, bool wantReplay, string wantReplayFromDate,
+            string wantReplayFromMsgId, List<string> settlementPatterns, List<string> requiredSettlements)
+        {
+            for (int i = 0; i < endpoints.Count; i++)
+            {
+                string settlement = Nth(settlementPatterns, i) ?? ClientProps.SettlementPattern;
+                // The API refuses to settle with an outcome the flow did not ask for.
+                string outcomes = (settlement + (Nth(requiredSettlements, i) ?? ClientProps.RequiredSettlementPattern)).ToUpperInvariant();
+                FlowProperties props = new FlowProperties
+                {
+                    Selector = Nth(selectorList, i),
+                    NoLocal = noLocal,
+                    ActiveFlowIndication = wantActiveFlowIndication,
+                    RequiredOutcomeFailed = outcomes.Contains('F'),
+                    RequiredOutcomeRejected = outcomes.Contains('R'),
+                    ReplayStart = ReplayStart(wantReplay, wantReplayFromDate, wantReplayFromMsgId),
+                };
+                // -1 leaves the API's default in place.
+                props.MaxReconnectTries = (flowReconnectAttempts != -1) ? flowReconnectAttempts : props.MaxReconnectTries;
+                props.ReconnectRetryIntervalMs = (flowReconnectIntervalInMsecs != -1) ? flowReconnectIntervalInMsecs : props.ReconnectRetryIntervalMs;
+                props.WindowSize = (ClientProps.ADSubscribeWindowSize != -1) ? ClientProps.ADSubscribeWindowSize : props.WindowSize;
+                string topicName = (endpoints[i] is ITopicEndpoint) ? Nth(topicList, i) : null;
+                ITopic topic = (topicName == null) ? null : ContextFactory.Instance.CreateTopic(topicName);
+                CreateFlow(endpoints[i], topic, props, settlement, transactedSessionName);
+            }
+        }
+
+        private static string Nth(List<string> list, int i)
+        {
+            return (list == null || list.Count == 0) ? null : list[i % list.Count];
+        }
+
+        /// <summary>
+        /// Where a flow replays from: after a message id, from a date (UTC unless it says), from
+        /// the beginning, or null for no replay.
+        /// </summary>
+        private static ReplayStartLocation ReplayStart(bool wantReplay, string fromDate, string afterMsgId)
+        {
+            if (!string.IsNullOrEmpty(afterMsgId))
+            {
+                return ReplayStartLocation.AfterMessageId(afterMsgId);
+            }
+            if (!string.IsNullOrEmpty(fromDate))
+            {
+                return ReplayStartLocation.FromDate(DateTime.Parse(fromDate, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal));
+            }
+            return wantReplay ? ReplayStartLocation.Beginning() : null;
+        }
+
+        /// <summary>
+        /// Creates a flow on the session, or on the transacted session named, whose messages then
+        /// belong to its transactions (settled by them, not by the tool).
+        /// </summary>
+        private void CreateFlow(IEndpoint endpoint, ITopic topic, FlowProperties props, string settlementPattern, string transactedSessionName)
+        {
+            bool transacted = !string.IsNullOrEmpty(transactedSessionName);
+            FlowEntry entry = new FlowEntry
+            {
+                Endpoint = endpoint,
+                Settlement = string.IsNullOrEmpty(settlementPattern) ? null : new SettlementUtil(settlementPattern),
+            };
+            entry.ClientAck = !transacted && (ClientProps.ClientAck || entry.Settlement != null);
+            props.AckMode = entry.ClientAck ? MessageAckMode.ClientAck : MessageAckMode.AutoAck;
+            EventHandler<MessageEventArgs> onMessage = (sender, args) => OnFlowMessage(entry, args.Message);
+            EventHandler<FlowEventArgs> onEvent = (sender, args) => OnFlowEvent(entry, args);
+            // The first messages may reach the handler before CreateFlow returns: it waits here.
+            lock (entry)
+            {
+                entry.Flow = transacted
+                    ? TransactedSession(transactedSessionName).CreateFlow(props, endpoint, topic, onMessage, onEvent)
+                    : m_session.CreateFlow(props, endpoint, topic, onMessage, onEvent);
+            }
+            lock (m_flows)
+            {
+                m_flows.Add(entry);
+            }
+        }
+
+        private ITransactedSession TransactedSession(string name)
+        {
+            throw NotYet(11);
+        }
+
+        /// <summary>
+        /// Closes the flows on the endpoints chosen: their unsettled messages go back to the
+        /// endpoint, and a temporary endpoint goes with its flow.
+        /// </summary>
+        private void UnbindFlows(Predicate<IEndpoint> which)
+        {
+            List<FlowEntry> unbound;
+            lock (m_flows)
+            {
+                unbound = m_flows.FindAll(entry => which(entry.Endpoint));
+                m_flows.RemoveAll(unbound.Contains);
+            }
+            unbound.ForEach(entry => entry.Flow.Dispose());
+        }
+
+        private void ForEachFlow(Action<IFlow> action)
+        {
+            lock (m_flows)
+            {
+                m_flows.ForEach(entry => action(entry.Flow));
+            }
+        }
+
+        /// <summary>
+        /// A flow's message takes the common receive path, then is settled as the pattern says
+        /// when the tool acknowledges.
+        /// </summary>
+        private void OnFlowMessage(FlowEntry entry, IMessage message)
+        {
+            using (message)
+            {
+                IFlow flow;
+                lock (entry)
+                {
+                    flow = entry.Flow;
+                }
+                ProcessReceivedMessage(message, flow);
+                if (entry.ClientAck)
+                {
+                    flow.Settle(message.ADMessageId, entry.Settlement?.GenNextOutcome() ?? MessageOutcome.Accepted);
+                }
+            }
+        }
+
+        private void OnFlowEvent(FlowEntry entry, FlowEventArgs args)
+        {
+            switch (args.Event)
+            {
+                case FlowEvent.Up:
+                case FlowEvent.Down:
+                    entry.Status.IsUp = (args.Event == FlowEvent.Up);
+                    break;
+                case FlowEvent.Active:
+                case FlowEvent.Inactive:
+                    entry.Status.AfiState = (args.Event == FlowEvent.Active) ? ActiveFlowIndicationType.ACTIVE : ActiveFlowIndicationType.INACTIVE;
+                    break;
+            }
+            logger.Info("CLIENT {0}: flow event {1} on {2} ({3} {4})", IdStr, args.Event, entry.Endpoint.Name, args.ResponseCode, args.Info);
         }
 
         /// <summary>Opens a transacted session; returns its name.</summary>
