@@ -464,7 +464,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         private string SchemaRegistryAutoRegisterIfExistsAction { get => ClientProperties.SchemaRegistryAutoRegisterIfExistsAction; set => ClientProperties.SchemaRegistryAutoRegisterIfExistsAction = value; }
         [CommandLineOption("srfl", "serialize with the artifact's latest version", GroupId = Registry)]
         private bool SchemaRegistryFindLatestArtifact { get => ClientProperties.SchemaRegistryFindLatestArtifact; set => ClientProperties.SchemaRegistryFindLatestArtifact = value; }
-        [CommandLineOption("srrs", "artifact id strategy: destination, topic-profile or record", GroupId = Registry)]
+        [CommandLineOption("srrs", "artifact id strategy type (default: the destination, or the -srtp profile), e.g. \"Brararia.SchemaRegistry.Serdes.Avro.RecordIdStrategy`1, Brararia.SchemaRegistry.Serdes.Avro\" (the Avro record name)", GroupId = Registry)]
         private string SchemaRegistryResolverStrategy { get => ClientProperties.SchemaRegistryResolverStrategy; set => ClientProperties.SchemaRegistryResolverStrategy = value; }
         [CommandLineOption("srtp", "topic profile: topic,artifactId,... pairs (artifactId NULL: none; topics may hold wildcards)", GroupId = Registry)]
         private string SchemaRegistryTopicProfile { get => ClientProperties.SchemaRegistryTopicProfile; set => ClientProperties.SchemaRegistryTopicProfile = value; }
@@ -474,7 +474,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         private string SchemaRegistryArtifactIdOverride { get => ClientProperties.SchemaRegistryArtifactIdOverride; set => ClientProperties.SchemaRegistryArtifactIdOverride = value; }
         [CommandLineOption("srvo", "use this artifact version", GroupId = Registry)]
         private string SchemaRegistryVersionOverride { get => ClientProperties.SchemaRegistryVersionOverride; set => ClientProperties.SchemaRegistryVersionOverride = value; }
-        [CommandLineOption("srsl", "where the schema id travels in the message", GroupId = Registry)]
+        [CommandLineOption("srsl", "JSON Schema serdes: the schema file published objects are looked up or registered by (usually the -srsf file)", GroupId = Registry)]
         private string SchemaRegistrySchemaLocation { get => ClientProperties.SchemaRegistrySchemaLocation; set => ClientProperties.SchemaRegistrySchemaLocation = value; }
         [CommandLineOption("srhi", "schema id headers: SCHEMA_ID, SCHEMA_ID_STRING", GroupId = Registry)]
         private string[] SchemaRegistrySchemaHeaderIdentifiers { get => ClientProperties.SchemaRegistrySchemaHeaderIdentifiers; set => ClientProperties.SchemaRegistrySchemaHeaderIdentifiers = value; }

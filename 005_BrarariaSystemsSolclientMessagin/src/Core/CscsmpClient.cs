@@ -5,13 +5,19 @@ using System.IO.Hashing;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
+using Avro.Generic;
+using Brararia.SchemaRegistry.Serdes.Avro;
+using Brararia.SchemaRegistry.Serdes.JsonSchema;
+using Brararia.Serdes;
 using BrarariaSystems.Solclient.Messaging.Cache;
 using BrarariaSystems.Solclient.Messaging.Common;
 using BrarariaSystems.Solclient.Messaging.SDT;
 using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config;
 using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils;
 using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils.DataTypes;
+using BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils.Serdes;
 using static BrarariaSystems.Solclient.Messaging.EndpointProperties;
 
 namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
@@ -73,6 +79,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         private volatile bool m_asyncExceptionOccured;
         private volatile bool m_dataStopped;
         private bool m_sdmTestsInitialized;
+        private readonly object m_serdesLock = new object();
+        private ISerializer<GenericRecord> m_avroSerializer;
+        private ISerializer<JsonNode> m_jsonSerializer;
+        private IDeserializer<GenericRecord> m_avroDeserializer;
+        private IDeserializer<JsonNode> m_jsonDeserializer;
 
         /// <summary>
         /// One publisher of the client: its settings and the messages it rebuilds for every send.
@@ -260,6 +271,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 InteropTest.cleanupTests();
                 m_sdmTestsInitialized = false;
+            }
+            foreach (object serde in new object[] { m_avroSerializer, m_jsonSerializer, m_avroDeserializer, m_jsonDeserializer })
+            {
+                (serde as IDisposable)?.Dispose();
             }
         }
 
@@ -630,14 +645,107 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
         /// <summary>
         /// Deserializes a received message's payload through the schema registry and counts the
-        /// result; nothing to do without serdes.
+        /// result; nothing to do without serdes. The user properties are the serde headers; the
+        /// Avro encoding header, which only the Avro serializer writes, picks the deserializer, so
+        /// a receiver needs no schema files of its own.
         /// </summary>
         private void ReceiveSerdes(IMessage message)
         {
-            if (ClientProps.WantSERDES)
+            if (!ClientProps.WantSERDES)
             {
-                throw NotYet(13);
+                return;
             }
+            Dictionary<string, object> headers = new Dictionary<string, object>();
+            IMapContainer props = message.UserPropertyMap;
+            while (props != null && props.HasNext())
+            {
+                KeyValuePair<string, ISDTField> entry = props.GetNext();
+                headers[entry.Key] = entry.Value.Value;
+            }
+            string destination = message.Destination.Name;
+            byte[] payload = PayloadBytes(message) ?? Array.Empty<byte>();
+            CountSerdes(false, () =>
+            {
+                if (headers.ContainsKey(AvroHeaders.EncodingType))
+                {
+                    Serde(ref m_avroDeserializer, props => Configured(new AvroDeserializer<GenericRecord>(), props), true).Deserialize(destination, payload, headers);
+                }
+                else
+                {
+                    Serde(ref m_jsonDeserializer, props => Configured(new JsonSchemaDeserializer<JsonNode>(), props), true).Deserialize(destination, payload, headers);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Runs a serialization (or a deserialization) and counts it in RxStats, where the report
+        /// reads it, as OK, a validation failure (the JSON did not match its schema) or another
+        /// failure, such as an unreachable registry; true when it succeeded.
+        /// </summary>
+        private bool CountSerdes(bool serialize, Action serde)
+        {
+            PerfStats.StatType okStat = serialize ? PerfStats.StatType.NumMsgsSerializeOk : PerfStats.StatType.NumMsgsDeserializeOk;
+            PerfStats.StatType stat = okStat;
+            try
+            {
+                serde();
+            }
+            catch (JsonSchemaValidationException ex)
+            {
+                stat = serialize ? PerfStats.StatType.NumMsgsSerializeValidationFail : PerfStats.StatType.NumMsgsDeserializeValidationFail;
+                logger.Error("CLIENT {0}: {1}", IdStr, ex.Message);
+            }
+            catch (Exception ex)
+            {
+                stat = serialize ? PerfStats.StatType.NumMsgsSerializeFail : PerfStats.StatType.NumMsgsDeserializeFail;
+                logger.Error("CLIENT {0}: {1}", IdStr, (ex.InnerException != null) ? ex.Message + ": " + ex.InnerException.Message : ex.Message);
+            }
+            // Publishers count from their own threads; the receive path already holds the lock.
+            lock (m_rxLock)
+            {
+                RxStats.IncStat(stat);
+            }
+            return stat == okStat;
+        }
+
+        /// <summary>
+        /// A serializer or deserializer of the client, made from its settings on first use, so a
+        /// setting that suits one schema type only (such as the Avro record id strategy) fails no
+        /// other type's messages; a failure is counted by the caller and tried again next time.
+        /// </summary>
+        private T Serde<T>(ref T serde, Func<IDictionary<string, object>, T> make, bool receiving) where T : class
+        {
+            lock (m_serdesLock)
+            {
+                return serde ??= make(SerdesProps(receiving));
+            }
+        }
+
+        private static ISerializer<T> Configured<T>(IAsyncSerializer<T> serializer, IDictionary<string, object> props)
+        {
+            serializer.Configure(props);
+            return serializer.AsSyncOverAsync();
+        }
+
+        private static IDeserializer<T> Configured<T>(IAsyncDeserializer<T> deserializer, IDictionary<string, object> props)
+        {
+            deserializer.Configure(props);
+            return deserializer.AsSyncOverAsync();
+        }
+
+        /// <summary>
+        /// The serde settings. SchemaRegistryDisableSchemaValidation (-srdsv) is the publishers'
+        /// JSON validation; receivers validate only with SchemaRegistrySchemaValidationInCallback
+        /// (-srvc), whatever the publishers do.
+        /// </summary>
+        private IDictionary<string, object> SerdesProps(bool receiving)
+        {
+            IDictionary<string, object> props = SerdesUtils.ConvertRuntimePropsToSerdesProps(ClientProps, IdStr);
+            if (receiving)
+            {
+                props[JsonSchemaPropertyKeys.ValidateSchema] = ClientProps.SchemaRegistrySchemaValidationInCallback;
+            }
+            return props;
         }
 
         /// <summary>
@@ -889,8 +997,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 message.HttpContentEncoding = msg.HttpContentEncoding;
                 if (msg.ToolData.HasData())
                 {
-                    // Only a binary attachment can carry tool data in front of the payload.
-                    bool toolDataInProps = ClientProps.WantUserPropToolData || msg.MessageObejctType != MessageObjectType.Binary;
+                    // Only a binary attachment can carry tool data in front of the payload, and a
+                    // serialized one must stay whole.
+                    bool toolDataInProps = ClientProps.WantUserPropToolData || msg.MessageObejctType != MessageObjectType.Binary || Serializes(msg);
                     EncodeToolData(msg, producer.StreamId, toolDataInProps ? UserProps() : null);
                 }
                 SetPayload(message, msg.MessageObejctType, msg.Attachment, copyPayload);
@@ -994,15 +1103,63 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         }
 
         /// <summary>
-        /// Serializes the message's schema object into its payload through the schema registry;
-        /// nothing to do without serdes.
+        /// Serializes the message's schema object into its payload through the schema registry,
+        /// with the serde headers in its user properties; nothing to do without serdes or schema
+        /// files. The serialized bytes take the attachment's place in the payload and user data
+        /// checks. A message that fails to serialize is counted and still sent as built, so the
+        /// publishers' counts and rates stay whole and receivers count it as a failure too.
         /// </summary>
         private void ApplySerdes(IMessage message, MsgProperties msg)
         {
-            if (msg.SchemaHelper != null || ClientProps.WantSERDES)
+            if (!Serializes(msg))
             {
-                throw NotYet(13);
+                return;
             }
+            Dictionary<string, object> headers = new Dictionary<string, object>();
+            byte[] payload = null;
+            if (!CountSerdes(true, () => payload = Serialize(msg.SchemaHelper, (msg.Topic ?? msg.Queue).Name, headers)))
+            {
+                return;
+            }
+            SetPayload(message, msg.MessageObejctType, payload, false);
+            IMapContainer props = message.UserPropertyMap ?? message.CreateUserPropertyMap();
+            foreach (KeyValuePair<string, object> header in headers)
+            {
+                if (header.Value is long id)
+                {
+                    props.AddInt64(header.Key, id);
+                }
+                else
+                {
+                    props.AddString(header.Key, Convert.ToString(header.Value));
+                }
+            }
+            // BuildMessage put the tool data in the user properties (see Serializes).
+            if (m_txStatsProps.WantPayloadCheck && msg.ToolData.HasData())
+            {
+                props.AddInt32(ToolData.PROP_CRC_BIN_ATTACH, Crc(payload, 0));
+            }
+            if (m_txStatsProps.WantUDCheck)
+            {
+                message.UserData = UserDataCrc(msg.XmlPayload, payload);
+            }
+        }
+
+        /// <summary>
+        /// Whether the message is published as a serialized schema object; its tool data then
+        /// travels in the user properties, since the serialized bytes must stay whole.
+        /// </summary>
+        private bool Serializes(MsgProperties msg)
+        {
+            return ClientProps.WantSERDES && msg.SchemaHelper != null;
+        }
+
+        private byte[] Serialize(ISchemaHelper helper, string destination, IDictionary<string, object> headers)
+        {
+            object obj = helper.GetObject();
+            return (helper.GetSchemaType() == SchemaType.Avro)
+                ? Serde(ref m_avroSerializer, props => Configured(new AvroSerializer<GenericRecord>(), props), false).Serialize(destination, (GenericRecord)obj, headers)
+                : Serde(ref m_jsonSerializer, props => Configured(new JsonSchemaSerializer<JsonNode>(), props), false).Serialize(destination, (JsonNode)obj, headers);
         }
 
         /// <summary>

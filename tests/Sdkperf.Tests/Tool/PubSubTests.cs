@@ -10,7 +10,7 @@ namespace Sdkperf.Tests.Tool
     /// </summary>
     public class PubSubTests
     {
-        private static string Run(params string[] args)
+        internal static string Run(params string[] args)
         {
             (int exitCode, string output) = ToolProcess.Run(args);
             Assert.True(exitCode == 0, output);
@@ -18,7 +18,7 @@ namespace Sdkperf.Tests.Tool
             return output;
         }
 
-        private static void AssertLine(string output, string label, string value)
+        internal static void AssertLine(string output, string label, string value)
         {
             Assert.Matches(new Regex("^" + Regex.Escape(label) + @"\s*[:=] " + value + @" ?\r?$", RegexOptions.Multiline), output);
         }

@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using SchemaRegistry;
+using Xunit;
+
+namespace Sdkperf.Tests.Tool
+{
+    /// <summary>
+    /// Schema-registry serdes runs of the tool as a process, against the registry stand-in
+    /// started in this test process on a free loopback port.
+    /// </summary>
+    public sealed class SerdesTests : IDisposable
+    {
+        private static readonly string Schemas = Path.Combine(AppContext.BaseDirectory, "Tool", "Schemas");
+        private static readonly string AvroFile = Path.Combine(Schemas, "user.avsc");
+        private static readonly string JsonFile = Path.Combine(Schemas, "order.json");
+        private readonly RegistryServer m_registry = RegistryServer.Start("http://127.0.0.1:0");
+
+        public void Dispose()
+        {
+            m_registry.Dispose();
+        }
+
+        private static void AssertSerdes(string output, int serializeOk, int serializeFail, int deserializeOk, int deserializeFail, int deserializeValidationFail)
+        {
+            PubSubTests.AssertLine(output, "Total Serialize OK", serializeOk.ToString());
+            PubSubTests.AssertLine(output, "Total Serialize FAIL", serializeFail.ToString());
+            PubSubTests.AssertLine(output, "Total Serialize Validation FAIL", "0");
+            PubSubTests.AssertLine(output, "Total Deserialize OK", deserializeOk.ToString());
+            PubSubTests.AssertLine(output, "Total Deserialize FAIL", deserializeFail.ToString());
+            PubSubTests.AssertLine(output, "Total Deserialize Validation FAIL", deserializeValidationFail.ToString());
+        }
+
+        [Theory]
+        [InlineData("-srsc")]
+        [InlineData("-sds")]
+        public void AvroAndJsonSchemaObjectsAreRegisteredSentAndDeserialized(string helpers)
+        {
+            // -srsc: static helpers (one fixed object per schema); -sds (already on with -sru):
+            // dynamic ones. The two schemas cycle with the two topics, so each topic's artifact
+            // gets one schema; the tool data travels beside the serialized payload.
+            string output = PubSubTests.Run("-cc=2", "-stl=s/>", "-ptl=s/avro,s/json", "-mn=40", "-mr=1000", helpers,
+                "-sru=" + m_registry.RegistryUrl, "-srar", "-srsf=" + AvroFile + "," + JsonFile, "-srsl=" + JsonFile, "-oc", "-pc");
+
+            AssertSerdes(output, 40, 0, 80, 0, 0);
+            PubSubTests.AssertLine(output, "Total Messages received accross all subscribers", "80");
+            PubSubTests.AssertLine(output, "Total Missing Msgs", "0");
+            PubSubTests.AssertLine(output, "Msgs with attachment OK", "80");
+        }
+
+        [Fact]
+        public void UnreachableRegistryCountsFailuresAndStillSends()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            string output = PubSubTests.Run("-stl=u/1", "-ptl=u/1", "-mn=3", "-mr=100", "-sru=http://127.0.0.1:" + closedPort + "/apis/registry/v3",
+                "-srar", "-srra=1", "-srsf=" + AvroFile);
+
+            AssertSerdes(output, 0, 3, 0, 3, 0);
+            PubSubTests.AssertLine(output, "Total Messages transmitted", "3");
+        }
+
+        [Fact]
+        public void ReceiversValidateJsonOnlyWhenAsked()
+        {
+            // Registers a schema the order objects do not match, then publishes order objects as
+            // its version 1 without validating them (-srdsv): -srvc receivers count the mismatch.
+            string strict = Path.GetTempFileName();
+            File.WriteAllText(strict, "{\"type\": \"object\", \"properties\": {\"id\": {\"type\": \"string\"}}, \"required\": [\"id\"]}");
+            try
+            {
+                string url = "-sru=" + m_registry.RegistryUrl;
+                PubSubTests.Run("-ptl=v/1", "-mn=1", url, "-srar", "-srao=strict", "-srsf=" + strict, "-srsl=" + strict);
+                string output = PubSubTests.Run("-stl=v/1", "-ptl=v/1", "-mn=3", "-mr=100", url, "-srao=strict", "-srvo=1", "-srdsv", "-srvc", "-srsf=" + JsonFile);
+
+                AssertSerdes(output, 3, 0, 0, 0, 3);
+            }
+            finally
+            {
+                File.Delete(strict);
+            }
+        }
+    }
+}
