@@ -72,6 +72,22 @@ namespace BrarariaSystems.Solclient.Messaging
             }
         }
 
+        internal void Rename(SessionImpl session, string clientName)
+        {
+            lock (sync)
+            {
+                if (clientName == session.ClientName)
+                {
+                    return;
+                }
+                if (!clients.TryAdd(clientName, session))
+                {
+                    throw new OperationErrorException(SDKErrorSubCode.ClientNameAlreadyInUse, 403, "Client Name Already In Use: " + clientName);
+                }
+                clients.Remove(session.ClientName);
+            }
+        }
+
         internal void Unregister(SessionImpl session)
         {
             lock (sync)

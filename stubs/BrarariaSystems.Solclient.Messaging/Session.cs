@@ -296,6 +296,18 @@ namespace BrarariaSystems.Solclient.Messaging
         string ClientName { get; }
 
         /// <summary>
+        /// Renames the connected session; its inbox (<see cref="ReplyToTopic"/>) follows the name.
+        /// </summary>
+        /// <exception cref="OperationErrorException">Not connected, or another connected session has the name.</exception>
+        void ModifyClientName(string clientName);
+
+        /// <summary>
+        /// Replaces the OAuth 2 access token and OpenID Connect ID token the session logs in with
+        /// when it next connects.
+        /// </summary>
+        void UpdateOAuth2Tokens(string accessToken, string oidcIdToken);
+
+        /// <summary>
         /// Connects to the in-process broker and raises Up; does nothing when connected.
         /// </summary>
         /// <exception cref="OperationErrorException">Another connected session has the same client name.</exception>
@@ -532,9 +544,9 @@ namespace BrarariaSystems.Solclient.Messaging
             ReplyToTopic = new TopicImpl("#P2P/inbox/" + ClientName);
         }
 
-        public string ClientName { get; }
+        public string ClientName { get; private set; }
 
-        public ITopic ReplyToTopic { get; }
+        public ITopic ReplyToTopic { get; private set; }
 
         internal bool NoLocal => properties.NoLocal;
 
@@ -579,6 +591,23 @@ namespace BrarariaSystems.Solclient.Messaging
                 Raise(SessionEvent.Down, 0, "disconnected by the application");
             }
             ContextFactory.Instance.Log(SolLogLevel.Info, $"session {ClientName} down");
+        }
+
+        public void ModifyClientName(string clientName)
+        {
+            lock (sync)
+            {
+                ThrowIfDown();
+                context.Broker.Rename(this, clientName);
+                ClientName = clientName;
+                ReplyToTopic = new TopicImpl("#P2P/inbox/" + clientName);
+            }
+        }
+
+        public void UpdateOAuth2Tokens(string accessToken, string oidcIdToken)
+        {
+            properties.OAuth2AccessToken = accessToken;
+            properties.OidcIdToken = oidcIdToken;
         }
 
         public object GetCapability(CapabilityType capability)
