@@ -73,6 +73,16 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         private volatile bool m_asyncExceptionOccured;
         private volatile bool m_dataStopped;
         private bool m_sdmTestsInitialized;
+        /// <summary>
+        /// Null without a cache name. Made with the session, because the cache keeps only what is
+        /// published after its first cache session exists.
+        /// </summary>
+        private readonly ICacheSession m_cacheSession;
+        private long m_cacheRequestId;
+        /// <summary>
+        /// The client's own subscriptions, added again when it connects after a disconnect.
+        /// </summary>
+        private readonly HashSet<(string Subscription, SubscriptionType Type)> m_subscriptionMemory = new HashSet<(string, SubscriptionType)>();
 
         /// <summary>
         /// One publisher of the client: its settings and the messages it rebuilds for every send.
@@ -97,6 +107,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             m_clientId = clientId;
             m_rxStatsProps = rxStatsProps;
             m_session = context.CreateSession(CreateSessionProperties(clientId), OnMessage, OnSessionEvent);
+            if (clientProps.CacheName != "")
+            {
+                m_cacheSession = m_session.CreateCacheSession(CreateCacheSessionProperties(), OnCacheRequestDone);
+            }
             if (rxStatsProps.WantSdmCheck)
             {
                 // The reference messages are shared by every client and freed by the last Dispose.
@@ -235,14 +249,31 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 m_state = ClientStateType.Down;
                 throw;
             }
+            // -ccn: the API named the session, which takes its generated name once up.
+            if (ClientProps.WantChangeClientName && ClientProps.ClientNamePrefix != "")
+            {
+                SetClientName(ClientProps.GenerateClientName(m_clientId));
+            }
+            if (ClientProps.WantReapplySubscriptions)
+            {
+                lock (m_subscriptionMemory)
+                {
+                    foreach ((string subscription, SubscriptionType type) in m_subscriptionMemory.ToList())
+                    {
+                        SubscriptionUpdate(new List<string> { subscription }, true, null, type);
+                    }
+                }
+            }
         }
 
         /// <summary>
-        /// Leaves the broker; the session's Down event marks the client down.
+        /// Leaves the broker. The client is down at once, so that a Connect right after it
+        /// connects again even before the session's Down event comes.
         /// </summary>
         public void Disconnect()
         {
             m_session.Disconnect();
+            m_state = ClientStateType.Down;
         }
 
         /// <summary>
@@ -250,6 +281,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         /// </summary>
         public void Dispose()
         {
+            m_cacheSession?.Dispose();
             m_session.Dispose();
             m_state = ClientStateType.Down;
             foreach (Producer producer in m_producers.Values)
@@ -297,6 +329,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 if (!m_dataStopped)
                 {
                     ProcessReceivedMessage(message, null);
+                    // A client answers the requests it receives; cached copies are old requests,
+                    // and the interop messages' reply-to is header test data.
+                    if (message.ReplyTo != null && message.CacheStatus == MessageCacheStatus.Live && !m_rxStatsProps.WantSdmCheck)
+                    {
+                        AnswerRequest(message);
+                    }
                 }
             }
         }
@@ -322,6 +360,19 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 if (ClientProps.WantDIStats && message.DiscardIndication)
                 {
                     RxStats.IncStat(PerfStats.StatType.NumMsgsDiSet);
+                }
+                if (message.CacheStatus == MessageCacheStatus.Live)
+                {
+                    RxStats.IncStat(PerfStats.StatType.NumLiveMsgsRecv);
+                }
+                else
+                {
+                    // Suspect messages are cached data too.
+                    RxStats.IncStat(PerfStats.StatType.NumCacheMsgsRecv);
+                    if (message.CacheStatus == MessageCacheStatus.Suspect)
+                    {
+                        RxStats.IncStat(PerfStats.StatType.NumCacheSuspectRecv);
+                    }
                 }
                 if (flow != null)
                 {
@@ -543,6 +594,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 {
                     m_lastMessages.Dequeue();
                 }
+                Monitor.PulseAll(m_lastMessages);
             }
         }
 
@@ -743,6 +795,25 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 else
                 {
                     m_session.Unsubscribe(ContextFactory.Instance.CreateTopic(subscription), owner);
+                }
+                if (owner == null)
+                {
+                    RememberSubscription(subscription, subscriptionType, isAdding);
+                }
+            }
+        }
+
+        private void RememberSubscription(string subscription, SubscriptionType type, bool isAdding)
+        {
+            lock (m_subscriptionMemory)
+            {
+                if (isAdding)
+                {
+                    m_subscriptionMemory.Add((subscription, type));
+                }
+                else
+                {
+                    m_subscriptionMemory.Remove((subscription, type));
                 }
             }
         }
@@ -1139,58 +1210,184 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             throw NotYet(11);
         }
 
-        /// <summary>Sends a cache request on the topics.</summary>
+        /// <summary>
+        /// Sends one cache request per topic, subscribing to it first when asked; a request that
+        /// does not wait is counted when its completion event comes.
+        /// </summary>
         public void CacheRequest(List<string> topicList, bool subscribe, CacheLiveDataAction liveDataAction, bool waitForConfirm, long minSeq, long maxSeq)
         {
-            throw NotYet(12);
+            if (m_cacheSession == null)
+            {
+                throw new InvalidOperationException("CLIENT " + IdStr + ": cache requests need a cache name");
+            }
+            foreach (string topic in topicList)
+            {
+                CacheRequestResult result = m_cacheSession.SendCacheRequest(Interlocked.Increment(ref m_cacheRequestId), ContextFactory.Instance.CreateTopic(topic),
+                    subscribe, liveDataAction, waitForConfirm, minSeq, maxSeq);
+                if (subscribe)
+                {
+                    RememberSubscription(topic, SubscriptionType.Topic, true);
+                }
+                lock (m_rxLock)
+                {
+                    RxStats.IncStat(PerfStats.StatType.NumCacheReqSent);
+                }
+                CountCacheResult(result);
+            }
         }
 
-        /// <summary>Cancels outstanding cache requests.</summary>
+        private CacheSessionProperties CreateCacheSessionProperties()
+        {
+            ClientProperties p = ClientProps;
+            CacheSessionProperties props = new CacheSessionProperties { CacheName = p.CacheName };
+            // -1 leaves the API's default in place.
+            if (p.CacheMaxMsgsPerTopic != -1)
+            {
+                props.MaxMessagesPerTopic = p.CacheMaxMsgsPerTopic;
+            }
+            if (p.CacheMaxAge != -1)
+            {
+                props.MaxAgeSeconds = p.CacheMaxAge;
+            }
+            if (p.CacheTimeoutInMsecs != -1)
+            {
+                props.TimeoutMs = p.CacheTimeoutInMsecs;
+            }
+            return props;
+        }
+
+        private void OnCacheRequestDone(object sender, CacheRequestEventArgs args)
+        {
+            CountCacheResult(args.Result);
+        }
+
+        /// <summary>
+        /// Counts how a request ended; as PerfStats has it, the responses are the OK and the
+        /// incomplete ends, not the errors.
+        /// </summary>
+        private void CountCacheResult(CacheRequestResult result)
+        {
+            PerfStats.StatType? stat = result switch
+            {
+                CacheRequestResult.Ok => PerfStats.StatType.NumCacheReqOk,
+                CacheRequestResult.IncompleteNoData => PerfStats.StatType.NumCacheReqIncompNoData,
+                CacheRequestResult.IncompleteSuspect => PerfStats.StatType.NumCacheReqIncompSuspect,
+                CacheRequestResult.IncompleteTimeout => PerfStats.StatType.NumCacheReqIncompTimeout,
+                CacheRequestResult.IncompleteCancelled => PerfStats.StatType.NumCacheReqIncompCancelled,
+                CacheRequestResult.Error => PerfStats.StatType.NumCacheReqError,
+                // InProgress: the completion event tells the end.
+                _ => null
+            };
+            if (stat == null)
+            {
+                return;
+            }
+            lock (m_rxLock)
+            {
+                if (result != CacheRequestResult.Error)
+                {
+                    RxStats.IncStat(PerfStats.StatType.NumCacheRespRecv);
+                }
+                RxStats.IncStat(stat.Value);
+            }
+        }
+
+        /// <summary>Cancels the client's outstanding cache requests.</summary>
         public void CancelCacheRequests()
         {
-            throw NotYet(12);
+            m_cacheSession?.CancelCacheRequests();
         }
 
-        /// <summary>Forgets the subscriptions the client remembers.</summary>
+        /// <summary>Forgets the subscriptions the client adds again when it reconnects.</summary>
         public void ClearSubscriptionMemory()
         {
-            throw NotYet(12);
+            lock (m_subscriptionMemory)
+            {
+                m_subscriptionMemory.Clear();
+            }
         }
 
-        /// <summary>Sends a request and waits for the reply text.</summary>
+        /// <summary>
+        /// How long RequestReply waits for the reply, and the last-message calls for the details.
+        /// </summary>
+        private const int WAIT_TIMEOUT_MS = 10000;
+
+        /// <summary>
+        /// Sends the request text on the topic and waits for the reply text.
+        /// </summary>
         public string RequestReply(string topic, string request)
         {
-            throw NotYet(12);
+            using (IMessage message = ContextFactory.Instance.CreateMessage())
+            {
+                message.Destination = ContextFactory.Instance.CreateTopic(topic);
+                SDTUtils.SetText(message, request);
+                using (IMessage reply = m_session.SendRequest(message, WAIT_TIMEOUT_MS))
+                {
+                    return SDTUtils.GetText(reply);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Answers a received request with its own text, as an echo server would.
+        /// </summary>
+        private void AnswerRequest(IMessage request)
+        {
+            using (IMessage reply = ContextFactory.Instance.CreateMessage())
+            {
+                SDTUtils.SetText(reply, SDTUtils.GetText(request));
+                m_session.SendReply(request, reply);
+            }
         }
 
         /// <summary>The session's client name.</summary>
         public string GetClientName()
         {
-            throw NotYet(12);
+            return m_session.ClientName;
         }
 
-        /// <summary>Renames the session.</summary>
+        /// <summary>Renames the connected session.</summary>
         public void SetClientName(string name)
         {
-            throw NotYet(12);
+            m_session.ModifyClientName(name);
         }
 
         /// <summary>Sets new OAuth tokens for the next reconnect.</summary>
         public void UpdateAuthOnReconnect(string accessToken, string idToken)
         {
-            throw NotYet(12);
+            m_session.UpdateOAuth2Tokens(accessToken, idToken);
         }
 
-        /// <summary>Details of the last received message.</summary>
+        /// <summary>
+        /// Details of the last received message; see GetLastMessagesDetail.
+        /// </summary>
         public LastMessageDetails GetLastMessageDetails()
         {
-            throw NotYet(12);
+            return GetLastMessagesDetail(1)[0];
         }
 
-        /// <summary>Details of the last numMsgs received messages.</summary>
+        /// <summary>
+        /// Details of the last numMsgs received messages, oldest first. Each message's details are
+        /// handed out once: the call waits for numMsgs not handed out yet and takes all that are
+        /// kept; QueueTimeoutException when they do not come in time.
+        /// </summary>
         public List<LastMessageDetails> GetLastMessagesDetail(int numMsgs)
         {
-            throw NotYet(12);
+            DateTime deadline = DateTime.UtcNow.AddMilliseconds(WAIT_TIMEOUT_MS);
+            lock (m_lastMessages)
+            {
+                while (m_lastMessages.Count < numMsgs)
+                {
+                    int left = (int)(deadline - DateTime.UtcNow).TotalMilliseconds;
+                    if (left <= 0 || !Monitor.Wait(m_lastMessages, left))
+                    {
+                        throw new QueueTimeoutException();
+                    }
+                }
+                List<LastMessageDetails> last = m_lastMessages.Skip(m_lastMessages.Count - numMsgs).ToList();
+                m_lastMessages.Clear();
+                return last;
+            }
         }
         #endregion
     }
