@@ -1,6 +1,7 @@
 // Stand-in for the broker's guaranteed messaging: queues and topic endpoints holding messages until
 // they are settled, publisher acknowledgements, consumer flows with windows, selectors, active flow
-// indication, redelivery, replay and queue browsing. All of it is guarded by one lock, the spool lock.
+// indication, redelivery, replay and queue browsing, and the queues configured on the broker. All of
+// it is guarded by one lock, the spool lock.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,19 @@ namespace BrarariaSystems.Solclient.Messaging
         private readonly string instance = Guid.NewGuid().ToString("N").Substring(0, 12);
         private long nextMessageId;
         private long nextReplicationId;
+
+        /// <summary>
+        /// Starts with the queues a broker's administrator configured, which outlive the clients of
+        /// any one process: the comma-separated names in the environment variable BROKER_QUEUES,
+        /// owned by no client.
+        /// </summary>
+        internal Broker()
+        {
+            foreach (string name in (Environment.GetEnvironmentVariable("BROKER_QUEUES") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            {
+                endpoints[(true, name)] = new Endpoint(new QueueImpl(name), new EndpointProperties(), null, null);
+            }
+        }
 
         /// <summary>
         /// Creates an endpoint owned by the requester; a temporary one goes when the requester leaves.
