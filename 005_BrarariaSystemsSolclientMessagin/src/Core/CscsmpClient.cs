@@ -882,8 +882,15 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             IMessage message = BuildMessage(msg, producer, ReusableMessage(producer, 0), false);
             try
             {
-                CheckNotTransacted(producer);
-                m_session.Send(message);
+                ITransactedSession transacted = TransactedSessionOf(producer);
+                if (transacted != null)
+                {
+                    transacted.Send(message);
+                }
+                else
+                {
+                    m_session.Send(message);
+                }
             }
             finally
             {
@@ -909,8 +916,16 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                     }
                     messages[i] = BuildMessage(msgs[i], producer, ReusableMessage(producer, i), true);
                 }
-                CheckNotTransacted(producer);
-                m_session.SendMultiple(messages);
+                ITransactedSession transacted = TransactedSessionOf(producer);
+                if (transacted != null)
+                {
+                    // A transacted session takes one message at a time; its commit spools them together.
+                    Array.ForEach(messages, transacted.Send);
+                }
+                else
+                {
+                    m_session.SendMultiple(messages);
+                }
             }
             finally
             {
@@ -946,12 +961,13 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             }
         }
 
-        private void CheckNotTransacted(Producer producer)
+        /// <summary>
+        /// The producer's transacted session, which holds its messages until the publisher commits;
+        /// null when it publishes on the session.
+        /// </summary>
+        private ITransactedSession TransactedSessionOf(Producer producer)
         {
-            if (producer.TransactedSessionName != "")
-            {
-                throw NotYet(11, "PublishMsg on a transacted session");
-            }
+            return (producer.TransactedSessionName == "") ? null : TransactedSession(producer.TransactedSessionName).Session;
         }
 
         /// <summary>
@@ -1144,17 +1160,19 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             get { return Interlocked.Read(ref m_lastAckedMsgId); }
         }
 
-        /// <summary>The last error response received.</summary>
+        private volatile SDKErrorInfo m_lastErrorResponse;
+
+        /// <summary>The last error response received (by the queue browsers); null when none.</summary>
         public SDKErrorInfo LastErrorResponse
         {
-            get { throw NotYet(11); }
-            set { throw NotYet(11); }
+            get { return m_lastErrorResponse; }
+            set { m_lastErrorResponse = value; }
         }
 
         /// <summary>Forgets the last error response.</summary>
         public void ClearLastErrorResponse()
         {
-            throw NotYet(11);
+            m_lastErrorResponse = null;
         }
 
         /// <summary>
@@ -1170,6 +1188,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             public SettlementUtil Settlement;
             /// <summary>The tool settles each message; otherwise the API or the transaction does.</summary>
             public bool ClientAck;
+            /// <summary>The transacted session whose transactions the flow's messages belong to; null: none.</summary>
+            public TransactedSessionEntry Transaction;
         }
 
         /// <summary>
@@ -1400,6 +1420,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 Endpoint = endpoint,
                 Settlement = string.IsNullOrEmpty(settlementPattern) ? null : new SettlementUtil(settlementPattern),
+                Transaction = transacted ? TransactedSession(transactedSessionName) : null,
             };
             entry.ClientAck = !transacted && (ClientProps.ClientAck || entry.Settlement != null);
             props.AckMode = entry.ClientAck ? MessageAckMode.ClientAck : MessageAckMode.AutoAck;
@@ -1409,7 +1430,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             lock (entry)
             {
                 entry.Flow = transacted
-                    ? TransactedSession(transactedSessionName).CreateFlow(props, endpoint, topic, onMessage, onEvent)
+                    ? entry.Transaction.Session.CreateFlow(props, endpoint, topic, onMessage, onEvent)
                     : m_session.CreateFlow(props, endpoint, topic, onMessage, onEvent);
             }
             lock (m_flows)
@@ -1418,9 +1439,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             }
         }
 
-        private ITransactedSession TransactedSession(string name)
+        private TransactedSessionEntry TransactedSession(string name)
         {
-            throw NotYet(11);
+            return m_transactedSessions[name];
         }
 
         /// <summary>
@@ -1459,6 +1480,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 {
                     flow = entry.Flow;
                 }
+                if (entry.Transaction != null)
+                {
+                    CountTransactedMessage(entry.Transaction);
+                }
                 ProcessReceivedMessage(message, flow);
                 if (entry.ClientAck)
                 {
@@ -1483,46 +1508,139 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             logger.Info("CLIENT {0}: flow event {1} on {2} ({3} {4})", IdStr, args.Event, entry.Endpoint.Name, args.ResponseCode, args.Info);
         }
 
-        /// <summary>Opens a transacted session; returns its name.</summary>
+        /// <summary>
+        /// A transacted session of the client: its transaction size and rollback interval, and how
+        /// far its flows' open transaction has got. Lock on the entry to end a transaction.
+        /// </summary>
+        private sealed class TransactedSessionEntry
+        {
+            public ITransactedSession Session;
+            public long Size;
+            public int RollbackInterval;
+            /// <summary>Messages the flows consumed in the open transaction.</summary>
+            public long NumConsumed;
+            /// <summary>Transactions ended on the receive side.</summary>
+            public long NumTransactions;
+        }
+
+        private readonly ConcurrentDictionary<string, TransactedSessionEntry> m_transactedSessions = new ConcurrentDictionary<string, TransactedSessionEntry>();
+        private int m_numTransactedSessionsOpened;
+
+        /// <summary>
+        /// Opens a transacted session, closed by the broker after idleTime ms without a send or
+        /// commit (0: never); returns the name flows and publishers take it by. Its flows' messages
+        /// are committed every transactionSize messages, every rollbackInterval-th transaction (0:
+        /// none) rolled back instead; publishers end their own transactions.
+        /// </summary>
         public string OpenTransactedSession(long transactionSize, int rollbackInterval, int transactionIdleTime)
         {
-            throw NotYet(11);
+            TransactedSessionEntry tx = new TransactedSessionEntry
+            {
+                Session = m_session.CreateTransactedSession(new TransactedSessionProperties { IdleTimeoutMs = transactionIdleTime }),
+                Size = transactionSize,
+                RollbackInterval = rollbackInterval,
+            };
+            string name = IdStr + "/tx" + Interlocked.Increment(ref m_numTransactedSessionsOpened);
+            m_transactedSessions[name] = tx;
+            logger.Info("CLIENT {0}: opened transacted session {1}", IdStr, name);
+            return name;
         }
 
-        /// <summary>Commits or rolls back a transacted session.</summary>
+        /// <summary>
+        /// Counts a message of a transacted flow. The API counts a message consumed once its handler
+        /// has returned, so a full transaction ends when the message after its last one arrives;
+        /// the last one is ended by CommitTransaction.
+        /// </summary>
+        private void CountTransactedMessage(TransactedSessionEntry tx)
+        {
+            lock (tx)
+            {
+                if (tx.NumConsumed >= tx.Size)
+                {
+                    try
+                    {
+                        EndTransaction(tx, tx.RollbackInterval > 0 && (tx.NumTransactions + 1) % tx.RollbackInterval == 0);
+                    }
+                    catch (OperationErrorException ex)
+                    {
+                        // No caller to tell on the dispatcher thread; the message still counts.
+                        logger.Error("CLIENT {0}: ending a transaction failed: {1}", IdStr, ex.Message);
+                    }
+                }
+                tx.NumConsumed++;
+            }
+        }
+
+        /// <summary>
+        /// Commits or rolls back the transaction of the session's flows. The order check goes back to
+        /// where the last commit left it, as the rolled-back messages are delivered again.
+        /// </summary>
+        private void EndTransaction(TransactedSessionEntry tx, bool rollback)
+        {
+            (rollback ? (Action)tx.Session.Rollback : tx.Session.Commit)();
+            tx.NumConsumed = 0;
+            tx.NumTransactions++;
+            lock (m_rxLock)
+            {
+                (rollback ? (Action)RxStats.Rollback : RxStats.Commit)();
+            }
+            if (logger.IsDebugEnabled)
+            {
+                logger.Debug("CLIENT {0}: transaction {1} {2}", IdStr, tx.NumTransactions, rollback ? "rolled back" : "committed");
+            }
+        }
+
+        /// <summary>Commits or rolls back the open transaction of a transacted session's flows.</summary>
         public void CommitTransaction(string sessionName, bool wantRollback)
         {
-            throw NotYet(11);
+            TransactedSessionEntry tx = TransactedSession(sessionName);
+            lock (tx)
+            {
+                EndTransaction(tx, wantRollback);
+            }
         }
 
-        /// <summary>Commits or rolls back the producer's transacted session.</summary>
+        /// <summary>
+        /// Commits or rolls back what the producer sent on its transacted session; a failed commit
+        /// throws, the transaction rolled back, and the publisher sends it again.
+        /// </summary>
         public void CommitTransactionOnCurrPub(int producerIdx, bool wantRollback)
         {
-            throw NotYet(11);
+            ITransactedSession session = TransactedSessionOf(GetProducer(producerIdx));
+            (wantRollback ? (Action)session.Rollback : session.Commit)();
         }
 
-        /// <summary>Closes a transacted session.</summary>
+        /// <summary>Closes a transacted session, rolling back its open transaction and closing its flows.</summary>
         public void CloseTransactedSession(string sessionName)
         {
-            throw NotYet(11);
+            if (m_transactedSessions.TryRemove(sessionName, out TransactedSessionEntry tx))
+            {
+                tx.Session.Dispose();
+            }
         }
 
         /// <summary>Closes every transacted session of the client.</summary>
         public void CloseAllTransactedSessions()
         {
-            throw NotYet(11);
+            foreach (string name in m_transactedSessions.Keys)
+            {
+                CloseTransactedSession(name);
+            }
         }
 
-        /// <summary>Creates a browser on a queue.</summary>
+        /// <summary>Creates a browser on a queue, which reads its messages without consuming them.</summary>
         public IBrowser CreateBrowser(string queueName, BrowserProperties browserProps)
         {
-            throw NotYet(11);
+            return m_session.CreateBrowser(ContextFactory.Instance.CreateQueue(queueName), browserProps);
         }
 
-        /// <summary>Counts a browsed message like a received one.</summary>
+        /// <summary>
+        /// Counts and checks a browsed message as a received one; the browser's caller disposes or
+        /// removes it.
+        /// </summary>
         public void HandleBrowsedMessage(IMessage message)
         {
-            throw NotYet(11);
+            ProcessReceivedMessage(message, null);
         }
 
         /// <summary>Sends a cache request on the topics.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -17,6 +18,14 @@ namespace Sdkperf.Tests.Tool
         private readonly StringBuilder m_output = new StringBuilder();
 
         public ToolProcess(params string[] args)
+            : this(null, args)
+        {
+        }
+
+        /// <summary>
+        /// Runs the tool with these environment variables added to the test's own.
+        /// </summary>
+        public ToolProcess(IDictionary<string, string> environment, params string[] args)
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet")
             {
@@ -28,6 +37,10 @@ namespace Sdkperf.Tests.Tool
             foreach (string arg in args)
             {
                 start.ArgumentList.Add(arg);
+            }
+            foreach (KeyValuePair<string, string> variable in environment ?? new Dictionary<string, string>())
+            {
+                start.Environment[variable.Key] = variable.Value;
             }
             m_process = new Process { StartInfo = start };
             m_process.OutputDataReceived += Collect;
