@@ -863,9 +863,10 @@ namespace BrarariaSystems.Solclient.Messaging
         /// <summary>
         /// Counts a message handed to this session and queues the handler call, after every event
         /// and message queued before it, then <paramref name="after"/> (on the dispatcher thread).
-        /// A message the session can no longer take is disposed; false then.
+        /// A message the session can no longer take, or that <paramref name="handOver"/> (asked at
+        /// the handler's turn) no longer wants handed over, is disposed; false for the former.
         /// </summary>
-        internal bool Deliver(MessageImpl copy, EventHandler<MessageEventArgs> handler, Action after)
+        internal bool Deliver(MessageImpl copy, EventHandler<MessageEventArgs> handler, Action after, Func<bool> handOver = null)
         {
             Count(RxStats, copy);
             if (copy.DiscardIndication)
@@ -874,6 +875,11 @@ namespace BrarariaSystems.Solclient.Messaging
             }
             bool posted = Post(() =>
             {
+                if (handOver != null && !handOver())
+                {
+                    copy.Dispose();
+                    return;
+                }
                 if (handler == null)
                 {
                     copy.Dispose();

@@ -130,8 +130,9 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         /// <summary>
-        /// Unbinds a flow: its unsettled messages become available again, a standby flow of an
-        /// exclusive endpoint takes over, and a temporary endpoint is deleted.
+        /// Unbinds a flow: its unsettled messages become available again (a transacted flow's
+        /// consumed ones stay with the transaction), a standby flow of an exclusive endpoint takes
+        /// over, and a temporary endpoint is deleted.
         /// </summary>
         internal void CloseFlow(FlowImpl flow)
         {
@@ -144,9 +145,16 @@ namespace BrarariaSystems.Solclient.Messaging
                 }
                 flow.Unbind();
                 endpoint.Flows.Remove(flow);
-                foreach (Spooled held in endpoint.Messages.Where(m => m.InFlightTo == flow))
+                if (flow.Transaction != null)
                 {
-                    held.InFlightTo = null;
+                    Recall(flow, endpoint);
+                }
+                else
+                {
+                    foreach (Spooled held in endpoint.Messages.Where(m => m.InFlightTo == flow))
+                    {
+                        held.InFlightTo = null;
+                    }
                 }
                 if (endpoint.Temporary)
                 {
@@ -365,6 +373,9 @@ namespace BrarariaSystems.Solclient.Messaging
 
         /// <summary>The flow holding it unsettled, or null when it is available.</summary>
         internal FlowImpl InFlightTo { get; set; }
+
+        /// <summary>Whether a transacted flow's handler got this delivery of it.</summary>
+        internal bool Handed { get; set; }
 
         /// <summary>
         /// A copy for the application (counted until disposed) carrying the broker's delivery state.
@@ -599,6 +610,11 @@ namespace BrarariaSystems.Solclient.Messaging
 
         internal int InFlight { get; set; }
 
+        /// <summary>
+        /// Bumped when a transacted flow's deliveries are taken back; those made before are stale.
+        /// </summary>
+        internal int Generation { get; set; }
+
         /// <summary>The transacted session whose transactions settle this flow's messages, or null.</summary>
         internal TransactedSessionImpl Transaction { get; init; }
 
@@ -641,19 +657,22 @@ namespace BrarariaSystems.Solclient.Messaging
 
         /// <summary>
         /// Hands the flow a copy of a held message; once the handler returns, a transacted flow
-        /// counts it consumed and an auto-acknowledging one accepts it.
+        /// counts it consumed and an auto-acknowledging one accepts it. A transacted flow's copy
+        /// is dropped unhandled when its delivery was taken back before the handler's turn.
         /// </summary>
         internal void Deliver(Spooled held)
         {
             held.InFlightTo = this;
             held.DeliveryCount++;
+            held.Handed = false;
             InFlight++;
             MessageImpl copy = held.CopyOut();
             long id = held.Id;
-            Action after = Transaction != null ? () => broker.Consumed(this, id)
+            int generation = Generation;
+            Action after = Transaction != null ? () => broker.Consumed(this, id, generation)
                 : Properties.AckMode == MessageAckMode.AutoAck ? () => broker.Settle(this, id, MessageOutcome.Accepted)
                 : null;
-            Session.Deliver(copy, messageHandler, after);
+            Session.Deliver(copy, messageHandler, after, Transaction != null ? () => broker.HandOver(this, held, generation) : null);
         }
 
         internal void Raise(FlowEvent flowEvent, int responseCode, string info)

@@ -70,7 +70,8 @@ namespace BrarariaSystems.Solclient.Messaging
         // The state below is used under the broker's spool lock only.
         internal List<MessageImpl> Sends { get; } = new List<MessageImpl>();
 
-        internal List<(FlowImpl Flow, long Id)> Consumed { get; } = new List<(FlowImpl, long)>();
+        // The endpoint is kept as well: a consumed message stays with the transaction when its flow closes.
+        internal HashSet<(Endpoint Endpoint, FlowImpl Flow, long Id)> Consumed { get; } = new HashSet<(Endpoint, FlowImpl, long)>();
 
         internal List<FlowImpl> Flows { get; } = new List<FlowImpl>();
 
@@ -146,17 +147,34 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         /// <summary>
-        /// A transacted flow's handler returned: the message stays held for the transaction but no
-        /// longer takes room in the flow's window.
+        /// A transacted flow's message is about to reach its handler: false when a rollback or a
+        /// close took it back since it was delivered.
         /// </summary>
-        internal void Consumed(FlowImpl flow, long adMessageId)
+        internal bool HandOver(FlowImpl flow, Spooled held, int generation)
         {
             lock (spool)
             {
-                if (flow.Endpoint != null && flow.Endpoint.ById.TryGetValue(adMessageId, out LinkedListNode<Spooled> node) && node.Value.InFlightTo == flow)
+                if (flow.Generation != generation)
+                {
+                    return false;
+                }
+                held.Handed = true;
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// A transacted flow's handler returned: the message stays held for the transaction but no
+        /// longer takes room in the flow's window.
+        /// </summary>
+        internal void Consumed(FlowImpl flow, long adMessageId, int generation)
+        {
+            lock (spool)
+            {
+                if (flow.Endpoint != null && flow.Generation == generation && flow.Endpoint.ById.TryGetValue(adMessageId, out LinkedListNode<Spooled> node) && node.Value.InFlightTo == flow)
                 {
                     flow.InFlight--;
-                    flow.Transaction.Consumed.Add((flow, adMessageId));
+                    flow.Transaction.Consumed.Add((flow.Endpoint, flow, adMessageId));
                     flow.Endpoint.Pump();
                 }
             }
@@ -197,41 +215,68 @@ namespace BrarariaSystems.Solclient.Messaging
                 }
                 transaction.Closed = true;
                 transaction.Sends.Clear();
-                // Closing the flows first returns the consumed messages without handing them to the
+                // Closing the flows first keeps the rolled-back messages from being handed to the
                 // same flows again.
                 foreach (FlowImpl flow in transaction.Flows)
                 {
                     CloseFlow(flow);
                 }
-                transaction.Consumed.Clear();
+                SettleConsumed(transaction, false);
                 transactions.Remove(transaction);
             }
         }
 
         /// <summary>
-        /// Removes the messages the transaction consumed (accepted) or makes them available again.
+        /// Removes the messages the transaction consumed (accepted) or makes them available again;
+        /// a rollback also restarts its bound flows from the first rolled-back message.
         /// </summary>
         private void SettleConsumed(TransactedSessionImpl transaction, bool accept)
         {
-            foreach ((FlowImpl flow, long id) in transaction.Consumed)
+            List<FlowImpl> restarted = accept ? new List<FlowImpl>() : transaction.Flows.Where(f => f.Endpoint != null).ToList();
+            foreach (FlowImpl flow in restarted)
             {
-                Endpoint endpoint = flow.Endpoint;
-                if (endpoint == null || !endpoint.ById.TryGetValue(id, out LinkedListNode<Spooled> node) || node.Value.InFlightTo != flow)
+                Recall(flow, flow.Endpoint);
+            }
+            foreach ((Endpoint endpoint, FlowImpl flow, long id) in transaction.Consumed)
+            {
+                // A message deleted with its endpoint meanwhile is gone already; the commit still accepts it.
+                if (endpoint.ById.TryGetValue(id, out LinkedListNode<Spooled> node) && node.Value.InFlightTo == flow)
                 {
-                    continue;
+                    node.Value.InFlightTo = null;
+                    if (accept)
+                    {
+                        endpoint.Remove(node);
+                    }
                 }
-                node.Value.InFlightTo = null;
                 if (accept)
                 {
-                    endpoint.Remove(node);
                     Interlocked.Increment(ref flow.Session.RxStats[(int)SessionRxStat.SettledAccepted]);
                 }
             }
-            foreach (Endpoint endpoint in transaction.Consumed.Select(c => c.Flow.Endpoint).Where(e => e != null).Distinct().ToList())
+            foreach (Endpoint endpoint in transaction.Consumed.Select(c => c.Endpoint).Concat(restarted.Select(f => f.Endpoint)).Distinct().ToList())
             {
                 endpoint.Pump();
             }
             transaction.Consumed.Clear();
+        }
+
+        /// <summary>
+        /// Takes back what a transacted flow holds and has not consumed (its consumed messages
+        /// belong to the transaction). Deliveries still queued for its handler go stale, and those
+        /// the handler never got do not count as deliveries.
+        /// </summary>
+        private void Recall(FlowImpl flow, Endpoint endpoint)
+        {
+            flow.Generation++;
+            flow.InFlight = 0;
+            foreach (Spooled held in endpoint.Messages.Where(m => m.InFlightTo == flow && !flow.Transaction.Consumed.Contains((endpoint, flow, m.Id))))
+            {
+                held.InFlightTo = null;
+                if (!held.Handed)
+                {
+                    held.DeliveryCount--;
+                }
+            }
         }
     }
 }
