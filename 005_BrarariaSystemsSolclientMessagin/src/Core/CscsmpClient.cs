@@ -1708,9 +1708,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 {
                     flow = entry.Flow;
                 }
-                if (entry.Transaction != null)
+                if (entry.Transaction != null && !CountTransactedMessage(entry.Transaction))
                 {
-                    CountTransactedMessage(entry.Transaction);
+                    return;
                 }
                 ProcessReceivedMessage(message, flow);
                 if (entry.ClientAck)
@@ -1777,17 +1777,23 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         /// <summary>
         /// Counts a message of a transacted flow. The API counts a message consumed once its handler
         /// has returned, so a full transaction ends when the message after its last one arrives;
-        /// the last one is ended by CommitTransaction.
+        /// the last one is ended by CommitTransaction. False when that end was a rollback: it took
+        /// back the message in hand too, which comes again after the rolled-back ones.
         /// </summary>
-        private void CountTransactedMessage(TransactedSessionEntry tx)
+        private bool CountTransactedMessage(TransactedSessionEntry tx)
         {
             lock (tx)
             {
                 if (tx.NumConsumed >= tx.Size)
                 {
+                    bool rollback = tx.RollbackInterval > 0 && (tx.NumTransactions + 1) % tx.RollbackInterval == 0;
                     try
                     {
-                        EndTransaction(tx, tx.RollbackInterval > 0 && (tx.NumTransactions + 1) % tx.RollbackInterval == 0);
+                        EndTransaction(tx, rollback);
+                        if (rollback)
+                        {
+                            return false;
+                        }
                     }
                     catch (OperationErrorException ex)
                     {
@@ -1796,6 +1802,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                     }
                 }
                 tx.NumConsumed++;
+                return true;
             }
         }
 

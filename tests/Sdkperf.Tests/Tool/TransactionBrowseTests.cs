@@ -10,18 +10,16 @@ namespace Sdkperf.Tests.Tool
 {
     /// <summary>
     /// Transactions and queue browsing through the tool as a process. -sop=A only makes the report
-    /// print the accepted count: a transacted flow's messages are settled by its commits. -nsr keeps
-    /// the flows bound until the final commit, which otherwise finds them closed and their last
-    /// transaction's messages back in the queue.
+    /// print the accepted count: a transacted flow's messages are settled by its commits.
     /// </summary>
     public class TransactionBrowseTests
     {
-        private static readonly string[] Transacted = { "-sql=tq", "-pe", "-pql=tq", "-mt=Persistent", "-mn=100", "-mr=2000", "-txs=10", "-sop=A", "-nsr" };
+        private static readonly string[] Transacted = { "-sql=tq", "-pe", "-pql=tq", "-mt=Persistent", "-mn=100", "-mr=2000", "-txs=10", "-sop=A", "-oc" };
 
         [Fact]
         public void TransactionsOfTheSizeCommitEveryMessageOnce()
         {
-            string output = Run(Transacted.Append("-oc").ToArray());
+            string output = Run(Transacted);
 
             AssertLine(output, "Total Messages transmitted", "100");
             AssertLine(output, "Total Messages received accross all subscribers", "100");
@@ -36,12 +34,20 @@ namespace Sdkperf.Tests.Tool
         {
             // The publisher rolls back its 5th and 10th transactions, so 80 messages reach the
             // queue; the consumer rolls back its 5th, whose 10 messages come again: 90 received,
-            // 80 committed.
+            // 80 committed. The consumer's rollback also takes back the message in hand (61), which
+            // comes again after 51-60: 11 redelivered, in order. 41-50 are missing, counted twice
+            // as the order check winds back to 40, before the gap.
             string output = Run(Transacted.Append("-txr=5").ToArray());
 
             AssertLine(output, "Total Messages transmitted", "100");
             AssertLine(output, "Total Messages received accross all subscribers", "90");
             AssertLine(output, "  Messages Received Accepted", "80");
+            AssertLine(output, "Total Redelivered Msgs", "11");
+            AssertLine(output, "Total Missing Msgs", "20");
+            AssertLine(output, "    lost", @"\(41-50\)");
+            AssertLine(output, "Total Out of Order Msgs", "0");
+            AssertLine(output, "Total Duplicate Msgs", "0");
+            AssertLine(output, "Total Redelivered Duplicate Msgs", "0");
         }
 
         [Fact]
