@@ -14,6 +14,9 @@ namespace Brararia.SchemaRegistry.Serdes.JsonSchema
     /// </summary>
     public class JsonSchemaParser : ISchemaParser<JsonSchemaModel>, ISchemaLocationReader<JsonSchemaModel>
     {
+        /// <summary>
+        /// The registry artifact type of JSON schemas.
+        /// </summary>
         public string ArtifactType => "JSON";
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO.Hashing;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -922,11 +921,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             dump.AppendFormat("CLIENT {0}: session {1}, {2}\n", IdStr, m_session.ClientName, m_state.ToString().ToLower());
             dump.Append(ClientProps.ToString());
             return dump.ToString();
-        }
-
-        private static NotSupportedException NotYet(int issue, [CallerMemberName] string member = "")
-        {
-            return new NotSupportedException("CscsmpClient." + member + " comes with issue " + issue);
         }
 
         #region Publishing and subscribing
