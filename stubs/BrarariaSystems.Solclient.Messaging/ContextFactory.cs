@@ -113,7 +113,7 @@ namespace BrarariaSystems.Solclient.Messaging
         /// Names of temporary queues start with this prefix; a queue created from such a name is
         /// temporary.
         /// </summary>
-        public const string TemporaryQueueNamePrefix = "#P2P/QTMP/";
+        internal const string TemporaryQueueNamePrefix = "#P2P/QTMP/";
 
         private readonly object sync = new object();
         private ContextFactoryProperties properties = new ContextFactoryProperties();
@@ -201,7 +201,7 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         /// <summary>
-        /// A queue; it is temporary when its name starts with <see cref="TemporaryQueueNamePrefix"/>.
+        /// A queue; it is temporary when its name starts with "#P2P/QTMP/".
         /// </summary>
         public IQueue CreateQueue(string name)
         {

@@ -34,9 +34,8 @@ namespace BrarariaSystems.Solclient.Messaging
         string Name { get; }
 
         /// <summary>
-        /// True for a temporary endpoint: its name starts with
-        /// <see cref="ContextFactory.TemporaryQueueNamePrefix"/> (queues) or "#P2P/TTMP/" (topic
-        /// endpoints).
+        /// True for a temporary endpoint: its name starts with "#P2P/QTMP/" (queues) or "#P2P/TTMP/"
+        /// (topic endpoints).
         /// </summary>
         bool IsTemporary { get; }
     }

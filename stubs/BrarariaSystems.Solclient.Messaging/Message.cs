@@ -213,15 +213,9 @@ namespace BrarariaSystems.Solclient.Messaging
         IMapContainer CreateUserPropertyMap();
 
         /// <summary>
-        /// Live for a message as published; Cached or Suspect for one delivered from a cache in
-        /// answer to <see cref="CacheRequestId"/>.
+        /// Live for a message as published; Cached or Suspect for one delivered from a cache.
         /// </summary>
         MessageCacheStatus CacheStatus { get; }
-
-        /// <summary>
-        /// The id of the cache request a cached message answers; 0 for live messages.
-        /// </summary>
-        long CacheRequestId { get; }
 
         /// <summary>
         /// The application's key for this message, handed back with the publisher's acknowledgement
@@ -287,7 +281,6 @@ namespace BrarariaSystems.Solclient.Messaging
         public bool DeliverToOne { get; set; }
         public object CorrelationKey { get; set; }
         public MessageCacheStatus CacheStatus { get; internal set; }
-        public long CacheRequestId { get; internal set; }
 
         public IList<long> ConsumerIdList => ConsumerIds ?? (IList<long>)Array.Empty<long>();
 

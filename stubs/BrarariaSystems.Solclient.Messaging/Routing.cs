@@ -1,6 +1,5 @@
 // Stand-in for the broker's subscription matching: topic subscriptions with wildcards, and XPE
 // subscriptions (XPath expressions over a message's XML content).
-using System;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;

@@ -228,9 +228,6 @@ namespace BrarariaSystems.Solclient.Messaging
         /// <summary>Stamp SenderTimestamp on sent messages that lack one.</summary>
         public bool GenerateSendTimestamps { get; set; }
 
-        /// <summary>Stamp a per-session SequenceNumber on sent messages that lack one.</summary>
-        public bool GenerateSequenceNumber { get; set; }
-
         /// <summary>The session's own messages are not delivered to its topic subscriptions.</summary>
         public bool NoLocal { get; set; }
     }
@@ -296,7 +293,7 @@ namespace BrarariaSystems.Solclient.Messaging
         string ClientName { get; }
 
         /// <summary>
-        /// Renames the connected session; its inbox (<see cref="ReplyToTopic"/>) follows the name.
+        /// Renames the connected session; its inbox for replies follows the name.
         /// </summary>
         /// <exception cref="OperationErrorException">Not connected, or another connected session has the name.</exception>
         void ModifyClientName(string clientName);
@@ -432,14 +429,10 @@ namespace BrarariaSystems.Solclient.Messaging
         ICacheSession CreateCacheSession(CacheSessionProperties properties, EventHandler<CacheRequestEventArgs> completionHandler);
 
         /// <summary>
-        /// This session's inbox, "#P2P/inbox/" and the client name: where replies to its requests go.
-        /// </summary>
-        ITopic ReplyToTopic { get; }
-
-        /// <summary>
-        /// Sends a copy of the request with ReplyTo set to <see cref="ReplyToTopic"/> and a generated
-        /// CorrelationId when it has none, and waits for the reply carrying that correlation id. The
-        /// reply is not passed to the message handler; the caller disposes it.
+        /// Sends a copy of the request with ReplyTo set to this session's inbox ("#P2P/inbox/" and the
+        /// client name) and a generated CorrelationId when it has none, and waits for the reply
+        /// carrying that correlation id. The reply is not passed to the message handler; the caller
+        /// disposes it.
         /// </summary>
         /// <exception cref="OperationErrorException">Timeout when no reply arrives in time; ParamConflict when a request with that correlation id is outstanding; as Send.</exception>
         IMessage SendRequest(IMessage request, int timeoutMs);
@@ -526,7 +519,6 @@ namespace BrarariaSystems.Solclient.Messaging
         private volatile bool connected;
         private bool disposed;
         private long consumerIds;
-        private long sequenceNumbers;
         private long requestIds;
         private int discardPending;
         private readonly ConcurrentDictionary<string, TaskCompletionSource<MessageImpl>> pendingReplies = new ConcurrentDictionary<string, TaskCompletionSource<MessageImpl>>();
@@ -546,7 +538,8 @@ namespace BrarariaSystems.Solclient.Messaging
 
         public string ClientName { get; private set; }
 
-        public ITopic ReplyToTopic { get; private set; }
+        /// <summary>This session's inbox: where replies to its requests go.</summary>
+        internal ITopic ReplyToTopic { get; private set; }
 
         internal bool NoLocal => properties.NoLocal;
 
@@ -804,10 +797,6 @@ namespace BrarariaSystems.Solclient.Messaging
             if (properties.GenerateSendTimestamps && copy.SenderTimestamp < 0)
             {
                 copy.SenderTimestamp = now;
-            }
-            if (properties.GenerateSequenceNumber && copy.SequenceNumber < 0)
-            {
-                copy.SequenceNumber = Interlocked.Increment(ref sequenceNumbers);
             }
             if (copy.TimeToLive > 0 && copy.Expiration == 0)
             {

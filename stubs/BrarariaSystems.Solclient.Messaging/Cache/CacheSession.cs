@@ -64,15 +64,11 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
     /// </summary>
     public sealed class CacheRequestEventArgs : EventArgs
     {
-        internal CacheRequestEventArgs(long requestId, ITopic topic, CacheRequestResult result)
+        internal CacheRequestEventArgs(ITopic topic, CacheRequestResult result)
         {
-            RequestId = requestId;
             Topic = topic;
             Result = result;
         }
-
-        /// <summary>The id the application gave the request.</summary>
-        public long RequestId { get; }
 
         /// <summary>The requested topic.</summary>
         public ITopic Topic { get; }
@@ -83,7 +79,7 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
 
     /// <summary>
     /// Asks a cache for the last messages on topics. Cached messages reach the session's message
-    /// handler with <see cref="IMessage.CacheStatus"/> Cached or Suspect and the request id.
+    /// handler with <see cref="IMessage.CacheStatus"/> Cached or Suspect.
     /// Disposing it cancels its outstanding requests.
     /// </summary>
     public interface ICacheSession : IDisposable
@@ -249,14 +245,13 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
             {
                 MessageImpl copy = message.Copy(true);
                 copy.CacheStatus = message.Publisher.IsConnected ? MessageCacheStatus.Cached : MessageCacheStatus.Suspect;
-                copy.CacheRequestId = Id;
                 copy.ConsumerIds = null;
                 owner.Session.DeliverToHandler(copy);
             }
             heldLive.ForEach(owner.Session.DeliverToHandler);
             if (!Waiting)
             {
-                owner.Raise(new CacheRequestEventArgs(Id, Topic, result));
+                owner.Raise(new CacheRequestEventArgs(Topic, result));
             }
             Done.Set();
         }

@@ -1,6 +1,5 @@
 // Stand-in for the messaging API's structured data: typed maps and streams (nestable) used as a
 // message's payload or user property map, and text payloads.
-using System;
 using System.Collections.Generic;
 
 namespace BrarariaSystems.Solclient.Messaging.SDT
