@@ -121,19 +121,23 @@ namespace Sdkperf.Tests.SchemaRegistry
         public async Task CachedEntryIsServedWithoutRequestUntilTtlPasses()
         {
             var registered = await Serialize(AutoRegister(Props(), "FAIL"), "cached", SchemaA);
-            using var deserializer = new TextDeserializer();
-            deserializer.Configure(Props((SerdePropertyKeys.CacheTtlMs, 2000), (SerdePropertyKeys.RequestAttempts, 1)));
-            Assert.Equal(SchemaA, await deserializer.DeserializeAsync("cached", default, registered.Headers));
-            // The entry was stored before the read returned, so it expires within 2 s from here.
+            // Both load the entry while the registry is up: one keeps it far longer than the test
+            // runs, the other only briefly.
+            using var lasting = new TextDeserializer();
+            lasting.Configure(Props((SerdePropertyKeys.CacheTtlMs, 60000), (SerdePropertyKeys.RequestAttempts, 1)));
+            using var brief = new TextDeserializer();
+            brief.Configure(Props((SerdePropertyKeys.CacheTtlMs, 300), (SerdePropertyKeys.RequestAttempts, 1)));
+            Assert.Equal(SchemaA, await lasting.DeserializeAsync("cached", default, registered.Headers));
+            Assert.Equal(SchemaA, await brief.DeserializeAsync("cached", default, registered.Headers));
+            // The brief entry was stored before its read returned, so it has expired 300 ms from here.
             var watch = Stopwatch.StartNew();
 
             // With the registry gone, only the cache can answer.
             server.Dispose();
-            Assert.Equal(SchemaA, await deserializer.DeserializeAsync("cached", default, registered.Headers));
-            Assert.True(watch.ElapsedMilliseconds < 1900, "the second read must fall within the TTL");
+            Assert.Equal(SchemaA, await lasting.DeserializeAsync("cached", default, registered.Headers));
 
-            await Task.Delay(TimeSpan.FromMilliseconds(2100) - watch.Elapsed);
-            await Assert.ThrowsAsync<SerializationException>(() => deserializer.DeserializeAsync("cached", default, registered.Headers));
+            await Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, 350 - watch.ElapsedMilliseconds)));
+            await Assert.ThrowsAsync<SerializationException>(() => brief.DeserializeAsync("cached", default, registered.Headers));
         }
 
         [Fact]

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using SchemaRegistry;
 using Xunit;
 
@@ -16,11 +14,11 @@ namespace Sdkperf.Tests.Tool
         private static readonly string Schemas = Path.Combine(AppContext.BaseDirectory, "Tool", "Schemas");
         private static readonly string AvroFile = Path.Combine(Schemas, "user.avsc");
         private static readonly string JsonFile = Path.Combine(Schemas, "order.json");
-        private readonly RegistryServer m_registry = RegistryServer.Start("http://127.0.0.1:0");
+        private readonly RegistryServer server = RegistryServer.Start("http://127.0.0.1:0");
 
         public void Dispose()
         {
-            m_registry.Dispose();
+            server.Dispose();
         }
 
         private static void AssertSerdes(string output, int serializeOk, int serializeFail, int deserializeOk, int deserializeFail, int deserializeValidationFail)
@@ -42,7 +40,7 @@ namespace Sdkperf.Tests.Tool
             // dynamic ones. The two schemas cycle with the two topics, so each topic's artifact
             // gets one schema; the tool data travels beside the serialized payload.
             string output = PubSubTests.Run("-cc=2", "-stl=s/>", "-ptl=s/avro,s/json", "-mn=40", "-mr=1000", helpers,
-                "-sru=" + m_registry.RegistryUrl, "-srar", "-srsf=" + AvroFile + "," + JsonFile, "-srsl=" + JsonFile, "-oc", "-pc");
+                "-sru=" + server.RegistryUrl, "-srar", "-srsf=" + AvroFile + "," + JsonFile, "-srsl=" + JsonFile, "-oc", "-pc");
 
             AssertSerdes(output, 40, 0, 80, 0, 0);
             PubSubTests.AssertLine(output, "Total Messages received accross all subscribers", "80");
@@ -53,12 +51,7 @@ namespace Sdkperf.Tests.Tool
         [Fact]
         public void UnreachableRegistryCountsFailuresAndStillSends()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            string output = PubSubTests.Run("-stl=u/1", "-ptl=u/1", "-mn=3", "-mr=100", "-sru=http://127.0.0.1:" + closedPort + "/apis/registry/v3",
+            string output = PubSubTests.Run("-stl=u/1", "-ptl=u/1", "-mn=3", "-mr=100", "-sru=http://127.0.0.1:" + ToolProcess.ClosedPort() + "/apis/registry/v3",
                 "-srar", "-srra=1", "-srsf=" + AvroFile);
 
             AssertSerdes(output, 0, 3, 0, 3, 0);
@@ -74,7 +67,7 @@ namespace Sdkperf.Tests.Tool
             File.WriteAllText(strict, "{\"type\": \"object\", \"properties\": {\"id\": {\"type\": \"string\"}}, \"required\": [\"id\"]}");
             try
             {
-                string url = "-sru=" + m_registry.RegistryUrl;
+                string url = "-sru=" + server.RegistryUrl;
                 PubSubTests.Run("-ptl=v/1", "-mn=1", url, "-srar", "-srao=strict", "-srsf=" + strict, "-srsl=" + strict);
                 string output = PubSubTests.Run("-stl=v/1", "-ptl=v/1", "-mn=3", "-mr=100", url, "-srao=strict", "-srvo=1", "-srdsv", "-srvc", "-srsf=" + JsonFile);
 

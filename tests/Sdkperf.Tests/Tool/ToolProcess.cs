@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
@@ -18,17 +20,19 @@ namespace Sdkperf.Tests.Tool
         private readonly StringBuilder m_output = new StringBuilder();
 
         public ToolProcess(params string[] args)
-            : this(null, args)
+            : this(null, null, args)
         {
         }
 
         /// <summary>
-        /// Runs the tool with these environment variables added to the test's own.
+        /// Runs the tool with these environment variables added to the test's own, in this working
+        /// directory (null: the test's own).
         /// </summary>
-        public ToolProcess(IDictionary<string, string> environment, params string[] args)
+        public ToolProcess(IDictionary<string, string> environment, string workingDirectory, params string[] args)
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet")
             {
+                WorkingDirectory = workingDirectory ?? "",
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
@@ -74,6 +78,18 @@ namespace Sdkperf.Tests.Tool
         {
             using ToolProcess tool = new ToolProcess(args);
             return (tool.WaitForExit(), tool.Output);
+        }
+
+        /// <summary>
+        /// A loopback port nothing listens on: one the system just handed out and took back.
+        /// </summary>
+        public static int ClosedPort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>

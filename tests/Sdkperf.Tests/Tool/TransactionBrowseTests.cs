@@ -69,7 +69,7 @@ namespace Sdkperf.Tests.Tool
         /// </summary>
         private static string Browse(int expected, params string[] args)
         {
-            using ToolProcess tool = new ToolProcess(new Dictionary<string, string> { ["BROKER_QUEUES"] = "bq" },
+            using ToolProcess tool = new ToolProcess(new Dictionary<string, string> { ["BROKER_QUEUES"] = "bq" }, null,
                 args.Concat(new[] { "-sql=bq,bq", "-qb", "-pql=bq", "-mt=Persistent", "-mn=10", "-mr=1000", "-md" }).ToArray());
             bool browsed = SpinWait.SpinUntil(() => Regex.Matches(tool.Output, "Start Message").Count >= expected, TimeSpan.FromSeconds(60));
             Assert.True(browsed, tool.Output);
