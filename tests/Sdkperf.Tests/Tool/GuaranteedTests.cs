@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 using static Sdkperf.Tests.Tool.PubSubTests;
 
@@ -25,15 +26,18 @@ namespace Sdkperf.Tests.Tool
             Assert.Contains("CLIENT 000001: deprovisioned gq", output);
         }
 
-        [Fact]
-        public void DurableTopicEndpointWithASelectorGetsOnlyTheMatchingMessages()
+        [Theory]
+        [InlineData("-dte=gd", "gd")]
+        [InlineData("-tte=1", @"#P2P/TTMP/\S+")]
+        public void DurableOrTemporaryTopicEndpointWithASelectorGetsOnlyTheMatchingMessages(string endpoint, string name)
         {
-            // The partition keys alternate, so half the messages match.
-            string output = Run("-dte=gd", "-pe", "-stl=gs/t", "-ptl=gs/t", "-mt=Persistent", "-mn=20", "-mr=2000",
+            // The partition keys alternate, so half the messages match. -pe provisions the durable
+            // endpoint; the temporary one needs none.
+            string output = Run(endpoint, "-pe", "-stl=gs/t", "-ptl=gs/t", "-mt=Persistent", "-mn=20", "-mr=2000",
                 "-pkl=red,blue", "-sel=JMSXGroupID = 'red'");
 
             AssertLine(output, "Total Messages received accross all subscribers", "10");
-            AssertLine(output, "ID: gd - Msgs", "10");
+            Assert.Matches(new Regex("^ID: " + name + @" - Msgs: 10\r?$", RegexOptions.Multiline), output);
         }
 
         [Fact]

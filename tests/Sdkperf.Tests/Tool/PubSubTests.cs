@@ -50,6 +50,19 @@ namespace Sdkperf.Tests.Tool
         }
 
         [Fact]
+        public void XpeAndTopicSubscriptionsOnBehalfOfOneClientSkipItsOwnMessages()
+        {
+            // Client 1's XPE subscription (matching every XML payload) and client 2's t/a are both
+            // added for client 2 (-scn); with -nl it gets none of its own messages, so it receives
+            // client 1's 10, once each. Each publisher sends its 10 in vectors of 3 (the last of one).
+            string output = Run("-cc=2", "-cnp=x", "-xpe=/x;", "-stl=t/a", "-scn=x000002", "-nl", "-ptl=t/a,t/b",
+                "-mn=20", "-mr=1000", "-msx=20", "-sm=3");
+
+            AssertLine(output, "Total Messages transmitted", "20");
+            AssertLine(output, "Total Messages received accross all subscribers", "10");
+        }
+
+        [Fact]
         public void StructuredDataInteropMessagesValidate()
         {
             string output = Run("-cc=2", "-stl=s/1", "-ptl=s/1", "-mn=30", "-mr=1000", "-sdm");
