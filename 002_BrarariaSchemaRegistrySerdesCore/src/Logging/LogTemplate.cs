@@ -26,8 +26,5 @@ namespace Brararia.SchemaRegistry.Serdes.Core.Logging
             int next = 0;
             return Hole.Replace(_template, hole => next < args.Length ? args[next++]?.ToString() ?? "null" : hole.Value);
         }
-
-        /// <inheritdoc/>
-        public override string ToString() => _template;
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Brararia.SchemaRegistry.Serdes.Core.Resolver.Data;
@@ -12,17 +10,12 @@ namespace Brararia.SchemaRegistry.Serdes.Core.Resolver
     /// </summary>
     /// <typeparam name="S">Schema type</typeparam>
     /// <typeparam name="T">Record value type</typeparam>
-    public interface ISchemaResolver<S, T> : IDisposable
+    public interface ISchemaResolver<S, T>
     {
         /// <summary>
         /// Parser used to read schemas from records and registry bytes.
         /// </summary>
         ISchemaParser<S> SchemaParser { get; set; }
-
-        /// <summary>
-        /// Applies the settings (see <see cref="SchemaResolverPropertyKeys"/>).
-        /// </summary>
-        void Configure(IDictionary<string, object?> properties);
 
         /// <summary>
         /// Resolves the schema of an artifact reference, such as a content id read from a message.

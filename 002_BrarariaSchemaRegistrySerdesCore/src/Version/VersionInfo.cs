@@ -33,8 +33,6 @@ namespace Brararia.SchemaRegistry.Serdes.Core.Version
             public string GetRevision() => _info[1];
 
             public string GetModule() => _info[2];
-
-            public override string ToString() => $"VersionInfo[version={_info[0]}, revision={_info[1]}, module={_info[2]}]";
         }
     }
 }

@@ -47,30 +47,15 @@ namespace Brararia.SchemaRegistry.Serdes.Core.Client.Groups.Item.Artifacts
             if(body == null)
                 throw new ArgumentNullException(nameof(body));
 #pragma warning restore CA1062
-            RequestInformation requestInfo = ToPostRequestInformation(body, requestConfiguration);
+            var requestInfo = new RequestInformation(Method.POST, UrlTemplate, PathParameters);
+            requestInfo.Configure(requestConfiguration);
+            requestInfo.Headers.TryAdd("Accept", "application/json");
+            requestInfo.SetContentFromParsable(RequestAdapter, "application/json", body);
             var errorMapping = new Dictionary<string, ParsableFactory<IParsable>> ();
             errorMapping.Add("400", ProblemDetails.CreateFromDiscriminatorValue);
             errorMapping.Add("409", ProblemDetails.CreateFromDiscriminatorValue);
             errorMapping.Add("500", ProblemDetails.CreateFromDiscriminatorValue);
             return await RequestAdapter.SendAsync<CreateArtifactResponse>(requestInfo, CreateArtifactResponse.CreateFromDiscriminatorValue, errorMapping, cancellationToken).ConfigureAwait(false);
-        }
-
-        /// <summary>
-        /// Creates a new artifact with its first version.
-        /// </summary>
-        /// <param name="body">The request body</param>
-        /// <param name="requestConfiguration">Configuration for the request such as headers, query parameters, and middleware options.</param>
-        public RequestInformation ToPostRequestInformation(CreateArtifact body, Action<RequestConfiguration<ArtifactsRequestBuilderPostQueryParameters>>? requestConfiguration = default)
-        {
-#pragma warning disable CA1062
-            if(body == null)
-                throw new ArgumentNullException(nameof(body));
-#pragma warning restore CA1062
-            var requestInfo = new RequestInformation(Method.POST, UrlTemplate, PathParameters);
-            requestInfo.Configure(requestConfiguration);
-            requestInfo.Headers.TryAdd("Accept", "application/json");
-            requestInfo.SetContentFromParsable(RequestAdapter, "application/json", body);
-            return requestInfo;
         }
 
         /// <summary>
