@@ -62,6 +62,15 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         /// Map field, or the first stream entry, holding the payload of map and stream messages.
         /// </summary>
         private const string PAYLOAD_FIELD = "payload";
+        /// <summary>
+        /// How long RequestReply waits for the reply, and the last-message calls for the details.
+        /// </summary>
+        private const int WAIT_TIMEOUT_MS = 10000;
+        /// <summary>
+        /// The source of the publish and receive spans; TraceUtils.InitTracing listens to it by this
+        /// name.
+        /// </summary>
+        private static readonly ActivitySource activitySource = new ActivitySource("sdkperf_cs");
 
         private readonly object m_lock = new object();
         private readonly ISession m_session;
@@ -86,7 +95,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         /// The client's consumer flows, temporary endpoints' included; lock on the list.
         /// </summary>
         private readonly List<FlowEntry> m_flows = new List<FlowEntry>();
-        private bool m_sdmTestsInitialized;
+        private readonly ConcurrentDictionary<string, TransactedSessionEntry> m_transactedSessions = new ConcurrentDictionary<string, TransactedSessionEntry>();
+        private int m_numTransactedSessionsOpened;
+        private volatile SDKErrorInfo m_lastErrorResponse;
         private readonly object m_serdesLock = new object();
         private ISerializer<GenericRecord> m_avroSerializer;
         private ISerializer<JsonNode> m_jsonSerializer;
@@ -125,7 +136,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             IdStr = clientProps.GenerateClientIdStr(clientId);
             m_clientId = clientId;
             m_rxStatsProps = rxStatsProps;
-            m_session = context.CreateSession(CreateSessionProperties(clientId), OnMessage, OnSessionEvent);
+            m_session = context.CreateSession(CreateSessionProperties(), OnMessage, OnSessionEvent);
             if (clientProps.WantTraceContextProp)
             {
                 // Once per process: later clients find it set up.
@@ -140,7 +151,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 // The reference messages are shared by every client and freed by the last Dispose.
                 InteropTest.initTests();
-                m_sdmTestsInitialized = true;
             }
         }
 
@@ -175,7 +185,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             get { return m_state == ClientStateType.Connected; }
         }
 
-        private SessionProperties CreateSessionProperties(int clientId)
+        private SessionProperties CreateSessionProperties()
         {
             ClientProperties p = ClientProps;
             SessionProperties props = new SessionProperties
@@ -207,25 +217,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             // As DisplayUtils.ClientNameDetails reports them: without a username, certificate and
             // Kerberos logins take the router's; without a prefix the API names the session.
             bool routerUsername = p.Username == "" && (p.AuthenticationScheme == "client-certificate" || p.AuthenticationScheme == "kerberos");
-            props.UserName = routerUsername ? null : p.GenerateClientUsername(clientId);
-            props.ClientName = (p.ClientNamePrefix == "" || p.WantChangeClientName) ? null : p.GenerateClientName(clientId);
-            // -1 leaves the API's default in place.
-            if (p.KeepAliveIntervalInMsecs != -1)
-            {
-                props.KeepAliveIntervalInMsecs = p.KeepAliveIntervalInMsecs;
-            }
-            if (p.KeepAliveIntervalsLimit != -1)
-            {
-                props.KeepAliveIntervalsLimit = p.KeepAliveIntervalsLimit;
-            }
-            if (p.CompressionLevel != -1)
-            {
-                props.CompressionLevel = p.CompressionLevel;
-            }
-            if (p.PayloadCompressionLevel != -1)
-            {
-                props.PayloadCompressionLevel = p.PayloadCompressionLevel;
-            }
+            props.UserName = routerUsername ? null : p.GenerateClientUsername(m_clientId);
+            props.ClientName = (p.ClientNamePrefix == "" || p.WantChangeClientName) ? null : p.GenerateClientName(m_clientId);
+            props.KeepAliveIntervalInMsecs = OrApiDefault(p.KeepAliveIntervalInMsecs, props.KeepAliveIntervalInMsecs);
+            props.KeepAliveIntervalsLimit = OrApiDefault(p.KeepAliveIntervalsLimit, props.KeepAliveIntervalsLimit);
+            props.CompressionLevel = OrApiDefault(p.CompressionLevel, props.CompressionLevel);
+            props.PayloadCompressionLevel = OrApiDefault(p.PayloadCompressionLevel, props.PayloadCompressionLevel);
             if (p.SslLoadStoreObject && p.SslTrustStoreDir != "")
             {
                 props.SslTrustStore = CertificateUtils.LoadCertificatesFromDirectory(p.SslTrustStoreDir, IdStr, "Messaging Trust Store");
@@ -249,6 +246,14 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                     throw new ArgumentException("Unknown authentication scheme: " + p.AuthenticationScheme);
             }
             return props;
+        }
+
+        /// <summary>
+        /// The tool's setting, or the API's default where the setting is -1 (not given).
+        /// </summary>
+        private static int OrApiDefault(int setting, int apiDefault)
+        {
+            return (setting != -1) ? setting : apiDefault;
         }
 
         /// <summary>
@@ -313,10 +318,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 producer.Msgs.ForEach(msg => msg.Dispose());
             }
-            if (m_sdmTestsInitialized)
+            if (m_rxStatsProps.WantSdmCheck)
             {
                 InteropTest.cleanupTests();
-                m_sdmTestsInitialized = false;
             }
             foreach (object serde in new object[] { m_avroSerializer, m_jsonSerializer, m_avroDeserializer, m_jsonDeserializer })
             {
@@ -648,6 +652,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             byte[] payload = PayloadBytes(message);
             ITraceContext creation = message.GetCreationContext();
             ITraceContext transport = message.GetTransportContext();
+            string Hex(byte[] id) => (id == null) ? null : TraceUtils.ConvertByteArrayToHextString(id);
             LastMessageDetails details = new LastMessageDetails
             {
                 Destination = message.Destination,
@@ -671,12 +676,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 BinaryPayloadSize = payload?.Length,
                 AckImmediately = message.AckImmediately,
                 DmqEligible = message.DMQEligible,
-                CreationContextTraceId = (creation == null) ? null : TraceUtils.ConvertByteArrayToHextString(creation.TraceId),
-                CreationContextSpanId = (creation == null) ? null : TraceUtils.ConvertByteArrayToHextString(creation.SpanId),
+                CreationContextTraceId = Hex(creation?.TraceId),
+                CreationContextSpanId = Hex(creation?.SpanId),
                 CreationContextSampled = creation?.Sampled,
                 CreationContextTraceState = creation?.TraceState,
-                TransportContextTraceId = (transport == null) ? null : TraceUtils.ConvertByteArrayToHextString(transport.TraceId),
-                TransportContextSpanId = (transport == null) ? null : TraceUtils.ConvertByteArrayToHextString(transport.SpanId),
+                TransportContextTraceId = Hex(transport?.TraceId),
+                TransportContextSpanId = Hex(transport?.SpanId),
                 TransportContextSampled = transport?.Sampled,
                 TransportContextTraceState = transport?.TraceState,
                 Baggage = message.GetBaggage().Baggage,
@@ -692,19 +697,20 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             }
         }
 
+        /// <summary>
+        /// The entries of a user property map; none without one (null).
+        /// </summary>
+        private static IEnumerable<KeyValuePair<string, ISDTField>> Entries(IMapContainer props)
+        {
+            while (props != null && props.HasNext())
+            {
+                yield return props.GetNext();
+            }
+        }
+
         private static string UserPropertyList(IMapContainer props)
         {
-            if (props == null)
-            {
-                return null;
-            }
-            List<string> entries = new List<string>();
-            while (props.HasNext())
-            {
-                KeyValuePair<string, ISDTField> entry = props.GetNext();
-                entries.Add(entry.Key + "=" + entry.Value.Value);
-            }
-            return string.Join(",", entries);
+            return (props == null) ? null : string.Join(",", Entries(props).Select(entry => entry.Key + "=" + entry.Value.Value));
         }
 
         private void DumpMessage(IMessage message, ToolData toolData)
@@ -787,10 +793,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 return;
             }
             Dictionary<string, object> headers = new Dictionary<string, object>();
-            IMapContainer props = message.UserPropertyMap;
-            while (props != null && props.HasNext())
+            foreach (KeyValuePair<string, ISDTField> entry in Entries(message.UserPropertyMap))
             {
-                KeyValuePair<string, ISDTField> entry = props.GetNext();
                 headers[entry.Key] = entry.Value.Value;
             }
             string destination = message.Destination.Name;
@@ -892,7 +896,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 // otherwise the receive span starts a trace of its own that links to it.
                 bool copy = ClientProps.WantTraceCopyReceiveContext;
                 ActivityLink[] links = (!copy && sent != default) ? new[] { new ActivityLink(sent) } : null;
-                s_activitySource.StartActivity(message.Destination + " receive", ActivityKind.Consumer, copy ? sent : default, null, links)?.Dispose();
+                activitySource.StartActivity(message.Destination + " receive", ActivityKind.Consumer, copy ? sent : default, null, links)?.Dispose();
             }
         }
 
@@ -1140,7 +1144,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         /// </summary>
         private ITransactedSession TransactedSessionOf(Producer producer)
         {
-            return (producer.TransactedSessionName == "") ? null : TransactedSession(producer.TransactedSessionName).Session;
+            return (producer.TransactedSessionName == "") ? null : m_transactedSessions[producer.TransactedSessionName].Session;
         }
 
         /// <summary>
@@ -1336,12 +1340,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         }
 
         /// <summary>
-        /// The source of the publish and receive spans; TraceUtils.InitTracing listens to it by this
-        /// name.
-        /// </summary>
-        private static readonly ActivitySource s_activitySource = new ActivitySource("sdkperf_cs");
-
-        /// <summary>
         /// Injects the trace context and baggage into a message being published; nothing to do
         /// without trace propagation.
         /// </summary>
@@ -1349,7 +1347,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         {
             if (ClientProps.WantTraceContextProp)
             {
-                using (Activity activity = s_activitySource.StartActivity(message.Destination + " publish", ActivityKind.Producer))
+                using (Activity activity = activitySource.StartActivity(message.Destination + " publish", ActivityKind.Producer))
                 {
                     // The carrier writes the transport context; an empty context leaves it unset
                     // and still writes the baggage.
@@ -1368,7 +1366,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
         #endregion
 
-        #region Members of later issues
+        #region Guaranteed messaging, transactions, cache requests and session calls
         /// <summary>Set when the session reconnected after a replication failover.</summary>
         public bool ReplicationReconnecting
         {
@@ -1381,8 +1379,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         {
             get { return Interlocked.Read(ref m_lastAckedMsgId); }
         }
-
-        private volatile SDKErrorInfo m_lastErrorResponse;
 
         /// <summary>The last error response received (by the queue browsers); null when none.</summary>
         public SDKErrorInfo LastErrorResponse
@@ -1570,10 +1566,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             props.AccessType = accessType ?? props.AccessType;
             props.Permission = permission ?? props.Permission;
             props.DiscardBehavior = discardNotifySender ?? props.DiscardBehavior;
-            props.MaxMsgSize = (maxMsgSize != -1) ? maxMsgSize : props.MaxMsgSize;
-            props.QuotaMB = (quota != -1) ? quota : props.QuotaMB;
+            props.MaxMsgSize = OrApiDefault(maxMsgSize, props.MaxMsgSize);
+            props.QuotaMB = OrApiDefault(quota, props.QuotaMB);
             props.RespectsTTL = (respectTTL != -1) ? (respectTTL == 1) : props.RespectsTTL;
-            props.MaxMsgRedelivery = (maxMsgRedelivery != -1) ? maxMsgRedelivery : props.MaxMsgRedelivery;
+            props.MaxMsgRedelivery = OrApiDefault(maxMsgRedelivery, props.MaxMsgRedelivery);
             return props;
         }
 
@@ -1599,10 +1595,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                     RequiredOutcomeRejected = outcomes.Contains('R'),
                     ReplayStart = ReplayStart(wantReplay, wantReplayFromDate, wantReplayFromMsgId),
                 };
-                // -1 leaves the API's default in place.
-                props.MaxReconnectTries = (flowReconnectAttempts != -1) ? flowReconnectAttempts : props.MaxReconnectTries;
-                props.ReconnectRetryIntervalMs = (flowReconnectIntervalInMsecs != -1) ? flowReconnectIntervalInMsecs : props.ReconnectRetryIntervalMs;
-                props.WindowSize = (ClientProps.ADSubscribeWindowSize != -1) ? ClientProps.ADSubscribeWindowSize : props.WindowSize;
+                props.MaxReconnectTries = OrApiDefault(flowReconnectAttempts, props.MaxReconnectTries);
+                props.ReconnectRetryIntervalMs = OrApiDefault(flowReconnectIntervalInMsecs, props.ReconnectRetryIntervalMs);
+                props.WindowSize = OrApiDefault(ClientProps.ADSubscribeWindowSize, props.WindowSize);
                 string topicName = (endpoints[i] is ITopicEndpoint) ? Nth(topicList, i) : null;
                 ITopic topic = (topicName == null) ? null : ContextFactory.Instance.CreateTopic(topicName);
                 CreateFlow(endpoints[i], topic, props, settlement, transactedSessionName);
@@ -1642,7 +1637,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 Endpoint = endpoint,
                 Settlement = string.IsNullOrEmpty(settlementPattern) ? null : new SettlementUtil(settlementPattern),
-                Transaction = transacted ? TransactedSession(transactedSessionName) : null,
+                Transaction = transacted ? m_transactedSessions[transactedSessionName] : null,
             };
             entry.ClientAck = !transacted && (ClientProps.ClientAck || entry.Settlement != null);
             props.AckMode = entry.ClientAck ? MessageAckMode.ClientAck : MessageAckMode.AutoAck;
@@ -1659,11 +1654,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 m_flows.Add(entry);
             }
-        }
-
-        private TransactedSessionEntry TransactedSession(string name)
-        {
-            return m_transactedSessions[name];
         }
 
         /// <summary>
@@ -1745,9 +1735,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             public long NumTransactions;
         }
 
-        private readonly ConcurrentDictionary<string, TransactedSessionEntry> m_transactedSessions = new ConcurrentDictionary<string, TransactedSessionEntry>();
-        private int m_numTransactedSessionsOpened;
-
         /// <summary>
         /// Opens a transacted session, closed by the broker after idleTime ms without a send or
         /// commit (0: never); returns the name flows and publishers take it by. Its flows' messages
@@ -1822,7 +1809,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         /// <summary>Commits or rolls back the open transaction of a transacted session's flows.</summary>
         public void CommitTransaction(string sessionName, bool wantRollback)
         {
-            TransactedSessionEntry tx = TransactedSession(sessionName);
+            TransactedSessionEntry tx = m_transactedSessions[sessionName];
             lock (tx)
             {
                 EndTransaction(tx, wantRollback);
@@ -1902,19 +1889,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
         {
             ClientProperties p = ClientProps;
             CacheSessionProperties props = new CacheSessionProperties { CacheName = p.CacheName };
-            // -1 leaves the API's default in place.
-            if (p.CacheMaxMsgsPerTopic != -1)
-            {
-                props.MaxMessagesPerTopic = p.CacheMaxMsgsPerTopic;
-            }
-            if (p.CacheMaxAge != -1)
-            {
-                props.MaxAgeSeconds = p.CacheMaxAge;
-            }
-            if (p.CacheTimeoutInMsecs != -1)
-            {
-                props.TimeoutMs = p.CacheTimeoutInMsecs;
-            }
+            props.MaxMessagesPerTopic = OrApiDefault(p.CacheMaxMsgsPerTopic, props.MaxMessagesPerTopic);
+            props.MaxAgeSeconds = OrApiDefault(p.CacheMaxAge, props.MaxAgeSeconds);
+            props.TimeoutMs = OrApiDefault(p.CacheTimeoutInMsecs, props.TimeoutMs);
             return props;
         }
 
@@ -1968,11 +1945,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 m_subscriptionMemory.Clear();
             }
         }
-
-        /// <summary>
-        /// How long RequestReply waits for the reply, and the last-message calls for the details.
-        /// </summary>
-        private const int WAIT_TIMEOUT_MS = 10000;
 
         /// <summary>
         /// Sends the request text on the topic and waits for the reply text.
