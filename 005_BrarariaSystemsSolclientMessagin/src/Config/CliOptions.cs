@@ -592,8 +592,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         {
             Type element = Nullable.GetUnderlyingType(type) ?? (type.IsArray ? type.GetElementType() : type);
             string hint = element == typeof(bool) ? "" : element == typeof(string) ? "s"
-                : element.IsEnum ? string.Join("|", Enum.GetNames(element))
-                : element == typeof(double) ? "x" : "n";
+                : element.IsEnum ? string.Join("|", Enum.GetNames(element)) : "n";
             return (hint.Length == 0) ? "" : type.IsArray ? "=<" + hint + ",...>" : "=<" + hint + ">";
         }
 
