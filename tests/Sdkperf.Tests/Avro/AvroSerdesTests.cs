@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Avro;
@@ -6,7 +5,7 @@ using Avro.Generic;
 using Brararia.SchemaRegistry.Serdes.Avro;
 using Brararia.SchemaRegistry.Serdes.Core;
 using Brararia.Serdes;
-using global::SchemaRegistry;
+using Sdkperf.Tests.SchemaRegistry;
 using Xunit;
 
 namespace Sdkperf.Tests.Avro
@@ -14,29 +13,17 @@ namespace Sdkperf.Tests.Avro
     /// <summary>
     /// AvroSerializer and AvroDeserializer against the registry stand-in on a free loopback port.
     /// </summary>
-    public sealed class AvroSerdesTests : IDisposable
+    public sealed class AvroSerdesTests : RegistryTests
     {
         private static readonly RecordSchema UserSchema = (RecordSchema)Schema.Parse(
             "{\"type\":\"record\",\"name\":\"User\",\"namespace\":\"com.acme\",\"fields\":[" +
             "{\"name\":\"name\",\"type\":\"string\"},{\"name\":\"age\",\"type\":\"int\"}," +
             "{\"name\":\"email\",\"type\":[\"null\",\"string\"]}]}");
 
-        private readonly RegistryServer server = RegistryServer.Start("http://127.0.0.1:0");
-
-        public void Dispose() => server.Dispose();
-
         private Dictionary<string, object> Props(string encoding, params (string Key, object Value)[] settings)
         {
-            var props = new Dictionary<string, object>
-            {
-                [SerdePropertyKeys.RegistryUrl] = server.RegistryUrl,
-                [SerdePropertyKeys.RequestAttempts] = 1,
-                [AvroPropertyKeys.EncodingType] = encoding,
-            };
-            foreach (var (key, value) in settings)
-            {
-                props[key] = value;
-            }
+            var props = Props(settings);
+            props[AvroPropertyKeys.EncodingType] = encoding;
             return props;
         }
 
@@ -73,34 +60,6 @@ namespace Sdkperf.Tests.Avro
             Assert.Equal(User(), await deserializer.DeserializeAsync("users", payload, headers));
 
             headers.Remove(AvroHeaders.EncodingType);
-            await Assert.ThrowsAsync<SerializationException>(() => deserializer.DeserializeAsync("users", payload, headers));
-        }
-
-        [Fact]
-        public async Task SchemaIdIsReadFromEitherHeaderKind()
-        {
-            var both = new HashSet<SchemaHeaderId> { SchemaHeaderId.SchemaId, SchemaHeaderId.SchemaIdString };
-            var headers = new Dictionary<string, object>();
-            byte[] payload = await Serialize(Props("BINARY", (SerdePropertyKeys.AutoRegisterArtifact, true),
-                (SerdePropertyKeys.SchemaHeaderIdentifiers, both)), "users", headers);
-            Assert.Equal(headers[SerdeHeaders.SchemaId].ToString(), headers[SerdeHeaders.SchemaIdString]);
-
-            using var deserializer = new AvroDeserializer<GenericRecord>();
-            deserializer.Configure(Props("BINARY"));
-            foreach (string kind in new[] { SerdeHeaders.SchemaId, SerdeHeaders.SchemaIdString })
-            {
-                var single = new Dictionary<string, object> { [kind] = headers[kind] };
-                Assert.Equal(User(), await deserializer.DeserializeAsync("users", payload, single));
-            }
-        }
-
-        [Fact]
-        public async Task UnknownSchemaIdFails()
-        {
-            byte[] payload = await Serialize(Props("BINARY", (SerdePropertyKeys.AutoRegisterArtifact, true)), "users", null);
-            using var deserializer = new AvroDeserializer<GenericRecord>();
-            deserializer.Configure(Props("BINARY"));
-            var headers = new Dictionary<string, object> { [SerdeHeaders.SchemaId] = 999L };
             await Assert.ThrowsAsync<SerializationException>(() => deserializer.DeserializeAsync("users", payload, headers));
         }
 

@@ -1,13 +1,11 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Brararia.SchemaRegistry.Serdes.Core;
 using Brararia.SchemaRegistry.Serdes.JsonSchema;
 using Brararia.Serdes;
-using global::SchemaRegistry;
+using Sdkperf.Tests.SchemaRegistry;
 using Xunit;
 
 namespace Sdkperf.Tests.JsonSchema
@@ -16,38 +14,20 @@ namespace Sdkperf.Tests.JsonSchema
     /// The JSON Schema serializer and deserializer against the registry stand-in, with the schema
     /// read from a schema-location file.
     /// </summary>
-    public sealed class JsonSchemaSerdesTests : IDisposable
+    public sealed class JsonSchemaSerdesTests : RegistryTests
     {
-        private readonly RegistryServer server = RegistryServer.Start("http://127.0.0.1:0");
-        private readonly string schemaFile = Path.GetTempFileName();
+        private readonly TempFile schemaFile = new TempFile(
+            "{\"type\":\"object\",\"properties\":{\"name\":{\"type\":\"string\"}},\"required\":[\"name\"]}");
 
-        public JsonSchemaSerdesTests()
+        public override void Dispose()
         {
-            File.WriteAllText(schemaFile,
-                "{\"type\":\"object\",\"properties\":{\"name\":{\"type\":\"string\"}},\"required\":[\"name\"]}");
+            base.Dispose();
+            schemaFile.Dispose();
         }
 
-        public void Dispose()
-        {
-            server.Dispose();
-            File.Delete(schemaFile);
-        }
-
-        private Dictionary<string, object> Props(bool autoRegister = true, bool? validate = null)
-        {
-            var props = new Dictionary<string, object>
-            {
-                [JsonSchemaPropertyKeys.RegistryUrl] = server.RegistryUrl,
-                [JsonSchemaPropertyKeys.RequestAttemptBackoffMs] = 0,
-                [JsonSchemaPropertyKeys.SchemaLocation] = schemaFile,
-                [JsonSchemaPropertyKeys.AutoRegisterArtifact] = autoRegister,
-            };
-            if (validate != null)
-            {
-                props[JsonSchemaPropertyKeys.ValidateSchema] = validate.Value;
-            }
-            return props;
-        }
+        private Dictionary<string, object> Props(bool autoRegister = true, bool validate = true) =>
+            Props((JsonSchemaPropertyKeys.SchemaLocation, schemaFile.Path), (JsonSchemaPropertyKeys.AutoRegisterArtifact, autoRegister),
+                (JsonSchemaPropertyKeys.ValidateSchema, validate));
 
         private static async Task<(byte[] Payload, Dictionary<string, object> Headers)> Serialize(Dictionary<string, object> props, JsonNode value)
         {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Brararia.SchemaRegistry.Serdes.Core;
 using Brararia.SchemaRegistry.Serdes.Core.Resolver.Strategy;
 using Brararia.Serdes;
-using global::SchemaRegistry;
 using Xunit;
 
 namespace Sdkperf.Tests.SchemaRegistry
@@ -14,28 +13,10 @@ namespace Sdkperf.Tests.SchemaRegistry
     /// The serde base, DefaultSchemaResolver and SchemaRegistryClient against the registry
     /// stand-in on a free loopback port.
     /// </summary>
-    public sealed class SchemaResolverTests : IDisposable
+    public sealed class SchemaResolverTests : RegistryTests
     {
         private const string SchemaA = "{\"type\":\"record\",\"name\":\"A\"}";
         private const string SchemaB = "{\"type\":\"record\",\"name\":\"B\"}";
-
-        private readonly RegistryServer server = RegistryServer.Start("http://127.0.0.1:0");
-
-        public void Dispose() => server.Dispose();
-
-        private Dictionary<string, object> Props(params (string Key, object Value)[] settings)
-        {
-            var props = new Dictionary<string, object>
-            {
-                [SerdePropertyKeys.RegistryUrl] = server.RegistryUrl,
-                [SerdePropertyKeys.RequestAttemptBackoffMs] = 0,
-            };
-            foreach (var (key, value) in settings)
-            {
-                props[key] = value;
-            }
-            return props;
-        }
 
         private static Dictionary<string, object> AutoRegister(Dictionary<string, object> props, string ifExists)
         {

@@ -8,6 +8,9 @@ using Xunit;
 
 namespace Sdkperf.Tests.Serdes
 {
+    /// <summary>
+    /// The string serializer and deserializer, and the sync-over-async wrappers around async serdes.
+    /// </summary>
     public class StringSerdesTests
     {
         [Fact]

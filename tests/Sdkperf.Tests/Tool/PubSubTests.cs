@@ -1,4 +1,3 @@
-using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -75,20 +74,12 @@ namespace Sdkperf.Tests.Tool
         [Fact]
         public void MessageDumpShowsThePayloadFileAsPublished()
         {
-            string payload = Path.GetTempFileName();
-            File.WriteAllText(payload, "<order id=\"7\"><item>widget</item></order>");
-            try
-            {
-                string output = Run("-stl=o/>", "-ptl=o/new", "-mn=2", "-mr=100", "-xmf=" + payload, "-md");
+            using TempFile payload = new TempFile("<order id=\"7\"><item>widget</item></order>");
+            string output = Run("-stl=o/>", "-ptl=o/new", "-mn=2", "-mr=100", "-xmf=" + payload.Path, "-md");
 
-                Assert.Equal(2, Regex.Matches(output, "Start Message").Count);
-                Assert.Equal(2, Regex.Matches(output, "Destination: +Topic 'o/new'").Count);
-                Assert.Equal(2, Regex.Matches(output, "XML Content:\r?\n<order id=\"7\"><item>widget</item></order>\r?\n").Count);
-            }
-            finally
-            {
-                File.Delete(payload);
-            }
+            Assert.Equal(2, Regex.Matches(output, "Start Message").Count);
+            Assert.Equal(2, Regex.Matches(output, "Destination: +Topic 'o/new'").Count);
+            Assert.Equal(2, Regex.Matches(output, "XML Content:\r?\n<order id=\"7\"><item>widget</item></order>\r?\n").Count);
         }
     }
 }

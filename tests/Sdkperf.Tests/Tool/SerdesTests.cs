@@ -1,7 +1,8 @@
 using System;
 using System.IO;
-using SchemaRegistry;
+using Sdkperf.Tests.SchemaRegistry;
 using Xunit;
+using static Sdkperf.Tests.Tool.PubSubTests;
 
 namespace Sdkperf.Tests.Tool
 {
@@ -9,26 +10,20 @@ namespace Sdkperf.Tests.Tool
     /// Schema-registry serdes runs of the tool as a process, against the registry stand-in
     /// started in this test process on a free loopback port.
     /// </summary>
-    public sealed class SerdesTests : IDisposable
+    public sealed class SerdesTests : RegistryTests
     {
         private static readonly string Schemas = Path.Combine(AppContext.BaseDirectory, "Tool", "Schemas");
         private static readonly string AvroFile = Path.Combine(Schemas, "user.avsc");
         private static readonly string JsonFile = Path.Combine(Schemas, "order.json");
-        private readonly RegistryServer server = RegistryServer.Start("http://127.0.0.1:0");
-
-        public void Dispose()
-        {
-            server.Dispose();
-        }
 
         private static void AssertSerdes(string output, int serializeOk, int serializeFail, int deserializeOk, int deserializeFail, int deserializeValidationFail)
         {
-            PubSubTests.AssertLine(output, "Total Serialize OK", serializeOk.ToString());
-            PubSubTests.AssertLine(output, "Total Serialize FAIL", serializeFail.ToString());
-            PubSubTests.AssertLine(output, "Total Serialize Validation FAIL", "0");
-            PubSubTests.AssertLine(output, "Total Deserialize OK", deserializeOk.ToString());
-            PubSubTests.AssertLine(output, "Total Deserialize FAIL", deserializeFail.ToString());
-            PubSubTests.AssertLine(output, "Total Deserialize Validation FAIL", deserializeValidationFail.ToString());
+            AssertLine(output, "Total Serialize OK", serializeOk.ToString());
+            AssertLine(output, "Total Serialize FAIL", serializeFail.ToString());
+            AssertLine(output, "Total Serialize Validation FAIL", "0");
+            AssertLine(output, "Total Deserialize OK", deserializeOk.ToString());
+            AssertLine(output, "Total Deserialize FAIL", deserializeFail.ToString());
+            AssertLine(output, "Total Deserialize Validation FAIL", deserializeValidationFail.ToString());
         }
 
         [Theory]
@@ -39,23 +34,23 @@ namespace Sdkperf.Tests.Tool
             // -srsc: static helpers (one fixed object per schema); -sds (already on with -sru):
             // dynamic ones. The two schemas cycle with the two topics, so each topic's artifact
             // gets one schema; the tool data travels beside the serialized payload.
-            string output = PubSubTests.Run("-cc=2", "-stl=s/>", "-ptl=s/avro,s/json", "-mn=40", "-mr=1000", helpers,
+            string output = Run("-cc=2", "-stl=s/>", "-ptl=s/avro,s/json", "-mn=40", "-mr=1000", helpers,
                 "-sru=" + server.RegistryUrl, "-srar", "-srsf=" + AvroFile + "," + JsonFile, "-srsl=" + JsonFile, "-oc", "-pc");
 
             AssertSerdes(output, 40, 0, 80, 0, 0);
-            PubSubTests.AssertLine(output, "Total Messages received accross all subscribers", "80");
-            PubSubTests.AssertLine(output, "Total Missing Msgs", "0");
-            PubSubTests.AssertLine(output, "Msgs with attachment OK", "80");
+            AssertLine(output, "Total Messages received accross all subscribers", "80");
+            AssertLine(output, "Total Missing Msgs", "0");
+            AssertLine(output, "Msgs with attachment OK", "80");
         }
 
         [Fact]
         public void UnreachableRegistryCountsFailuresAndStillSends()
         {
-            string output = PubSubTests.Run("-stl=u/1", "-ptl=u/1", "-mn=3", "-mr=100", "-sru=http://127.0.0.1:" + ToolProcess.ClosedPort() + "/apis/registry/v3",
+            string output = Run("-stl=u/1", "-ptl=u/1", "-mn=3", "-mr=100", "-sru=http://127.0.0.1:" + ToolProcess.ClosedPort() + "/apis/registry/v3",
                 "-srar", "-srra=1", "-srsf=" + AvroFile);
 
             AssertSerdes(output, 0, 3, 0, 3, 0);
-            PubSubTests.AssertLine(output, "Total Messages transmitted", "3");
+            AssertLine(output, "Total Messages transmitted", "3");
         }
 
         [Fact]
@@ -63,20 +58,12 @@ namespace Sdkperf.Tests.Tool
         {
             // Registers a schema the order objects do not match, then publishes order objects as
             // its version 1 without validating them (-srdsv): -srvc receivers count the mismatch.
-            string strict = Path.GetTempFileName();
-            File.WriteAllText(strict, "{\"type\": \"object\", \"properties\": {\"id\": {\"type\": \"string\"}}, \"required\": [\"id\"]}");
-            try
-            {
-                string url = "-sru=" + server.RegistryUrl;
-                PubSubTests.Run("-ptl=v/1", "-mn=1", url, "-srar", "-srao=strict", "-srsf=" + strict, "-srsl=" + strict);
-                string output = PubSubTests.Run("-stl=v/1", "-ptl=v/1", "-mn=3", "-mr=100", url, "-srao=strict", "-srvo=1", "-srdsv", "-srvc", "-srsf=" + JsonFile);
+            using TempFile strict = new TempFile("{\"type\": \"object\", \"properties\": {\"id\": {\"type\": \"string\"}}, \"required\": [\"id\"]}");
+            string url = "-sru=" + server.RegistryUrl;
+            Run("-ptl=v/1", "-mn=1", url, "-srar", "-srao=strict", "-srsf=" + strict.Path, "-srsl=" + strict.Path);
+            string output = Run("-stl=v/1", "-ptl=v/1", "-mn=3", "-mr=100", url, "-srao=strict", "-srvo=1", "-srdsv", "-srvc", "-srsf=" + JsonFile);
 
-                AssertSerdes(output, 3, 0, 0, 0, 3);
-            }
-            finally
-            {
-                File.Delete(strict);
-            }
+            AssertSerdes(output, 3, 0, 0, 0, 3);
         }
     }
 }
