@@ -96,9 +96,9 @@ namespace BrarariaSystems.Solclient.Messaging
                 subscriptions = subscriptions.Where(s => s.Owner != session).ToArray();
                 ReleaseEndpoints(session);
             }
-            foreach (KeyValuePair<CacheRequest, byte> outstanding in session.CacheRequests)
+            foreach (CacheRequest outstanding in session.CacheRequests.Values)
             {
-                outstanding.Key.Complete(CacheRequestResult.Error, null);
+                outstanding.Complete(CacheRequestResult.Error, null);
             }
         }
 

@@ -109,12 +109,6 @@ namespace BrarariaSystems.Solclient.Messaging
     /// </summary>
     public sealed class ContextFactory
     {
-        /// <summary>
-        /// Names of temporary queues start with this prefix; a queue created from such a name is
-        /// temporary.
-        /// </summary>
-        internal const string TemporaryQueueNamePrefix = "#P2P/QTMP/";
-
         private readonly object sync = new object();
         private ContextFactoryProperties properties = new ContextFactoryProperties();
         private Broker broker;

@@ -96,12 +96,14 @@ namespace BrarariaSystems.Solclient.Messaging
 
     internal sealed class QueueImpl : NamedDestination, IQueue
     {
+        internal const string TemporaryNamePrefix = "#P2P/QTMP/";
+
         internal QueueImpl(string name)
             : base(name)
         {
         }
 
-        public bool IsTemporary => Name.StartsWith(ContextFactory.TemporaryQueueNamePrefix, StringComparison.Ordinal);
+        public bool IsTemporary => Name.StartsWith(TemporaryNamePrefix, StringComparison.Ordinal);
     }
 
     internal sealed class TopicEndpointImpl : NamedDestination, ITopicEndpoint

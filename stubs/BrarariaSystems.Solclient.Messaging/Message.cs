@@ -296,7 +296,7 @@ namespace BrarariaSystems.Solclient.Messaging
 
         /// <summary>
         /// Payload bytes: XML content, attachment (text and structured data by their encoded
-        /// size) and user data; what the byte counters and size limits use.
+        /// size) and user data; what endpoint size limits and quotas count.
         /// </summary>
         internal int Size => (XmlContent?.Length ?? 0) + (UserData?.Length ?? 0) + Payload switch
         {

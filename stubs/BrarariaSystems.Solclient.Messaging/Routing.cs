@@ -120,10 +120,6 @@ namespace BrarariaSystems.Solclient.Messaging
             {
                 return new Regex("^" + NoSystemLevel + "(?=.)(" + NoP2PLevel + "[^/]*(/|$))*$", options);
             }
-            if (expression == "*")
-            {
-                return new Regex("^" + NoP2PLevel + NoSystemLevel + "[^/]+$", options);
-            }
             string[] levels = expression.Split('/');
             StringBuilder pattern = new StringBuilder("^");
             for (int i = 0; i < levels.Length; i++)

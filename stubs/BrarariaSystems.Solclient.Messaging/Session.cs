@@ -52,76 +52,32 @@ namespace BrarariaSystems.Solclient.Messaging
 
     /// <summary>
     /// Indexes of a session's receive counters for <see cref="ISession.GetRxStat"/>. The numbers are
-    /// fixed; gaps belong to counters added later. Indexes 0 to 7 are laid out as in
-    /// <see cref="SessionTxStat"/>.
+    /// fixed; gaps belong to counters the stand-in does not keep.
     /// </summary>
     public enum SessionRxStat
     {
-        /// <summary>Direct messages received.</summary>
-        DirectMessages = 0,
-
-        /// <summary>Payload bytes of direct messages received.</summary>
-        DirectBytes = 1,
-
-        /// <summary>Messages received, every delivery mode.</summary>
-        TotalMessages = 2,
-
-        /// <summary>Payload bytes received, every delivery mode.</summary>
-        TotalBytes = 3,
-
-        /// <summary>Persistent messages received.</summary>
-        PersistentMessages = 4,
-
-        /// <summary>Payload bytes of persistent messages received.</summary>
-        PersistentBytes = 5,
-
-        /// <summary>Non-persistent messages received.</summary>
-        NonPersistentMessages = 6,
-
-        /// <summary>Payload bytes of non-persistent messages received.</summary>
-        NonPersistentBytes = 7,
-
-        /// <summary>Messages received with <see cref="IMessage.DiscardIndication"/> set.</summary>
-        DiscardIndications = 8,
-
-        /// <summary>Direct messages the broker dropped for this session because its backlog was full.</summary>
-        DiscardedMessages = 9,
-
+        /// <summary>Cache answers that arrived after their request had ended.</summary>
         CacheResponsesDiscarded = 22,
+
+        /// <summary>Messages settled <see cref="MessageOutcome.Accepted"/>; the next two follow
+        /// the order of <see cref="MessageOutcome"/>.</summary>
         SettledAccepted = 37,
+
+        /// <summary>Messages settled <see cref="MessageOutcome.Failed"/>.</summary>
         SettledFailed = 38,
+
+        /// <summary>Messages settled <see cref="MessageOutcome.Rejected"/>.</summary>
         SettledRejected = 39
     }
 
     /// <summary>
     /// Indexes of a session's transmit counters for <see cref="ISession.GetTxStat"/>. The numbers are
-    /// fixed; gaps belong to counters added later.
+    /// fixed; gaps belong to counters the stand-in does not keep.
     /// </summary>
     public enum SessionTxStat
     {
-        /// <summary>Direct messages sent.</summary>
-        DirectMessages = 0,
-
-        /// <summary>Payload bytes of direct messages sent.</summary>
-        DirectBytes = 1,
-
         /// <summary>Messages sent, every delivery mode.</summary>
-        TotalMessages = 2,
-
-        /// <summary>Payload bytes sent, every delivery mode.</summary>
-        TotalBytes = 3,
-
-        /// <summary>Persistent messages sent.</summary>
-        PersistentMessages = 4,
-
-        /// <summary>Payload bytes of persistent messages sent.</summary>
-        PersistentBytes = 5,
-
-        /// <summary>Non-persistent messages sent.</summary>
-        NonPersistentMessages = 6,
-
-        /// <summary>Payload bytes of non-persistent messages sent.</summary>
-        NonPersistentBytes = 7
+        TotalMessages = 2
     }
 
     /// <summary>
@@ -136,7 +92,7 @@ namespace BrarariaSystems.Solclient.Messaging
     }
 
     /// <summary>
-    /// Settings of a session. Apart from the client name, no-local and the generate options they are kept
+    /// Settings of a session. Apart from the client name, no-local and timestamp generation they are kept
     /// for the application to read back: the in-process broker needs no address, login or TLS.
     /// </summary>
     public class SessionProperties
@@ -430,11 +386,10 @@ namespace BrarariaSystems.Solclient.Messaging
 
         /// <summary>
         /// Sends a copy of the request with ReplyTo set to this session's inbox ("#P2P/inbox/" and the
-        /// client name) and a generated CorrelationId when it has none, and waits for the reply
-        /// carrying that correlation id. The reply is not passed to the message handler; the caller
-        /// disposes it.
+        /// client name) and a generated CorrelationId, and waits for the reply carrying that
+        /// correlation id. The reply is not passed to the message handler; the caller disposes it.
         /// </summary>
-        /// <exception cref="OperationErrorException">Timeout when no reply arrives in time; ParamConflict when a request with that correlation id is outstanding; as Send.</exception>
+        /// <exception cref="OperationErrorException">Timeout when no reply arrives in time; as Send.</exception>
         IMessage SendRequest(IMessage request, int timeoutMs);
 
         /// <summary>
@@ -521,6 +476,7 @@ namespace BrarariaSystems.Solclient.Messaging
         private long consumerIds;
         private long requestIds;
         private int discardPending;
+        private readonly long[] txStats = new long[StatCount<SessionTxStat>()];
         private readonly ConcurrentDictionary<string, TaskCompletionSource<MessageImpl>> pendingReplies = new ConcurrentDictionary<string, TaskCompletionSource<MessageImpl>>();
 
         internal SessionImpl(ContextImpl context, SessionProperties properties, EventHandler<MessageEventArgs> messageHandler, EventHandler<SessionEventArgs> sessionEventHandler)
@@ -545,14 +501,11 @@ namespace BrarariaSystems.Solclient.Messaging
 
         internal bool IsConnected => connected;
 
-        /// <summary>Outstanding cache requests of this session's cache sessions.</summary>
-        internal ConcurrentDictionary<CacheRequest, byte> CacheRequests { get; } = new ConcurrentDictionary<CacheRequest, byte>();
+        /// <summary>Outstanding cache requests of this session's cache sessions, by cache session and request id.</summary>
+        internal ConcurrentDictionary<(CacheSessionImpl Owner, long Id), CacheRequest> CacheRequests { get; } = new ConcurrentDictionary<(CacheSessionImpl, long), CacheRequest>();
 
         /// <summary>Counters indexed by <see cref="SessionRxStat"/>; update with Interlocked.</summary>
         internal long[] RxStats { get; } = new long[StatCount<SessionRxStat>()];
-
-        /// <summary>Counters indexed by <see cref="SessionTxStat"/>; update with Interlocked.</summary>
-        internal long[] TxStats { get; } = new long[StatCount<SessionTxStat>()];
 
         public void Connect()
         {
@@ -615,7 +568,7 @@ namespace BrarariaSystems.Solclient.Messaging
 
         public long GetTxStat(int index)
         {
-            return Interlocked.Read(ref TxStats[index]);
+            return Interlocked.Read(ref txStats[index]);
         }
 
         public long Subscribe(ITopic topic, string clientName = null)
@@ -666,7 +619,7 @@ namespace BrarariaSystems.Solclient.Messaging
 
         public IQueue CreateTemporaryQueue(EndpointProperties properties = null)
         {
-            IQueue queue = new QueueImpl(ContextFactory.TemporaryQueueNamePrefix + TemporaryName());
+            IQueue queue = new QueueImpl(QueueImpl.TemporaryNamePrefix + TemporaryName());
             context.Broker.Provision(this, queue, properties, true);
             return queue;
         }
@@ -719,13 +672,10 @@ namespace BrarariaSystems.Solclient.Messaging
             Subscribe(ReplyToTopic);
             MessageImpl prepared = Prepare(request);
             prepared.ReplyTo = ReplyToTopic;
-            prepared.CorrelationId ??= "#REQ" + Interlocked.Increment(ref requestIds);
-            string id = prepared.CorrelationId;
+            string id = "#REQ" + Interlocked.Increment(ref requestIds);
+            prepared.CorrelationId = id;
             TaskCompletionSource<MessageImpl> reply = new TaskCompletionSource<MessageImpl>(TaskCreationOptions.RunContinuationsAsynchronously);
-            if (!pendingReplies.TryAdd(id, reply))
-            {
-                throw new OperationErrorException(SDKErrorSubCode.ParamConflict, 0, "a request with correlation id " + id + " is outstanding");
-            }
+            pendingReplies[id] = reply;
             try
             {
                 Publish(prepared, request.CorrelationKey);
@@ -808,7 +758,7 @@ namespace BrarariaSystems.Solclient.Messaging
         private void Publish(MessageImpl message, object correlationKey)
         {
             int status = context.Broker.Publish(message, out string info);
-            Count(TxStats, message);
+            CountSent();
             if (status != 0)
             {
                 Raise(status == 200 ? SessionEvent.Acknowledgement : SessionEvent.RejectedMessageError, status, info, correlationKey);
@@ -823,14 +773,11 @@ namespace BrarariaSystems.Solclient.Messaging
         {
             if (routed.CorrelationId != null && routed.Destination.Equals(ReplyToTopic) && pendingReplies.TryRemove(routed.CorrelationId, out TaskCompletionSource<MessageImpl> waiting))
             {
-                MessageImpl reply = routed.Copy(true);
-                Count(RxStats, reply);
-                waiting.SetResult(reply);
+                waiting.SetResult(routed.Copy(true));
                 return;
             }
             if (dispatcher.Backlog >= MaxBacklog)
             {
-                Interlocked.Increment(ref RxStats[(int)SessionRxStat.DiscardedMessages]);
                 Volatile.Write(ref discardPending, 1);
                 return;
             }
@@ -838,7 +785,7 @@ namespace BrarariaSystems.Solclient.Messaging
             copy.ConsumerIds = consumerIdList;
             copy.DiscardIndication = Interlocked.Exchange(ref discardPending, 0) == 1;
             // Enumerating the dictionary itself takes no snapshot, which matters on this path.
-            if (CacheRequests.IsEmpty || !CacheRequests.Any(entry => entry.Key.TakeLive(copy)))
+            if (CacheRequests.IsEmpty || !CacheRequests.Any(entry => entry.Value.TakeLive(copy)))
             {
                 DeliverToHandler(copy);
             }
@@ -850,18 +797,13 @@ namespace BrarariaSystems.Solclient.Messaging
         }
 
         /// <summary>
-        /// Counts a message handed to this session and queues the handler call, after every event
-        /// and message queued before it, then <paramref name="after"/> (on the dispatcher thread).
-        /// A message the session can no longer take, or that <paramref name="handOver"/> (asked at
-        /// the handler's turn) no longer wants handed over, is disposed; false for the former.
+        /// Queues the handler call for a message handed to this session, after every event and
+        /// message queued before it, then <paramref name="after"/> (on the dispatcher thread). A
+        /// message the session can no longer take, or that <paramref name="handOver"/> (asked at the
+        /// handler's turn) no longer wants handed over, is disposed.
         /// </summary>
-        internal bool Deliver(MessageImpl copy, EventHandler<MessageEventArgs> handler, Action after, Func<bool> handOver = null)
+        internal void Deliver(MessageImpl copy, EventHandler<MessageEventArgs> handler, Action after, Func<bool> handOver = null)
         {
-            Count(RxStats, copy);
-            if (copy.DiscardIndication)
-            {
-                Interlocked.Increment(ref RxStats[(int)SessionRxStat.DiscardIndications]);
-            }
             bool posted = Post(() =>
             {
                 if (handOver != null && !handOver())
@@ -869,40 +811,21 @@ namespace BrarariaSystems.Solclient.Messaging
                     copy.Dispose();
                     return;
                 }
-                if (handler == null)
-                {
-                    copy.Dispose();
-                }
-                else
-                {
-                    handler(this, new MessageEventArgs(copy));
-                }
+                handler(this, new MessageEventArgs(copy));
                 after?.Invoke();
             });
             if (!posted)
             {
                 copy.Dispose();
             }
-            return posted;
         }
 
         /// <summary>
-        /// Counts a message in the per-mode and total counters, laid out alike for rx and tx, each
-        /// message counter followed by its byte counter.
+        /// Counts a message sent, by a send or a transacted send.
         /// </summary>
-        internal static void Count(long[] stats, MessageImpl message)
+        internal void CountSent()
         {
-            int byMode = (int)(message.DeliveryMode switch
-            {
-                MessageDeliveryMode.Persistent => SessionTxStat.PersistentMessages,
-                MessageDeliveryMode.NonPersistent => SessionTxStat.NonPersistentMessages,
-                _ => SessionTxStat.DirectMessages
-            });
-            foreach (int index in new[] { byMode, (int)SessionTxStat.TotalMessages })
-            {
-                Interlocked.Increment(ref stats[index]);
-                Interlocked.Add(ref stats[index + 1], message.Size);
-            }
+            Interlocked.Increment(ref txStats[(int)SessionTxStat.TotalMessages]);
         }
 
         /// <summary>

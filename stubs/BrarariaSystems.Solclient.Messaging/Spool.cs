@@ -12,7 +12,8 @@ namespace BrarariaSystems.Solclient.Messaging
     internal sealed partial class Broker
     {
         private readonly object spool = new object();
-        private readonly Dictionary<(bool IsQueue, string Name), Endpoint> endpoints = new Dictionary<(bool, string), Endpoint>();
+        // Keyed by the endpoint objects, which are equal when of the same kind and name.
+        private readonly Dictionary<IEndpoint, Endpoint> endpoints = new Dictionary<IEndpoint, Endpoint>();
         private readonly string instance = Guid.NewGuid().ToString("N").Substring(0, 12);
         private long nextMessageId;
         private long nextReplicationId;
@@ -26,7 +27,8 @@ namespace BrarariaSystems.Solclient.Messaging
         {
             foreach (string name in (Environment.GetEnvironmentVariable("BROKER_QUEUES") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
             {
-                endpoints[(true, name)] = new Endpoint(new QueueImpl(name), new EndpointProperties(), null, null);
+                QueueImpl queue = new QueueImpl(name);
+                endpoints[queue] = new Endpoint(queue, new EndpointProperties(), null, null);
             }
         }
 
@@ -38,12 +40,11 @@ namespace BrarariaSystems.Solclient.Messaging
             requester.ThrowIfDown();
             lock (spool)
             {
-                (bool, string) key = (endpoint is IQueue, endpoint.Name);
-                if (endpoints.ContainsKey(key))
+                if (endpoints.ContainsKey(endpoint))
                 {
                     throw new OperationErrorException(SDKErrorSubCode.EndpointAlreadyExists, 400, "Already Exists: " + endpoint.Name);
                 }
-                endpoints[key] = new Endpoint(endpoint, properties ?? new EndpointProperties(), requester.ClientName, temporary ? requester : null);
+                endpoints[endpoint] = new Endpoint(endpoint, properties ?? new EndpointProperties(), requester.ClientName, temporary ? requester : null);
             }
         }
 
@@ -119,7 +120,6 @@ namespace BrarariaSystems.Solclient.Messaging
                     found.Replay(properties.ReplayStart, () => ++nextMessageId);
                 }
                 FlowImpl flow = new FlowImpl(this, session, found, properties, selector, messageHandler, flowEventHandler) { Transaction = transaction };
-                transaction?.Flows.Add(flow);
                 found.Flows.Add(flow);
                 flow.Active = !found.Exclusive || found.Flows.Count == 1;
                 flow.Raise(FlowEvent.Up, 200, "OK");
@@ -265,7 +265,7 @@ namespace BrarariaSystems.Solclient.Messaging
                 {
                     CloseTransaction(transaction);
                 }
-                foreach (FlowImpl flow in endpoints.Values.SelectMany(e => e.Flows).Where(f => f.Session == session).ToList())
+                foreach (FlowImpl flow in BoundFlows(f => f.Session == session))
                 {
                     CloseFlow(flow);
                 }
@@ -328,9 +328,14 @@ namespace BrarariaSystems.Solclient.Messaging
             }
         }
 
+        private List<FlowImpl> BoundFlows(Func<FlowImpl, bool> which)
+        {
+            return endpoints.Values.SelectMany(e => e.Flows).Where(which).ToList();
+        }
+
         private Endpoint Find(IEndpoint endpoint, SessionImpl requester, EndpointProperties.EndpointPermission needed)
         {
-            if (!endpoints.TryGetValue((endpoint is IQueue, endpoint.Name), out Endpoint found))
+            if (!endpoints.TryGetValue(endpoint, out Endpoint found))
             {
                 throw new OperationErrorException(SDKErrorSubCode.UnknownEndpoint, 503, "Unknown Endpoint: " + endpoint.Name);
             }
@@ -343,7 +348,7 @@ namespace BrarariaSystems.Solclient.Messaging
 
         private void Delete(Endpoint endpoint, string why)
         {
-            endpoints.Remove((endpoint.IsQueue, endpoint.Name));
+            endpoints.Remove(endpoint.Target);
             foreach (FlowImpl flow in endpoint.Flows)
             {
                 flow.Unbind();
@@ -404,16 +409,18 @@ namespace BrarariaSystems.Solclient.Messaging
 
         internal Endpoint(IEndpoint endpoint, EndpointProperties properties, string ownerName, SessionImpl temporaryOwner)
         {
-            IsQueue = endpoint is IQueue;
-            Name = endpoint.Name;
+            Target = endpoint;
             Properties = properties.Copy();
             OwnerName = ownerName;
             TemporaryOwner = temporaryOwner;
         }
 
-        internal bool IsQueue { get; }
+        /// <summary>The queue or topic endpoint this is.</summary>
+        internal IEndpoint Target { get; }
 
-        internal string Name { get; }
+        internal bool IsQueue => Target is IQueue;
+
+        internal string Name => Target.Name;
 
         internal EndpointProperties Properties { get; }
 
@@ -592,7 +599,7 @@ namespace BrarariaSystems.Solclient.Messaging
             this.selector = selector;
             this.messageHandler = messageHandler;
             this.flowEventHandler = flowEventHandler;
-            boundTo = endpoint.IsQueue ? new QueueImpl(endpoint.Name) : new TopicEndpointImpl(endpoint.Name);
+            boundTo = endpoint.Target;
         }
 
         IEndpoint IFlow.Endpoint => boundTo;

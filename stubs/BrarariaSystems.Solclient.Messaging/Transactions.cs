@@ -73,8 +73,6 @@ namespace BrarariaSystems.Solclient.Messaging
         // The endpoint is kept as well: a consumed message stays with the transaction when its flow closes.
         internal HashSet<(Endpoint Endpoint, FlowImpl Flow, long Id)> Consumed { get; } = new HashSet<(Endpoint, FlowImpl, long)>();
 
-        internal List<FlowImpl> Flows { get; } = new List<FlowImpl>();
-
         internal bool Closed { get; set; }
 
         public void Send(IMessage message)
@@ -82,7 +80,7 @@ namespace BrarariaSystems.Solclient.Messaging
             Session.ThrowIfDown();
             MessageImpl prepared = Session.Prepare(message);
             broker.TransactedSend(this, prepared);
-            SessionImpl.Count(Session.TxStats, prepared);
+            Session.CountSent();
         }
 
         public IFlow CreateFlow(FlowProperties properties, IEndpoint endpoint, ITopic topic, EventHandler<MessageEventArgs> messageHandler, EventHandler<FlowEventArgs> flowEventHandler)
@@ -107,10 +105,11 @@ namespace BrarariaSystems.Solclient.Messaging
 
         /// <summary>
         /// Records activity, after closing the session when it was idle too long; throws when closed.
+        /// Call under the spool lock.
         /// </summary>
         internal void Use()
         {
-            if (!Closed && properties.IdleTimeoutMs > 0 && Environment.TickCount64 - Interlocked.Read(ref lastActivity) > properties.IdleTimeoutMs)
+            if (!Closed && properties.IdleTimeoutMs > 0 && Environment.TickCount64 - lastActivity > properties.IdleTimeoutMs)
             {
                 broker.CloseTransaction(this);
             }
@@ -118,7 +117,7 @@ namespace BrarariaSystems.Solclient.Messaging
             {
                 throw new OperationErrorException(SDKErrorSubCode.TransactionClosed, 0, "the transacted session is closed");
             }
-            Interlocked.Exchange(ref lastActivity, Environment.TickCount64);
+            lastActivity = Environment.TickCount64;
         }
     }
 
@@ -217,7 +216,7 @@ namespace BrarariaSystems.Solclient.Messaging
                 transaction.Sends.Clear();
                 // Closing the flows first keeps the rolled-back messages from being handed to the
                 // same flows again.
-                foreach (FlowImpl flow in transaction.Flows)
+                foreach (FlowImpl flow in BoundFlows(f => f.Transaction == transaction))
                 {
                     CloseFlow(flow);
                 }
@@ -232,7 +231,7 @@ namespace BrarariaSystems.Solclient.Messaging
         /// </summary>
         private void SettleConsumed(TransactedSessionImpl transaction, bool accept)
         {
-            List<FlowImpl> restarted = accept ? new List<FlowImpl>() : transaction.Flows.Where(f => f.Endpoint != null).ToList();
+            List<FlowImpl> restarted = accept ? new List<FlowImpl>() : BoundFlows(f => f.Transaction == transaction);
             foreach (FlowImpl flow in restarted)
             {
                 Recall(flow, flow.Endpoint);

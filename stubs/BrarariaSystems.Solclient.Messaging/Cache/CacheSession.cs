@@ -64,14 +64,10 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
     /// </summary>
     public sealed class CacheRequestEventArgs : EventArgs
     {
-        internal CacheRequestEventArgs(ITopic topic, CacheRequestResult result)
+        internal CacheRequestEventArgs(CacheRequestResult result)
         {
-            Topic = topic;
             Result = result;
         }
-
-        /// <summary>The requested topic.</summary>
-        public ITopic Topic { get; }
 
         /// <summary>How it ended.</summary>
         public CacheRequestResult Result { get; }
@@ -168,15 +164,12 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
         {
             this.owner = owner;
             Id = id;
-            Topic = topic;
             Action = action;
             Waiting = waiting;
             Matcher = new Subscription(null, topic.Name, false, 0);
         }
 
         internal long Id { get; }
-
-        internal ITopic Topic { get; }
 
         internal CacheLiveDataAction Action { get; }
 
@@ -240,7 +233,7 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
                 Result = result;
             }
             timer?.Dispose();
-            owner.Forget(this);
+            owner.Session.CacheRequests.TryRemove((owner, Id), out _);
             foreach (MessageImpl message in cached ?? Enumerable.Empty<MessageImpl>())
             {
                 MessageImpl copy = message.Copy(true);
@@ -251,7 +244,7 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
             heldLive.ForEach(owner.Session.DeliverToHandler);
             if (!Waiting)
             {
-                owner.Raise(new CacheRequestEventArgs(Topic, result));
+                owner.Raise(new CacheRequestEventArgs(result));
             }
             Done.Set();
         }
@@ -262,7 +255,6 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
         private readonly CacheSessionProperties properties;
         private readonly CacheStore store;
         private readonly EventHandler<CacheRequestEventArgs> completionHandler;
-        private readonly List<CacheRequest> outstanding = new List<CacheRequest>();
 
         internal CacheSessionImpl(SessionImpl session, CacheSessionProperties properties, CacheStore store, EventHandler<CacheRequestEventArgs> completionHandler)
         {
@@ -278,15 +270,10 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
         {
             Session.ThrowIfDown();
             CacheRequest request = new CacheRequest(this, requestId, topic, liveDataAction, waitForConfirm);
-            lock (outstanding)
+            if (!Session.CacheRequests.TryAdd((this, requestId), request))
             {
-                if (outstanding.Any(r => r.Id == requestId))
-                {
-                    throw new OperationErrorException(SDKErrorSubCode.ParamConflict, 0, "cache request " + requestId + " is outstanding");
-                }
-                outstanding.Add(request);
+                throw new OperationErrorException(SDKErrorSubCode.ParamConflict, 0, "cache request " + requestId + " is outstanding");
             }
-            Session.CacheRequests.TryAdd(request, 0);
             if (subscribe)
             {
                 Session.Subscribe(topic);
@@ -312,12 +299,7 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
 
         public void CancelCacheRequests()
         {
-            CacheRequest[] toCancel;
-            lock (outstanding)
-            {
-                toCancel = outstanding.ToArray();
-            }
-            foreach (CacheRequest request in toCancel)
+            foreach (CacheRequest request in Session.CacheRequests.Where(entry => entry.Key.Owner == this).Select(entry => entry.Value).ToList())
             {
                 request.Complete(CacheRequestResult.IncompleteCancelled, null);
             }
@@ -326,15 +308,6 @@ namespace BrarariaSystems.Solclient.Messaging.Cache
         public void Dispose()
         {
             CancelCacheRequests();
-        }
-
-        internal void Forget(CacheRequest request)
-        {
-            lock (outstanding)
-            {
-                outstanding.Remove(request);
-            }
-            Session.CacheRequests.TryRemove(request, out _);
         }
 
         internal void Raise(CacheRequestEventArgs args)
