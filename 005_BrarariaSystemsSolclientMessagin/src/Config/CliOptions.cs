@@ -352,7 +352,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         internal int ADTransactionIdleTime { get => ClientProperties.ADTransactionIdleTime; set => ClientProperties.ADTransactionIdleTime = value; }
         [CommandLineOption("sfc", "publishers skip the final commit", GroupId = Guaranteed)]
         private bool SkipFinalCommit { get => PublishProperties.SkipFinalCommit; set => PublishProperties.SkipFinalCommit = value; }
-        [CommandLineOption("qb", "browse client 1's first -sql queue instead of consuming (first -sel selector)", GroupId = Guaranteed)]
+        [CommandLineOption("qb", "browse client 1's -sql queues instead of consuming (first -sel selector)", GroupId = Guaranteed)]
         internal bool WantQueueBrowsing { get; set; }
         [CommandLineOption("qbd", "remove every Nth browsed message (0: none)", GroupId = Guaranteed)]
         internal int QueueBrowserDeleteFrequency { get; set; }

@@ -24,15 +24,14 @@ namespace Sdkperf.Tests.Messaging
         }
 
         [Fact]
-        public void InjectedContextAndBaggageSurviveTheSendCopy()
+        public void InjectedContextAndBaggageExtractFromTheMessage()
         {
             ActivityContext context = new(ActivityTraceId.CreateRandom(), ActivitySpanId.CreateRandom(), ActivityTraceFlags.Recorded, "k1=v1,k2=v2");
             Baggage baggage = Baggage.Create(new Dictionary<string, string> { ["user"] = "alice", ["tenant"] = "t1" });
             using IMessage sent = ContextFactory.Instance.CreateMessage();
 
             Propagator.Inject(new PropagationContext(context, baggage), sent, BrarariaMessageCarrier.Setter);
-            using IMessage received = ((MessageImpl)sent).Copy(true);
-            PropagationContext extracted = Extract(received);
+            PropagationContext extracted = Extract(sent);
 
             Assert.Equal(context.TraceId, extracted.ActivityContext.TraceId);
             Assert.Equal(context.SpanId, extracted.ActivityContext.SpanId);

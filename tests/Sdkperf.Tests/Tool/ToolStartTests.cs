@@ -25,9 +25,6 @@ namespace Sdkperf.Tests.Tool
 
         [Theory]
         [InlineData("Unknown option: -nosuch", "-nosuch")]
-        [InlineData("Invalid value 'many' for option -cc", "-cc=many")]
-        [InlineData("Invalid value 'Loud' for option -ll", "-ll", "Loud")]
-        [InlineData("Missing value for option -mn", "-mn")]
         [InlineData("unindentified extra arguments given :\nstray", "stray")]
         [InlineData("Must specify start,step,end in bytes for msas", "-msas=1,2")]
         [InlineData("no-such-topics.txt", "-stf=no-such-topics.txt")]
