@@ -71,6 +71,11 @@ namespace Brararia.SchemaRegistry.Serdes.Avro
                 // Rethrown unchanged to keep the original message rather than the generic wrapper.
                 throw;
             }
+            catch (OperationCanceledException)
+            {
+                // Rethrown unchanged so callers can tell cancellation from a failure.
+                throw;
+            }
             catch (Exception e)
             {
                 throw new SerializationException("Failed to serialize object", e);

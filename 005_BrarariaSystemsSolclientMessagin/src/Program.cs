@@ -630,6 +630,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
           clients.SubscriptionUpdate(xpeSubs, removeSubscriptions, cliProperties.SubscriptionClientName, Utils.DataTypes.SubscriptionType.Xpe, index);
 
         }
+        // unbind any temp endpoints, which AddSubscriptions sets up before queues and topics
+        else if ((cliProperties.NumTempTopicEndpoints > 0) || (cliProperties.NumTempQueueEndpoints > 0))
+        {
+          clients.UnbindAllTempEndpoints(index);
+        }
         else if ((queues != null) && (queues.Count > 0))
         {
           // queues, possibly with topics
@@ -703,11 +708,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
                 cliProperties.PEMaxMsgRedelivery,
                 index);
             }
-          }
-          // unbind any temp endpoints
-          else if ((cliProperties.NumTempTopicEndpoints > 0) || (cliProperties.NumTempQueueEndpoints > 0))
-          {
-            clients.UnbindAllTempEndpoints(index);
           }
         }
       }
@@ -858,8 +858,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
         RemoveSubscriptions(cliProperties, clients, clientTransactionSessionNames);
       }
 
-      // commit remaining transactions and close transacted session
-      if (cliProperties.ADTransactionSize > 0)
+      // commit remaining transactions and close transacted session; browsing opened none
+      if (cliProperties.ADTransactionSize > 0 && !cliProperties.WantQueueBrowsing)
       {
         for (int client = 0; client < cliProperties.ClientCount; client++)
         {

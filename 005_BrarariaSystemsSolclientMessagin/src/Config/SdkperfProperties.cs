@@ -710,7 +710,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         /// Expands an "-msas" sweep of the form "start,step,end" into every size from start up to
         /// end, inclusive. For example, "100,50,250" gives 100,150,200,250, and "100,50,220" gives
         /// 100,150,200 because the end is not reached exactly. A start greater than end gives an
-        /// empty array. Any count other than three fields throws, and int.Parse throws
+        /// empty array. Any count other than three fields or a step below one throws, and int.Parse throws
         /// FormatException or OverflowException on fields that are not numbers or do not fit in an
         /// int.
         /// </summary>
@@ -725,6 +725,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             int start = int.Parse(temp[0]);
             int step = int.Parse(temp[1]);
             int end = int.Parse(temp[2]);
+            if (step <= 0)
+            {
+                throw new Exception("ERROR: Must specify a step above zero for msas");
+            }
 
             List<int> messageSizes = new List<int>();
             int iter = 0;

@@ -166,7 +166,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                                 --waitCount;
                             }
 
-                            if (waitCount == 0)
+                            if (!m_client.IsConnected)
                             {
                                 // Timeout: did not reconnect - giving up
                                 StringBuilder reconnectInfo = new StringBuilder();

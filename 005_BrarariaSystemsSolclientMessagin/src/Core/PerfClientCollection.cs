@@ -136,13 +136,21 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
          try
          {
             // Worker threads are stopped before the clients disconnect, and clients are disposed
-            // before the contexts they were created with. Any exception ends the sequence at that
-            // step and is only logged, so Dispose does not throw.
+            // before the contexts they were created with. An exception while stopping or
+            // disconnecting is only logged and the clients and contexts are still disposed, so
+            // Dispose does not throw.
             StopQueueBrowsing();
             StopCacheRequesting();
             StopPublishing();
             Disconnect();
+         }
+         catch (Exception ex)
+         {
+            logger.Error(ex, "Exception in destroy:");
+         }
 
+         try
+         {
             foreach (CscsmpClient client in m_clientList)
             {
                client.Dispose();
@@ -1388,8 +1396,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
          {
             // Reset receive
             m_clientList[clientIndex].ResetStats();
-            // Reset tx stats on all pub threads
-            m_pubThreadsList[clientIndex].Reset();
+            // Reset tx stats on the client's pub threads, which sit together in the flat list
+            foreach (PubThread thread in m_pubThreadsList.GetRange(clientIndex * m_clientProps.NumPubsPerClient, m_clientProps.NumPubsPerClient))
+            {
+               thread.Reset();
+            }
             // Reset tx stats on all cache threads
             m_cacheThreadsList[clientIndex].Reset();
          }

@@ -155,6 +155,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             RepublishedDupMsgIds = new List<long>(input.RepublishedDupMsgIds);
             OooMsgIds = new Dictionary<long, long>(input.OooMsgIds);
             PrevMsgId = input.PrevMsgId;
+            PrevCommittedMsgId = input.PrevCommittedMsgId;
          }
 
          /// <summary>
@@ -820,9 +821,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             m_stats[stat] += input.GetStat((StatType)stat);
          }
 
-         if (input.MinLatencyInMicroseconds < m_minLatency)
+         // The raw minimum, since MinLatencyInMicroseconds reports 0 for an input without samples.
+         if (input.m_minLatency < m_minLatency)
          {
-            m_minLatency = input.MinLatencyInMicroseconds;
+            m_minLatency = input.m_minLatency;
          }
 
          if (input.MaxLatencyInMicroseconds > m_maxLatency)
@@ -996,9 +998,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
          {
             if (m_latencyBucketsVect[latencyVal] > 0)
             {
-               stats.AppendFormat(" BI: {0:8}", latencyVal);
-               stats.AppendFormat(" LAT: {0:16}", LatencyBucketSizeInMicroseconds);
-               stats.AppendFormat(" NUM: {0:8} \n", m_latencyBucketsVect[latencyVal]);
+               stats.AppendFormat(" BI: {0,8}", latencyVal);
+               stats.AppendFormat(" LAT: {0,16}", LatencyBucketSizeInMicroseconds);
+               stats.AppendFormat(" NUM: {0,8} \n", m_latencyBucketsVect[latencyVal]);
             }
          }
          return stats.ToString();

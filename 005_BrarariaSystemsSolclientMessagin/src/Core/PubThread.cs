@@ -537,10 +537,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                             else
                             {
                                 logger.Warn(messageBuilder.ToString());
-                                // Blocks until the client reports it is connected again and then
-                                // retries the same message with the next attempt; this loop does
-                                // not check the shutdown flag.
-                                while (!m_client.IsConnected)
+                                // Blocks until the client reports it is connected again, or
+                                // shutdown is requested, and then retries the same message with
+                                // the next attempt.
+                                while (!m_client.IsConnected && m_shutdownFlag == false)
                                 {
                                     Thread.Sleep(1000);
                                 }

@@ -77,7 +77,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             }
             // Batched removal always goes through the first browser, so buffering is only allowed
             // with a single queue.
-            if (isBufferingMsgs && (queue_array.Length > 1))
+            if (isBufferingMsgs && (queue_array != null) && (queue_array.Length > 1))
             {
                 StringBuilder info = new StringBuilder();
                 info.AppendFormat("CLIENT {0}: Must use single queue browser when buffering messages", m_client.IdStr);
@@ -151,8 +151,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
                     // In a batch, indexes 0, deleteFrequency, 2×deleteFrequency... are removed.
                     // Example: frequency 3 on a 7-message batch removes indexes 0, 3 and 6.
-                    // Messages still in the buffer when the loop ends are not removed or disposed
-                    // here.
+                    // Messages still in the buffer when the loop ends are disposed after it, not
+                    // removed.
                     if (isBufferingMsgs && (deleteBuffer.Count >= deleteBufSize))
                     {
                         for (int i = 0; i < deleteBuffer.Count; ++i)
@@ -182,6 +182,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 info.AppendFormat("CLIENT {0}: Error received while queue browsing. Cause: {1}\n", m_client.IdStr, e);
 
                 logger.Error(info.ToString());
+            }
+
+            foreach (IMessage message in deleteBuffer)
+            {
+                message.Dispose();
             }
 
             // Assumes client does not release message

@@ -49,8 +49,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
         /// <returns>The next message outcome to use</returns>
         public MessageOutcome GenNextOutcome()
         {
-            // With an empty list this indexing throws ArgumentOutOfRangeException; the class is
-            // not thread-safe.
+            // A pattern without A, R or F accepts, as no pattern does; the class is not
+            // thread-safe.
+            if (m_messageOutcomes.Count == 0)
+            {
+                return MessageOutcome.Accepted;
+            }
             MessageOutcome settlementIndicationToUse = m_messageOutcomes[m_iOutcome++];
             // Wraps the index, e.g. for "ARF" the calls return A, R, F, A, R, ...
             m_iOutcome = m_iOutcome % m_messageOutcomes.Count;

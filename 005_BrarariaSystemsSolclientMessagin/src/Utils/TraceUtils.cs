@@ -93,8 +93,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
             // Held because Baggage.Current is read and changed around the inject call.
             lock (syncLock)
             {
-                // Expects "k1=v1,k2=v2"; an entry without '=' throws IndexOutOfRangeException, and
-                // a value containing '=' keeps only the text before the second '='.
+                // Expects "k1=v1,k2=v2"; an entry without '=' is skipped, and a value may itself
+                // contain '='.
                 if (baggageStr != null && baggageStr.Length > 0)
                 {
                     // split comma separated list of key value pairs
@@ -102,8 +102,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
                     Baggage currentBaggage = Baggage.Current;
                     for (int i = 0; i < list.Length; i++)
                     {
-                        string[] baggageKeyValue = list[i].Split('=');
-                        currentBaggage = Baggage.SetBaggage(baggageKeyValue[0], baggageKeyValue[1], currentBaggage);
+                        string[] baggageKeyValue = list[i].Split('=', 2);
+                        if (baggageKeyValue.Length == 2)
+                        {
+                            currentBaggage = Baggage.SetBaggage(baggageKeyValue[0], baggageKeyValue[1], currentBaggage);
+                        }
                     }
                     // Written back to the ambient Baggage.Current, so the keys persist and are
                     // added to every later injection in the same async context.

@@ -49,6 +49,17 @@ namespace Sdkperf.Tests.Tool
         }
 
         [Fact]
+        public void MinimumLatencyComesFromTheSubscribersThatMeasuredIt()
+        {
+            // Client 2's topic gets nothing, so it has no latency samples: the aggregate minimum
+            // stays client 1's.
+            string output = Run("-cc=2", "-stl=t/a;x/none", "-ptl=t/a", "-mn=20", "-mr=1000", "-l", "-lw=0", "-lat");
+
+            AssertLine(output, "Latency Messages received", "20");
+            AssertLine(output, "Minimum latency for subs", "[1-9][0-9]* us");
+        }
+
+        [Fact]
         public void XpeAndTopicSubscriptionsOnBehalfOfOneClientSkipItsOwnMessages()
         {
             // Client 1's XPE subscription (matching every XML payload) and client 2's t/a are both

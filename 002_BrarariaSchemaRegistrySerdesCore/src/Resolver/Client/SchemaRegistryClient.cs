@@ -454,6 +454,11 @@ internal class SchemaRegistryClient : ISchemaRegistryClient, IDisposable
 
             throw new SerializationException($"Failed to resolve schema references for {coordinate}", ex);
         }
+
+        if (references == null)
+        {
+            throw new SerializationException($"Failed to resolve schema references for {coordinate}. Null response from registry.");
+        }
         
         var complete = new List<IArtifactReference>(references.Count);
         foreach (Brararia.SchemaRegistry.Serdes.Core.Client.Models.ArtifactReference reference in references)

@@ -63,6 +63,7 @@ namespace Brararia.Messaging.Trace.Propagation
              if (message is null || string.IsNullOrEmpty(key))
             {
                 _logger?.LogWarning("Invalid arguments for GET operation");
+                return Enumerable.Empty<string>();
             }
             _logger?.LogInfo($" Attempt to GET {key} from message");
 
