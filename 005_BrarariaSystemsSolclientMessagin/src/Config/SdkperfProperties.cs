@@ -710,9 +710,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         /// Expands an "-msas" sweep of the form "start,step,end" into every size from start up to
         /// end, inclusive. For example, "100,50,250" gives 100,150,200,250, and "100,50,220" gives
         /// 100,150,200 because the end is not reached exactly. A start greater than end gives an
-        /// empty array. Any count other than three fields or a step below one throws, and int.Parse throws
-        /// FormatException or OverflowException on fields that are not numbers or do not fit in an
-        /// int.
+        /// empty array. Any count other than three fields or a step below one throws, and
+        /// int.Parse throws FormatException or OverflowException on fields that are not numbers or
+        /// do not fit in an int.
         /// </summary>
         internal int[] getAttachmentSizeListFromAttachmentSizeSweep(string attachmentSizeSweep)
         {
