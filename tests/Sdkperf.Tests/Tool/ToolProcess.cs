@@ -162,7 +162,7 @@ namespace Sdkperf.Tests.Tool
             {
                 root = root.Parent;
             }
-            return Path.Combine(root.FullName, "005_BrarariaSystemsSolclientMessagin", buildFolders, "sdkperf_cs.dll");
+            return Path.Combine(root.FullName, "src", "BrarariaSystems.Solclient.Messaging.Tools.Sdkperf", buildFolders, "sdkperf_cs.dll");
         }
     }
 }
