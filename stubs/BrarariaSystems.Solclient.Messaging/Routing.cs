@@ -12,7 +12,7 @@ namespace BrarariaSystems.Solclient.Messaging
     /// One subscription of one session. Topic expressions use '/' between levels; '*' ending a level
     /// matches one level or the rest of a level ("a*"), and a last level '>' matches every trailing
     /// level. Wildcards skip levels named "#P2P" and a first level starting with '$', as the schema
-    /// registry's topic mapping (folder 002) matches them.
+    /// registry's topic mapping (BrarariaTopicArtifactMapping) matches them.
     /// </summary>
     internal sealed class Subscription
     {

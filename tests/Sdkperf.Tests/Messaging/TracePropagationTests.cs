@@ -10,8 +10,8 @@ using Xunit;
 namespace Sdkperf.Tests.Messaging
 {
     /// <summary>
-    /// 006's carrier between OpenTelemetry's W3C propagators (combined as 005's TraceUtils combines
-    /// them) and the messaging API's trace slots.
+    /// The trace library's carrier between OpenTelemetry's W3C propagators (combined as the tool's
+    /// TraceUtils combines them) and the messaging API's trace slots.
     /// </summary>
     public class TracePropagationTests
     {

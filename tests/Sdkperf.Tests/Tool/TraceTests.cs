@@ -36,8 +36,8 @@ namespace Sdkperf.Tests.Tool
         [Fact]
         public void CarrierLogsThroughNLogOnlyWithAnNLogConfigInTheWorkingDirectory()
         {
-            // 006's carrier logs its set and get steps at NLog Debug (its Info) when NLog.config is
-            // in the working directory.
+            // The trace library's carrier logs its set and get steps at NLog Debug (its Info) when
+            // NLog.config is in the working directory.
             string dir = Directory.CreateTempSubdirectory().FullName;
             string config = Path.Combine(dir, "NLog.config");
             File.WriteAllText(config, "<nlog><targets><target name='c' type='Console' layout='${logger}|${message}' /></targets>"
