@@ -71,14 +71,14 @@ namespace Brararia.Messaging.Trace.Propagation
             {
                 // Both contexts are read up front. For traceparent the transport context takes
                 // priority over the creation context.
-                var newContext = message.GetTransportContext();
-                var oldContext = message.GetCreationContext();
+                var transportContext = message.GetTransportContext();
+                var creationContext = message.GetCreationContext();
 
                 // Key matching is ordinal and case-sensitive, so "TraceParent" falls through to
                 // the unknown-key branch.
                 if (string.Equals(TraceParent, key))
                 {
-                    if ((newContext is null) && (oldContext is null))
+                    if ((transportContext is null) && (creationContext is null))
                     {
                         _logger?.LogWarning($"Received null context from message in GET {key} operation");
                         return null;
@@ -87,18 +87,18 @@ namespace Brararia.Messaging.Trace.Propagation
                     List<string> tpList = new List<string>();
                     // The first context that yields a non-empty traceparent wins. The result is a
                     // single-element list, or null when neither context yields one.
-                    if (newContext is not null)
+                    if (transportContext is not null)
                     {
-                        parser.ConvertTraceContextFieldsToTraceParent(newContext, out traceParent);
+                        parser.ConvertTraceContextFieldsToTraceParent(transportContext, out traceParent);
                         if (!string.IsNullOrEmpty(traceParent))
                         {
                             tpList.Add(traceParent);
                             return tpList;
                         }
                     }
-                    if (oldContext is not null)
+                    if (creationContext is not null)
                     {
-                        parser.ConvertTraceContextFieldsToTraceParent(oldContext, out traceParent);
+                        parser.ConvertTraceContextFieldsToTraceParent(creationContext, out traceParent);
                         if (!string.IsNullOrEmpty(traceParent))
                         {
                             tpList.Add(traceParent);
@@ -110,7 +110,7 @@ namespace Brararia.Messaging.Trace.Propagation
                 }
                 else if (string.Equals(TraceState, key))
                 {
-                    if ((newContext is null) && (oldContext is null))
+                    if ((transportContext is null) && (creationContext is null))
                     {
                         _logger?.LogWarning($"Received null context from message in GET {key} operation");
                         return null;
@@ -121,10 +121,10 @@ namespace Brararia.Messaging.Trace.Propagation
                     StringBuilder stateStringBuilder = new StringBuilder();
 
                     var tsList = new List<string>();
-                    if (newContext is not null)
+                    if (transportContext is not null)
                     {
 
-                        string transportState = newContext?.TraceState;
+                        string transportState = transportContext?.TraceState;
 
                         if ((!string.IsNullOrEmpty(transportState)) && !string.IsNullOrWhiteSpace(transportState))
                         {
@@ -132,9 +132,9 @@ namespace Brararia.Messaging.Trace.Propagation
                         }
                     }
 
-                    if (oldContext is not null)
+                    if (creationContext is not null)
                     {
-                        string creationState = oldContext.TraceState;
+                        string creationState = creationContext.TraceState;
                         if (!string.IsNullOrEmpty(creationState) && !string.IsNullOrWhiteSpace(creationState))
                         {
                             if (stateStringBuilder.Length > 0)
