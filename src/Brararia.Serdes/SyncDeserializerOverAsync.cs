@@ -25,11 +25,11 @@ namespace Brararia.Serdes
         {
             // Copies the payload because a span cannot back ReadOnlyMemory, and the async call may
             // hold the bytes after this frame returns.
-            var span = new ReadOnlyMemory<byte>(payload.ToArray());
+            var memory = new ReadOnlyMemory<byte>(payload.ToArray());
             // Blocks until the task ends and rethrows its own exception, not an
             // AggregateException.
             return AsyncDeserializer
-                .DeserializeAsync(destinationName, span, headers, CancellationTokenSource.Token)
+                .DeserializeAsync(destinationName, memory, headers, CancellationTokenSource.Token)
                 .ConfigureAwait(false)
                 .GetAwaiter().GetResult();
         }
