@@ -18,7 +18,7 @@ namespace Brararia.Serdes.Version.Internal
         {
             string versionString = Unknown;
             string buildRevision = Unknown;
-            string assemblyName = Unknown;
+            string assemblyTitle = Unknown;
 
             // Any reflection failure is swallowed. Values read before it are kept and the rest
             // stay "--".
@@ -50,7 +50,7 @@ namespace Brararia.Serdes.Version.Internal
                 AssemblyTitleAttribute assemblyTitleAttribute = assembly.GetCustomAttribute<AssemblyTitleAttribute>();
                 if (assemblyTitleAttribute != null)
                 {
-                    assemblyName = assemblyTitleAttribute.Title;
+                    assemblyTitle = assemblyTitleAttribute.Title;
                 }
             }
             catch (Exception)
@@ -58,7 +58,7 @@ namespace Brararia.Serdes.Version.Internal
                 // swallow
             }
 
-            return new string[] {versionString, buildRevision, assemblyName};
+            return new string[] {versionString, buildRevision, assemblyTitle};
         }
     }
 } 
