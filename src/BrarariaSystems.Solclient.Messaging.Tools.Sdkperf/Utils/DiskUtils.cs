@@ -42,7 +42,7 @@ int reader, index;
 index = 0;
 do {
 byte[] array = new byte[10000];
-reader = fileStream.Read(array, 0, Convert.ToInt32(array.Length));
+reader = fileStream.Read(array, 0, array.Length);
 Array.Copy(array, 0, result, index, reader);
 index += reader;
 } while (reader > 0);

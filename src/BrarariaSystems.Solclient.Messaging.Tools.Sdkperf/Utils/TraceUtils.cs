@@ -142,7 +142,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
             StringBuilder hex = new StringBuilder(16);
             for(int i = 0; i < bytes.Length; i++)
             {
-                hex.Append(string.Format("{0:x2}", (byte)bytes[i]));
+                hex.Append(string.Format("{0:x2}", bytes[i]));
             }
             return hex.ToString();
         }
