@@ -38,14 +38,14 @@ public static byte[] ReadFile(string fullFilePath) {
 FileStream fileStream = File.OpenRead(fullFilePath);
 byte[] result = new byte[fileStream.Length];
 try {
-int reader, index;
+int bytesRead, index;
 index = 0;
 do {
 byte[] array = new byte[10000];
-reader = fileStream.Read(array, 0, array.Length);
-Array.Copy(array, 0, result, index, reader);
-index += reader;
-} while (reader > 0);
+bytesRead = fileStream.Read(array, 0, array.Length);
+Array.Copy(array, 0, result, index, bytesRead);
+index += bytesRead;
+} while (bytesRead > 0);
 fileStream.Close();
 return result;
 } finally {
@@ -199,19 +199,19 @@ attachmentList.Add(read);
 } // End foreach
 }
 else if (publishProps.AttachmentSizeList.Length != 0) {
-foreach (Int32 xmlSize in publishProps.AttachmentSizeList) {
+foreach (Int32 attachmentSize in publishProps.AttachmentSizeList) {
 byte[] read = null;
 StringBuilder content = new StringBuilder();
-for (int i = 0; i < (xmlSize / 8); i++) {
+for (int i = 0; i < (attachmentSize / 8); i++) {
 content.AppendFormat(":{0:X7}", i);
 }
-int alteredContentSize = xmlSize - content.Length;
+int alteredContentSize = attachmentSize - content.Length;
 for (int i = 0; i < alteredContentSize; i++) {
 content.Append("A");
 }
 read = new ASCIIEncoding().GetBytes(content.ToString());
 if (logger.IsDebugEnabled) {
-logger.Debug("GenMsgList: Adding default message of size {0} to list", xmlSize);
+logger.Debug("GenMsgList: Adding default message of size {0} to list", attachmentSize);
 }
 attachmentList.Add(read);
 } // End foreach
