@@ -43,7 +43,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
             {
                 return;
             }
-            var traceProvider = Sdk.CreateTracerProviderBuilder()
+            var tracerProviderBuilder = Sdk.CreateTracerProviderBuilder()
                 .AddSource("sdkperf_cs")
                 .SetResourceBuilder(
                     ResourceBuilder.CreateDefault()
@@ -52,7 +52,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
             // Only add OpenTelemetry Exporter if an endpoint to otlp collector is provided
             if (traceExporterConnectionString != null && traceExporterConnectionString.Length > 0)
             {
-                traceProvider.AddOtlpExporter(
+                tracerProviderBuilder.AddOtlpExporter(
                     opt=> {
                         opt.Endpoint=new Uri(traceExporterConnectionString);
                         opt.BatchExportProcessorOptions = new BatchExportProcessorOptions<Activity>
@@ -63,7 +63,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
                         };
                     });
             }
-            TracerProvider tracerProvider = traceProvider.Build();
+            TracerProvider tracerProvider = tracerProviderBuilder.Build();
             // The exporter sends in batches, so the spans of the last one would be lost at exit;
             // the wait is bounded so that an unreachable collector does not hold the exit.
             AppDomain.CurrentDomain.ProcessExit += (sender, args) => tracerProvider.Shutdown(ExitFlushTimeoutMs);
