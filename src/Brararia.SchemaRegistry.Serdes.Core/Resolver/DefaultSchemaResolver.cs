@@ -17,7 +17,7 @@ namespace Brararia.SchemaRegistry.Serdes.Core.Resolver
     /// Default implementation of ISchemaResolver
     /// </summary>
     /// <typeparam name="S">Schema type</typeparam>
-    /// <typeparam name="T">the underlying data type for a record to which a schema applies, either <c>byte[]</c> (for <c>LegacyArtifactSerde</c>) or <c>Stream</c> (for <c>DataArtifactSerde</c>)</typeparam>
+    /// <typeparam name="T">Record value type</typeparam>
     /// <remarks>
     /// This implementation is a wrapper around a schema registry client. It ensure the correct 
     /// resolution for each data record to its associated schemas.<para>

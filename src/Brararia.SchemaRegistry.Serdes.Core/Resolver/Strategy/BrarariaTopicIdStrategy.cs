@@ -29,7 +29,7 @@ namespace Brararia.SchemaRegistry.Serdes.Core.Resolver.Strategy
         /// <summary>
         /// Initializes a new instance of the <see cref="BrarariaTopicIdStrategy{T,S}"/> class supplying custom mappings.
         /// </summary>
-        /// <param name="topicProfile">The BrarariaPubSubTopicProfile mapping from topic expressions to schemas.</param>
+        /// <param name="topicProfile">The topic profile mapping from topic expressions to schemas.</param>
         public BrarariaTopicIdStrategy(IBrarariaTopicProfile? topicProfile)
         {
             // With no profile, _mappings stays null and every call falls back to the
