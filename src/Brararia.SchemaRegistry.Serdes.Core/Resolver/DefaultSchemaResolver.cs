@@ -393,14 +393,13 @@ namespace Brararia.SchemaRegistry.Serdes.Core.Resolver
             }
             // Explicit IDs and version from configuration override whatever the strategy returned;
             // global ID, content ID and name always come from the strategy.
-            var initialReference = new ArtifactReference(
+            return new ArtifactReference(
                 ExplicitGroupId ?? artifact.GroupId, 
                 ExplicitArtifactId ?? artifact.ArtifactId, 
                 ExplicitVersion ?? artifact.Version,
                 artifact.GlobalId, 
                 artifact.ContentId, 
                 artifact.Name);
-            return initialReference;
         }
 
         private async Task GetReferencesForSchema(IArtifactReference reference,

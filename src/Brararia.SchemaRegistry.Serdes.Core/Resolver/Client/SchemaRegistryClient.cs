@@ -242,16 +242,13 @@ internal class SchemaRegistryClient : ISchemaRegistryClient, IDisposable
         }
 
         SearchedVersion firstResult = searchResult.Versions[0];
-        long? globalId = firstResult.GlobalId;
-        long? contentId = firstResult.ContentId;
-        string? artifactId = firstResult.ArtifactId;
 
         return new ArtifactReference(
             firstResult.GroupId ?? "default",
-            artifactId,
+            firstResult.ArtifactId,
             firstResult.Version,
-            globalId,
-            contentId,
+            firstResult.GlobalId,
+            firstResult.ContentId,
             firstResult.Name
         );
     }
@@ -342,16 +339,13 @@ internal class SchemaRegistryClient : ISchemaRegistryClient, IDisposable
         }
 
         SearchedVersion version = ValidateResolveByContentResponse(searchResult, artifactReference, rawSchema.Length);
-        long? globalId = version.GlobalId;
-        long? contentId = version.ContentId;
-        string? artifactId = version.ArtifactId;
 
         return new ArtifactReference(
             version.GroupId ?? "default",
-            artifactId,
+            version.ArtifactId,
             version.Version,
-            globalId,
-            contentId,
+            version.GlobalId,
+            version.ContentId,
             version.Name
         );
     }
@@ -559,10 +553,7 @@ internal class SchemaRegistryClient : ISchemaRegistryClient, IDisposable
         }
 
         VersionMetaData? version = ValidateAutoRegisterResponse(response, destination);
-        long? globalId = version.GlobalId;
-        long? contentId = version.ContentId;
-        string? artifactId = version.ArtifactId;
-        return new ArtifactReference(version.GroupId, artifactId, version.Version, globalId, contentId, version.Name);
+        return new ArtifactReference(version.GroupId, version.ArtifactId, version.Version, version.GlobalId, version.ContentId, version.Name);
     }
 
     private static void ValidateAutoRegisterArgs(byte[] rawSchema, string artifactType, string contentType, ArtifactCoordinates destination, IfArtifactExists ifExists)
