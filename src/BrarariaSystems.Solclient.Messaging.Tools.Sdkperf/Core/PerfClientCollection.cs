@@ -1498,7 +1498,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
          // The numerator is one SDK tx statistic, selected by offset from TX_STAT_OFFSET and
          // summed over every client.
-         double pubbedMsgs = GetSdkStat(2 + CscsmpClient.TX_STAT_OFFSET);
+         double pubbedMsgs = GetSdkStat((int)SessionTxStat.TotalMessages + CscsmpClient.TX_STAT_OFFSET);
          double msgsPerSec = pubbedMsgs / end.TotalSeconds;
 
          return msgsPerSec;
