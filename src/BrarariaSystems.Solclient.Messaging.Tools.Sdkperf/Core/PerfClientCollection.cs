@@ -1069,9 +1069,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
                   client.UpdatePublishProps(publishProps, threadNum, sessionName);
                   client.TxStatsProps = statsCust;
-                  long msgsToSend = 1;  // send 1 message once.
-                  long microSecBetweenMsgs = 0; // No delay
-                  client.UpdateToolData(msgPropsList[0], msgsToSend, microSecBetweenMsgs, -1, -1, -1);
+                  long msgId = 1;  // the single message is message 1.
+                  long sendTicks = 0; // 0: stamped now
+                  client.UpdateToolData(msgPropsList[0], msgId, sendTicks, -1, -1, -1);
                   client.ResetMsg(threadNum);
                   client.PublishMsg(msgPropsList[0], threadNum);
                }
@@ -1084,9 +1084,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
                client.UpdatePublishProps(publishProps, threadNum, sessionName);
                client.TxStatsProps = statsCust;
-               long msgsToSend = 1;  // send 1 message once.
-               long microSecBetweenMsgs = 0; // No delay
-               client.UpdateToolData(msgPropsList[0], msgsToSend, microSecBetweenMsgs, -1, -1, -1);
+               long msgId = 1;  // the single message is message 1.
+               long sendTicks = 0; // 0: stamped now
+               client.UpdateToolData(msgPropsList[0], msgId, sendTicks, -1, -1, -1);
                client.ResetMsg(threadNum);
                client.PublishMsg(msgPropsList[0], threadNum);
 
@@ -1445,15 +1445,15 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
          if (clientIndex == ALL_CLIENTS_INDEX)
          {
             // First element does not need granularity or latency buckets (only timestamp).  Also does not need warmup since this is an aggregate.
-            int numTimestamps = 0;
             int numBuckets = 0;
+            int granularity = 0;
             int warmup = 0;
 
-            PerfStats combinedStats = new PerfStats("Aggregate", numTimestamps, numBuckets, warmup, HighResolutionCounter.Frequency);
+            PerfStats combinedStats = new PerfStats("Aggregate", numBuckets, granularity, warmup, HighResolutionCounter.Frequency);
 
-            foreach (PubThread client in m_pubThreadsList)
+            foreach (PubThread thread in m_pubThreadsList)
             {
-               PerfStats stats = client.TxStats;
+               PerfStats stats = thread.TxStats;
                combinedStats.Aggregate(stats);
             }
             return combinedStats;
