@@ -669,8 +669,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
       public FlowStatus GetFlowStatus(string epName, DataTypes.EndpointType epType, int clientIndex)
       {
-         FlowStatus flowStatus = null;
-
          // ALL_CLIENTS_INDEX is rejected first so it gets its own message instead of the
          // out-of-range one.
          if (clientIndex == ALL_CLIENTS_INDEX)
@@ -680,8 +678,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
          if (clientIndex >= 0 && clientIndex < m_clientList.Count)
          {
-            flowStatus = m_clientList[clientIndex].GetFlowStatus(epName, epType);
-            return flowStatus;
+            return m_clientList[clientIndex].GetFlowStatus(epName, epType);
          }
          else
          {
