@@ -1194,7 +1194,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             }
             message.Destination = msg.Topic ?? msg.Queue;
             message.DeliveryMode = props.MsgType;
-            message.Cos = (MessageCos)(int)props.UserCos;
+            message.Cos = (MessageCos)props.UserCos;
             message.DMQEligible = props.DMQEligible;
             message.ElidingEligible = props.Eliding;
             message.DeliverToOne = props.PubToOne;
