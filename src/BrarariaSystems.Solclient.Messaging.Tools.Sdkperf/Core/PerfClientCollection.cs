@@ -669,8 +669,6 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
       public FlowStatus GetFlowStatus(string epName, DataTypes.EndpointType epType, int clientIndex)
       {
-         FlowStatus flowStatus = null;
-
          // ALL_CLIENTS_INDEX is rejected first so it gets its own message instead of the
          // out-of-range one.
          if (clientIndex == ALL_CLIENTS_INDEX)
@@ -680,8 +678,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
          if (clientIndex >= 0 && clientIndex < m_clientList.Count)
          {
-            flowStatus = m_clientList[clientIndex].GetFlowStatus(epName, epType);
-            return flowStatus;
+            return m_clientList[clientIndex].GetFlowStatus(epName, epType);
          }
          else
          {
@@ -1069,9 +1066,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
                   client.UpdatePublishProps(publishProps, threadNum, sessionName);
                   client.TxStatsProps = statsCust;
-                  long msgsToSend = 1;  // send 1 message once.
-                  long microSecBetweenMsgs = 0; // No delay
-                  client.UpdateToolData(msgPropsList[0], msgsToSend, microSecBetweenMsgs, -1, -1, -1);
+                  long msgId = 1;  // the single message is message 1.
+                  long sendTicks = 0; // 0: stamped now
+                  client.UpdateToolData(msgPropsList[0], msgId, sendTicks, -1, -1, -1);
                   client.ResetMsg(threadNum);
                   client.PublishMsg(msgPropsList[0], threadNum);
                }
@@ -1084,9 +1081,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
                client.UpdatePublishProps(publishProps, threadNum, sessionName);
                client.TxStatsProps = statsCust;
-               long msgsToSend = 1;  // send 1 message once.
-               long microSecBetweenMsgs = 0; // No delay
-               client.UpdateToolData(msgPropsList[0], msgsToSend, microSecBetweenMsgs, -1, -1, -1);
+               long msgId = 1;  // the single message is message 1.
+               long sendTicks = 0; // 0: stamped now
+               client.UpdateToolData(msgPropsList[0], msgId, sendTicks, -1, -1, -1);
                client.ResetMsg(threadNum);
                client.PublishMsg(msgPropsList[0], threadNum);
 
@@ -1445,15 +1442,15 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
          if (clientIndex == ALL_CLIENTS_INDEX)
          {
             // First element does not need granularity or latency buckets (only timestamp).  Also does not need warmup since this is an aggregate.
-            int numTimestamps = 0;
             int numBuckets = 0;
+            int granularity = 0;
             int warmup = 0;
 
-            PerfStats combinedStats = new PerfStats("Aggregate", numTimestamps, numBuckets, warmup, HighResolutionCounter.Frequency);
+            PerfStats combinedStats = new PerfStats("Aggregate", numBuckets, granularity, warmup, HighResolutionCounter.Frequency);
 
-            foreach (PubThread client in m_pubThreadsList)
+            foreach (PubThread thread in m_pubThreadsList)
             {
-               PerfStats stats = client.TxStats;
+               PerfStats stats = thread.TxStats;
                combinedStats.Aggregate(stats);
             }
             return combinedStats;
@@ -1498,7 +1495,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
 
          // The numerator is one SDK tx statistic, selected by offset from TX_STAT_OFFSET and
          // summed over every client.
-         double pubbedMsgs = GetSdkStat(2 + CscsmpClient.TX_STAT_OFFSET);
+         double pubbedMsgs = GetSdkStat((int)SessionTxStat.TotalMessages + CscsmpClient.TX_STAT_OFFSET);
          double msgsPerSec = pubbedMsgs / end.TotalSeconds;
 
          return msgsPerSec;
