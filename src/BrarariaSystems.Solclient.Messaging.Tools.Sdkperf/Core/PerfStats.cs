@@ -206,8 +206,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                stats.Append("    ooo : ");
                foreach (long id in OooMsgIds.Keys)
                {
-                  int xx = (int)id;
-                  stats.AppendFormat("({0}:{1}) ", xx, OooMsgIds[xx]);
+                  int intId = (int)id;
+                  stats.AppendFormat("({0}:{1}) ", intId, OooMsgIds[intId]);
                }
                stats.Append("\n");
             }
@@ -994,13 +994,13 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
       public override string ToString()
       {
          StringBuilder stats = new StringBuilder();
-         for (int latencyVal = 0; latencyVal < m_latencyBucketsVect.Length; latencyVal++)
+         for (int bucket = 0; bucket < m_latencyBucketsVect.Length; bucket++)
          {
-            if (m_latencyBucketsVect[latencyVal] > 0)
+            if (m_latencyBucketsVect[bucket] > 0)
             {
-               stats.AppendFormat(" BI: {0,8}", latencyVal);
+               stats.AppendFormat(" BI: {0,8}", bucket);
                stats.AppendFormat(" LAT: {0,16}", LatencyBucketSizeInMicroseconds);
-               stats.AppendFormat(" NUM: {0,8} \n", m_latencyBucketsVect[latencyVal]);
+               stats.AppendFormat(" NUM: {0,8} \n", m_latencyBucketsVect[bucket]);
             }
          }
          return stats.ToString();

@@ -236,7 +236,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             m_isPublishing = true;
             bool smooth = m_client.ClientProps.SmoothPubCalcLat;
             bool burstDelay = false;
-            double m_MsgRate = m_publishProps.MsgRate;
+            double msgRate = m_publishProps.MsgRate;
             bool bStopOnAsyncError = m_client.ClientProps.StopOnError;
             int iSendMultiple = m_publishProps.SendMultiple;
             List<MsgProperties> sendVector = new List<MsgProperties>();
@@ -313,7 +313,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                         // Above 1000 msgs/s the wait target is only recomputed every
                         // throttleCheckInterval (10) messages, so the other nine are sent without
                         // waiting and the rate holds on average.
-                        if (m_MsgRate > throttle_interval_threshold)
+                        if (msgRate > throttle_interval_threshold)
                         {
                             if ((msgNumber % throttleCheckInterval) == 0)
                             {
