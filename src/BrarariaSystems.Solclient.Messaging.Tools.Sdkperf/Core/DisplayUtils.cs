@@ -37,28 +37,28 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             var totalDup = 0L;
             var totalRedeliveredDup = 0L;
             var totalRepublishedDup = 0L;
-            // Each total is the sum of list sizes over all streams, cast to long so many large
+            // Each total is the sum of list sizes over all streams, kept in a long so many large
             // per-stream lists cannot overflow an int sum. With two streams holding 3 and 4
             // out-of-order ids, the printed total is 7.
             foreach (var key in stats.OooData.Keys)
             {
-                totalOoo += (long)stats.OooData[key].OooMsgIds.Count;
+                totalOoo += stats.OooData[key].OooMsgIds.Count;
             }
             foreach (var key in stats.OooData.Keys)
             {
-                totalLost += (long)stats.OooData[key].LostMsgIds.Count;
+                totalLost += stats.OooData[key].LostMsgIds.Count;
             }
             foreach (var key in stats.OooData.Keys)
             {
-                totalDup += (long)stats.OooData[key].DupMsgIds.Count;
+                totalDup += stats.OooData[key].DupMsgIds.Count;
             }
             foreach (var key in stats.OooData.Keys)
             {
-                totalRedeliveredDup += (long)stats.OooData[key].RedeliveredDupMsgIds.Count;
+                totalRedeliveredDup += stats.OooData[key].RedeliveredDupMsgIds.Count;
             }
             foreach (var key in stats.OooData.Keys)
             {
-                totalRepublishedDup += (long)stats.OooData[key].RepublishedDupMsgIds.Count;
+                totalRepublishedDup += stats.OooData[key].RepublishedDupMsgIds.Count;
             }
             StringBuilder builder = new StringBuilder();
             builder.AppendFormat("{0} \n", title);
@@ -89,11 +89,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 // Keys are cast to int and the dictionary is indexed with that int, so every key
                 // must fit in an int for the lookup to hit the same entry.
                 int i = (int)key;
-                totalOoo += (long)stats.OooData[i].OooMsgIds.Count;
-                totalLost += (long)stats.OooData[i].LostMsgIds.Count;
-                totalDup += (long)stats.OooData[i].DupMsgIds.Count;
-                totalRedeliveredDup += (long)stats.OooData[i].RedeliveredDupMsgIds.Count;
-                totalRepublishedDup += (long)stats.OooData[i].RepublishedDupMsgIds.Count;
+                totalOoo += stats.OooData[i].OooMsgIds.Count;
+                totalLost += stats.OooData[i].LostMsgIds.Count;
+                totalDup += stats.OooData[i].DupMsgIds.Count;
+                totalRedeliveredDup += stats.OooData[i].RedeliveredDupMsgIds.Count;
+                totalRepublishedDup += stats.OooData[i].RepublishedDupMsgIds.Count;
             }
             // The whole details block, header included, is emitted only when some stream has at
             // least one out-of-order, lost, duplicate, redelivered-duplicate or

@@ -707,7 +707,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
       /// </summary>
       public bool IncStatWithTime(StatType type, DateTime timeRecvd, long inc)
       {
-         m_stats[(int)type] += (long)inc;
+         m_stats[(int)type] += inc;
          UpdateTimeReceived(timeRecvd);
          return true;
       }
