@@ -466,7 +466,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
          // The end time moves on every receive, but the start time is set only on the first
          // receive.
          m_receiveEndTime = timeReceived;
-         if(2 < m_stats.Length && m_stats.Length != 0)
+         if((int)StatType.NumTputMsgs < m_stats.Length && m_stats.Length != 0)
          {
             // Throughput messages are a snapshot of the received count as of the latest receive
             // time.
