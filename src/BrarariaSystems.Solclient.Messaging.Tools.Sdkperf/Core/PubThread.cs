@@ -135,7 +135,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             // Set the waitThreshold
             TimeSpan waitThreshold = TimeSpan.Zero;
 
-            // Set the startInterval
+            // Set the waitMore (the pause between bursts)
             TimeSpan waitMore = TimeSpan.Zero;
 
             // Create a timespan object from intervalTicks for use with delays/waiting functions
@@ -378,7 +378,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                     // Add Ad force ack
                     if (m_publishProps.ADAckImmediatelyInterval > 0)
                     {
-                        // if our current msgCnt is an "ackImmediately" msg as dictated by the user, turn on the m_AckImmediately flag
+                        // if our current msgNumber is an "ackImmediately" msg as dictated by the user, turn on the ADAckImmediately flag
                         if ((msgNumber % m_publishProps.ADAckImmediatelyInterval) == 0)
                         {
                             m_msgs[idx].ADAckImmediately = true;
