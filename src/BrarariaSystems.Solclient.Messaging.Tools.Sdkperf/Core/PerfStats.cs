@@ -206,8 +206,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                stats.Append("    ooo : ");
                foreach (long id in OooMsgIds.Keys)
                {
-                  int xx = (int)id;
-                  stats.AppendFormat("({0}:{1}) ", xx, OooMsgIds[xx]);
+                  int intId = (int)id;
+                  stats.AppendFormat("({0}:{1}) ", intId, OooMsgIds[intId]);
                }
                stats.Append("\n");
             }
@@ -466,7 +466,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
          // The end time moves on every receive, but the start time is set only on the first
          // receive.
          m_receiveEndTime = timeReceived;
-         if(2 < m_stats.Length && m_stats.Length != 0)
+         if((int)StatType.NumTputMsgs < m_stats.Length && m_stats.Length != 0)
          {
             // Throughput messages are a snapshot of the received count as of the latest receive
             // time.
@@ -707,7 +707,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
       /// </summary>
       public bool IncStatWithTime(StatType type, DateTime timeRecvd, long inc)
       {
-         m_stats[(int)type] += (long)inc;
+         m_stats[(int)type] += inc;
          UpdateTimeReceived(timeRecvd);
          return true;
       }
@@ -994,13 +994,13 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
       public override string ToString()
       {
          StringBuilder stats = new StringBuilder();
-         for (int latencyVal = 0; latencyVal < m_latencyBucketsVect.Length; latencyVal++)
+         for (int bucket = 0; bucket < m_latencyBucketsVect.Length; bucket++)
          {
-            if (m_latencyBucketsVect[latencyVal] > 0)
+            if (m_latencyBucketsVect[bucket] > 0)
             {
-               stats.AppendFormat(" BI: {0,8}", latencyVal);
+               stats.AppendFormat(" BI: {0,8}", bucket);
                stats.AppendFormat(" LAT: {0,16}", LatencyBucketSizeInMicroseconds);
-               stats.AppendFormat(" NUM: {0,8} \n", m_latencyBucketsVect[latencyVal]);
+               stats.AppendFormat(" NUM: {0,8} \n", m_latencyBucketsVect[bucket]);
             }
          }
          return stats.ToString();

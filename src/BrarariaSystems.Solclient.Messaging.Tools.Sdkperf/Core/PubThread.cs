@@ -135,7 +135,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             // Set the waitThreshold
             TimeSpan waitThreshold = TimeSpan.Zero;
 
-            // Set the startInterval
+            // Set the waitMore (the pause between bursts)
             TimeSpan waitMore = TimeSpan.Zero;
 
             // Create a timespan object from intervalTicks for use with delays/waiting functions
@@ -236,7 +236,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             m_isPublishing = true;
             bool smooth = m_client.ClientProps.SmoothPubCalcLat;
             bool burstDelay = false;
-            double m_MsgRate = m_publishProps.MsgRate;
+            double msgRate = m_publishProps.MsgRate;
             bool bStopOnAsyncError = m_client.ClientProps.StopOnError;
             int iSendMultiple = m_publishProps.SendMultiple;
             List<MsgProperties> sendVector = new List<MsgProperties>();
@@ -313,7 +313,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                         // Above 1000 msgs/s the wait target is only recomputed every
                         // throttleCheckInterval (10) messages, so the other nine are sent without
                         // waiting and the rate holds on average.
-                        if (m_MsgRate > throttle_interval_threshold)
+                        if (msgRate > throttle_interval_threshold)
                         {
                             if ((msgNumber % throttleCheckInterval) == 0)
                             {
@@ -378,7 +378,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                     // Add Ad force ack
                     if (m_publishProps.ADAckImmediatelyInterval > 0)
                     {
-                        // if our current msgCnt is an "ackImmediately" msg as dictated by the user, turn on the m_AckImmediately flag
+                        // if our current msgNumber is an "ackImmediately" msg as dictated by the user, turn on the ADAckImmediately flag
                         if ((msgNumber % m_publishProps.ADAckImmediatelyInterval) == 0)
                         {
                             m_msgs[idx].ADAckImmediately = true;
