@@ -262,9 +262,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       Console.WriteLine();
       Console.WriteLine("-------------------------------------------------");
       Console.WriteLine("Aggregate Msgs Sent Stats (Total # clients: {0})", cliProperties.ClientProperties.NumClients);
-      // The index is an offset into the SDK statistics array, shifted by the transmit offset to
-      // select the sent-message counter.
-      Console.WriteLine("Total Messages transmitted = {0}", clients.GetSdkStat(2 + CscsmpClient.TX_STAT_OFFSET));
+      // Transmit counters follow the receive counters, from TX_STAT_OFFSET on.
+      Console.WriteLine("Total Messages transmitted = {0}", clients.GetSdkStat((int)SessionTxStat.TotalMessages + CscsmpClient.TX_STAT_OFFSET));
       Console.WriteLine("Computed publish rate (msg/sec) = {0:0.##}", clients.GetTxThroughPut());
 
       Console.WriteLine();
@@ -292,11 +291,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       {
         Console.WriteLine();
         Console.WriteLine("AD Sub ACK/NACK stats:");
-        // Indices 37, 39 and 38 select the accepted, rejected and failed counters; the order
-        // differs from the printed order, so keep index and label paired.
-        Console.WriteLine("  Messages Received Accepted = {0}", clients.GetSdkStat(37));
-        Console.WriteLine("  Messages Received Rejected = {0}", clients.GetSdkStat(39));
-        Console.WriteLine("  Messages Received Failed   = {0}", clients.GetSdkStat(38));
+        Console.WriteLine("  Messages Received Accepted = {0}", clients.GetSdkStat((int)SessionRxStat.SettledAccepted));
+        Console.WriteLine("  Messages Received Rejected = {0}", clients.GetSdkStat((int)SessionRxStat.SettledRejected));
+        Console.WriteLine("  Messages Received Failed   = {0}", clients.GetSdkStat((int)SessionRxStat.SettledFailed));
       }
 
       if (cliProperties.StatsProperties.WantOrderCheck)
@@ -366,11 +363,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
 
       if (cliProperties.CacheName != "")
       {
-        // Index 22 selects the SDK cache access counter, passed so cache stats can relate accesses
-        // to received messages.
-        long cacheAccessCount = clients.GetSdkStat(22);
+        // Cache answers that arrived after their request had ended, shown as discarded responses.
+        long cacheResponsesDiscarded = clients.GetSdkStat((int)SessionRxStat.CacheResponsesDiscarded);
         Console.WriteLine();
-        Console.Write(DisplayUtils.CacheStats(rxStats, cacheAccessCount, "Cache Stats:"));
+        Console.Write(DisplayUtils.CacheStats(rxStats, cacheResponsesDiscarded, "Cache Stats:"));
       }
 
       // Demux stats print only when entries exist, since no option enables them.
