@@ -940,10 +940,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       version.AppendLine("");
       try
       {
-        Brararia.Serdes.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.JsonSchema.Version.VersionInfo.GetInfo();
+        Brararia.Serdes.Version.IVersionInfo schemaRegJsonSchemaVersion = Brararia.SchemaRegistry.Serdes.JsonSchema.Version.VersionInfo.GetInfo();
         version.AppendLine("Brararia.SchemaRegistry.Serdes.JsonSchema Version Information:");
-        version.AppendFormat("\tVersion  : {0}\n", schemaRegCoreVersion.GetVersion());
-        version.AppendFormat("\tRevision : {0}\n", schemaRegCoreVersion.GetRevision());
+        version.AppendFormat("\tVersion  : {0}\n", schemaRegJsonSchemaVersion.GetVersion());
+        version.AppendFormat("\tRevision : {0}\n", schemaRegJsonSchemaVersion.GetRevision());
       }
       catch (Exception ex)
       {
@@ -953,10 +953,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       version.AppendLine("");
       try
       {
-        Brararia.Serdes.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.Avro.Version.VersionInfo.GetInfo();
+        Brararia.Serdes.Version.IVersionInfo schemaRegAvroVersion = Brararia.SchemaRegistry.Serdes.Avro.Version.VersionInfo.GetInfo();
         version.AppendLine("Brararia.SchemaRegistry.Serdes.Avro Version Information:");
-        version.AppendFormat("\tVersion  : {0}\n", schemaRegCoreVersion.GetVersion());
-        version.AppendFormat("\tRevision : {0}\n", schemaRegCoreVersion.GetRevision());
+        version.AppendFormat("\tVersion  : {0}\n", schemaRegAvroVersion.GetVersion());
+        version.AppendFormat("\tRevision : {0}\n", schemaRegAvroVersion.GetRevision());
       }
       catch (Exception ex)
       {
