@@ -125,13 +125,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       PubSubLog.ConsoleTarget logConsole = new PubSubLog.ConsoleTarget();
       logConfig.AddTarget("console", logConsole);
       logConsole.Layout = @"${date:format=HH\:mm\:ss} ${level} ${logger} ${message}";
-      // The "*" rule applies the chosen level to every logger name, so all components write to the
-      // same console target.
+      // The "*" rule names every logger. The console logger keeps this configuration but reads
+      // none of it; SetLogLevel below sets its levels after Init.
       PubSubLog.LoggingRule loggingRule = new PubSubLog.LoggingRule("*", loggerLevel, logConsole);
       logConfig.LoggingRules.Add(loggingRule);
 
-      // The configuration must be assigned before any logger is used, otherwise early messages go
-      // to the default setup.
       PubSubLog.LogManager.Configuration = logConfig;
 
       Console.WriteLine("Log level update to : " + loggerLevel.ToString().ToLower());
@@ -167,8 +165,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       // request is handled after it.
       ContextFactory.Instance.Init(contextProperties);
 
-      // Re-applies the level after Init. Emergency, Alert, Critical and any other value leave the
-      // level already set in the configuration above.
+      // Sets the console logger's levels after Init. Emergency, Alert, Critical and any other value
+      // leave them as the logger starts, with Debug to Error all on.
       if (cliProperties.SDKLogLevel == SolLogLevel.Debug)
       {
         PubSubLog.LogManager.SetLogLevel(PubSubLog.LogLevel.Debug);
