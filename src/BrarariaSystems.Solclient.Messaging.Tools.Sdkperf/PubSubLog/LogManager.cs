@@ -50,14 +50,12 @@ namespace PubSubLog
         /// </summary>
         public void Warn(Exception ex, object s)
         {
-            string s1 = string.Format("Exception: {0}, {1}", ex.Message, s);
-            Log(LogLevel.Warn, s1, Array.Empty<object>());
+            Log(LogLevel.Warn, string.Format("Exception: {0}, {1}", ex.Message, s), Array.Empty<object>());
         }
 
         public void WarnException(string s, Exception ex)
         {
-            string s1 = s + " " + ex.Message;
-            Log(LogLevel.Warn, s1, Array.Empty<object>());
+            Log(LogLevel.Warn, s + " " + ex.Message, Array.Empty<object>());
         }
 
         /// <summary>
@@ -74,8 +72,7 @@ namespace PubSubLog
 
         public void Error(StringBuilder sb)
         {
-            string s1 = sb.ToString();
-            Log(LogLevel.Error, s1, Array.Empty<object>());
+            Log(LogLevel.Error, sb.ToString(), Array.Empty<object>());
         }
 
         public void Error(string format, params object[] args)
@@ -102,8 +99,8 @@ namespace PubSubLog
             string time = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffff");
             // Without arguments the text is printed as is, so literal braces need no escaping;
             // with arguments, string.Format throws FormatException on an unbalanced brace.
-            string s1 = (args == null || args.Length == 0) ? format : string.Format(format, args);
-            Console.WriteLine("{0} LogLevel={1} {2}", time, ll.ToString(), s1);
+            string message = (args == null || args.Length == 0) ? format : string.Format(format, args);
+            Console.WriteLine("{0} LogLevel={1} {2}", time, ll.ToString(), message);
         }
 
         /// <summary>
