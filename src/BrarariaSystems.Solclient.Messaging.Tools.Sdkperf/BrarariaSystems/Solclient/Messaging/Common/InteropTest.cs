@@ -434,52 +434,52 @@ namespace BrarariaSystems.Solclient.Messaging.Common
       }
     }
 
-    public static void testByteArrayValues(object expected, byte[] value2, int testNumber, string errorStr)
+    public static void testByteArrayValues(object expected, byte[] received, int testNumber, string errorStr)
     {
       if (expected == null)
       {
-        if (value2 != null)
+        if (received != null)
         {
-          throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + value2 + ")"));
+          throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + received + ")"));
         }
       }
       else
       {
-        if (value2 == null)
+        if (received == null)
         {
-          throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + value2 + ")"));
+          throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + received + ")"));
         }
         else if (expected is byte[])
         {
-          testBytes((byte[])expected, value2, testNumber, errorStr);
+          testBytes((byte[])expected, received, testNumber, errorStr);
         }
         else if (expected is string)
         {
           // A string expected value is encoded as UTF-8 before the byte-by-byte compare, so it
           // matches a received payload holding those UTF-8 bytes.
           byte[] bytes = UTF8Encoding.UTF8.GetBytes((string)expected);
-          testBytes(bytes, value2, testNumber, errorStr);
+          testBytes(bytes, received, testNumber, errorStr);
         }
         else
         {
-          throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + value2 + ")"));
+          throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + received + ")"));
         }
       }
     }
 
-    public static void testBytes(byte[] expected, byte[] value2, int testNumber, string errorStr)
+    public static void testBytes(byte[] expected, byte[] received, int testNumber, string errorStr)
     {
-      if (expected.Length != value2.Length)
+      if (expected.Length != received.Length)
       {
-        throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + value2 + ")"));
+        throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + received + ")"));
       }
       else
       {
         for (int i = 0; i < expected.Length; i++)
         {
-          if (expected[i] != value2[i])
+          if (expected[i] != received[i])
           {
-            throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + value2 + ")"));
+            throw new ArgumentOutOfRangeException(getErrorStr(testNumber, errorStr + " (Expected=" + expected + ", Received=" + received + ")"));
           }
         }
       }
