@@ -659,10 +659,8 @@ namespace BrarariaSystems.Solclient.Messaging.Common
       stream2.Rewind();
 
       // Stream counts are the same and we have rewinded containers, so loop through and compare
-      int count = 0;
       while (stream1.HasNext())
       {
-        count++;
         ISDTField field1 = stream1.GetNext();
         ISDTField field2 = stream2.GetNext();
         if (!equiv(field1, field2))
@@ -680,7 +678,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)1 };
+      msg.UserData = new byte[] { 1 };
       // Create an empty map
       IMapContainer map = SDTUtils.CreateMap(msg, 0);
       map.Close();
@@ -694,7 +692,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)2 };
+      msg.UserData = new byte[] { 2 };
       // Create an empty stream
       IStreamContainer stream = SDTUtils.CreateStream(msg, 0);
       stream.Close();
@@ -708,7 +706,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)3 };
+      msg.UserData = new byte[] { 3 };
       SDTUtils.SetText(msg, "");
       // Clear the binary attachment to empty the payload
       msg.BinaryAttachment = null;
@@ -720,7 +718,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)4 };
+      msg.UserData = new byte[] { 4 };
       // Both dates are turned into milliseconds since year 1, so their difference is the sender
       // timestamp in milliseconds since 1970 UTC.
       long offset = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Ticks / TimeSpan.TicksPerMillisecond;
@@ -734,7 +732,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)5 };
+      msg.UserData = new byte[] { 5 };
       msg.XmlContent = null;
       test.msg = msg;
       return test;
@@ -744,7 +742,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)6 };
+      msg.UserData = new byte[] { 6 };
       // Empty strings here test that empty header values survive the round trip as empty, not as
       // null.
       msg.ApplicationMessageId = "";
@@ -761,7 +759,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)7 };
+      msg.UserData = new byte[] { 7 };
       msg.ApplicationMessageId = "";
       msg.ApplicationMessageType = "";
       msg.CorrelationId = "";
@@ -776,7 +774,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)8 };
+      msg.UserData = new byte[] { 8 };
       msg.ApplicationMessageId = "";
       msg.ApplicationMessageType = "";
       msg.CorrelationId = "";
@@ -791,7 +789,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)9 };
+      msg.UserData = new byte[] { 9 };
       msg.ApplicationMessageId = "";
       msg.ApplicationMessageType = "";
       msg.CorrelationId = "";
@@ -806,7 +804,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)10 };
+      msg.UserData = new byte[] { 10 };
       msg.ApplicationMessageId = "";
       msg.ApplicationMessageType = "";
       msg.CorrelationId = "";
@@ -821,11 +819,11 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)11 };
+      msg.UserData = new byte[] { 11 };
       msg.ApplicationMessageId = "myAppMsgID";
       msg.ApplicationMessageType = "myAppMsgType";
       msg.CorrelationId = "myCorrelationID";
-      msg.ReplyTo = (IDestination) ContextFactory.Instance.CreateTopic("mytopic");
+      msg.ReplyTo = ContextFactory.Instance.CreateTopic("mytopic");
       msg.SenderId = "mySenderID";
       msg.SenderTimestamp = 123456789;
       msg.SequenceNumber = 7777777;
@@ -839,11 +837,11 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)12 };
+      msg.UserData = new byte[] { 12 };
       msg.ApplicationMessageId = "myAppMsgID";
       msg.ApplicationMessageType = "myAppMsgType";
       msg.CorrelationId = "myCorrelationID";
-      msg.ReplyTo = (IDestination) ContextFactory.Instance.CreateTopic("mytopic");
+      msg.ReplyTo = ContextFactory.Instance.CreateTopic("mytopic");
       msg.SenderId = "mySenderID";
       msg.SenderTimestamp = 123456789;
       msg.SequenceNumber = 7777777;
@@ -861,11 +859,11 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)13 };
+      msg.UserData = new byte[] { 13 };
       msg.ApplicationMessageId = "myAppMsgID";
       msg.ApplicationMessageType = "myAppMsgType";
       msg.CorrelationId = "myCorrelationID";
-      msg.ReplyTo = (IDestination) ContextFactory.Instance.CreateTopic("mytopic");
+      msg.ReplyTo = ContextFactory.Instance.CreateTopic("mytopic");
       msg.SenderId = "mySenderID";
       msg.SenderTimestamp = 123456789;
       msg.SequenceNumber = 7777777;
@@ -884,11 +882,11 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)14 };
+      msg.UserData = new byte[] { 14 };
       msg.ApplicationMessageId = "myAppMsgID";
       msg.ApplicationMessageType = "myAppMsgType";
       msg.CorrelationId = "myCorrelationID";
-      msg.ReplyTo = (IDestination) ContextFactory.Instance.CreateTopic("mytopic");
+      msg.ReplyTo = ContextFactory.Instance.CreateTopic("mytopic");
       msg.SenderId = "mySenderID";
       msg.SenderTimestamp = 123456789;
       msg.SequenceNumber = 7777777;
@@ -910,11 +908,11 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)15 };
+      msg.UserData = new byte[] { 15 };
       msg.ApplicationMessageId = "myAppMsgID";
       msg.ApplicationMessageType = "myAppMsgType";
       msg.CorrelationId = "myCorrelationID";
-      msg.ReplyTo = (IDestination) ContextFactory.Instance.CreateTopic("mytopic");
+      msg.ReplyTo = ContextFactory.Instance.CreateTopic("mytopic");
       msg.SenderId = "mySenderID";
       msg.SenderTimestamp = 123456789;
       msg.SequenceNumber = 7777777;
@@ -928,11 +926,11 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)16 };
+      msg.UserData = new byte[] { 16 };
       msg.ApplicationMessageId = "myAppMsgID";
       msg.ApplicationMessageType = "myAppMsgType";
       msg.CorrelationId = "myCorrelationID";
-      msg.ReplyTo = (IDestination) ContextFactory.Instance.CreateTopic("mytopic");
+      msg.ReplyTo = ContextFactory.Instance.CreateTopic("mytopic");
       msg.SenderId = "mySenderID";
       msg.SenderTimestamp = 123456789;
       msg.SequenceNumber = 7777777;
@@ -948,11 +946,11 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)17 };
+      msg.UserData = new byte[] { 17 };
       msg.ApplicationMessageId = "myAppMsgID";
       msg.ApplicationMessageType = "myAppMsgType";
       msg.CorrelationId = "myCorrelationID";
-      msg.ReplyTo = (IDestination) ContextFactory.Instance.CreateTopic("mytopic");
+      msg.ReplyTo = ContextFactory.Instance.CreateTopic("mytopic");
       msg.SenderId = "mySenderID";
       msg.SenderTimestamp = 123456789;
       msg.SequenceNumber = 7777777;
@@ -966,7 +964,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)18 };
+      msg.UserData = new byte[] { 18 };
       IStreamContainer stream = SDTUtils.CreateStream(msg, 0);
       stream.AddBool(false);
       stream.AddBool(true);
@@ -1010,7 +1008,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
       stream.AddString("true");
       stream.AddString("0");
       stream.AddString("-43112609");
-      stream.AddDestination((IDestination) ContextFactory.Instance.CreateTopic("level1/level2"));
+      stream.AddDestination(ContextFactory.Instance.CreateTopic("level1/level2"));
       stream.AddNull();
       IMapContainer map = stream.CreateMap();
       map.AddBool("field_0", false);
@@ -1053,7 +1051,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
       map.AddString("field_35", "true");
       map.AddString("field_36", "0");
       map.AddString("field_37", "-43112609");
-      map.AddDestination("field_38", (IDestination) ContextFactory.Instance.CreateTopic("level1/level2") );
+      map.AddDestination("field_38", ContextFactory.Instance.CreateTopic("level1/level2") );
       map.AddNull("field_39");
       map.Close();
 
@@ -1067,7 +1065,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)19 };
+      msg.UserData = new byte[] { 19 };
       IMapContainer map = SDTUtils.CreateMap(msg, 0);
       map.AddBool("field_0", false);
       map.AddBool("field_1", true);
@@ -1108,7 +1106,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
       map.AddString("field_35", "true");
       map.AddString("field_36", "0");
       map.AddString("field_37", "-43112609");
-      map.AddDestination("field_38", (IDestination) ContextFactory.Instance.CreateTopic("level1/level2"));
+      map.AddDestination("field_38", ContextFactory.Instance.CreateTopic("level1/level2"));
       map.AddNull("field_39");
       IStreamContainer stream = map.CreateStream("field_40");
       stream.AddBool(false);
@@ -1149,7 +1147,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
       stream.AddString("true");
       stream.AddString("0");
       stream.AddString("-43112609");
-      stream.AddDestination((IDestination) ContextFactory.Instance.CreateTopic("level1/level2"));
+      stream.AddDestination(ContextFactory.Instance.CreateTopic("level1/level2"));
       stream.AddNull();
       stream.Close();
       map.Close();
@@ -1161,7 +1159,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)20 };
+      msg.UserData = new byte[] { 20 };
       IMapContainer map = SDTUtils.CreateMap(msg, 0);
 
       map.AddNull("field_1");
@@ -1174,7 +1172,7 @@ namespace BrarariaSystems.Solclient.Messaging.Common
     {
       InteropTest test = new InteropTest();
       IMessage msg = ContextFactory.Instance.CreateMessage();
-      msg.UserData = new byte[] { (byte)21 };
+      msg.UserData = new byte[] { 21 };
       IStreamContainer stream = SDTUtils.CreateStream(msg, 0);
 
       stream.AddNull();
