@@ -716,15 +716,15 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         /// </summary>
         internal int[] getAttachmentSizeListFromAttachmentSizeSweep(string attachmentSizeSweep)
         {
-            string[] temp = attachmentSizeSweep.Split(',');
-            if (temp.Length != 3)
+            string[] fields = attachmentSizeSweep.Split(',');
+            if (fields.Length != 3)
             {
                 throw new Exception("ERROR: Must specify start,step,end in bytes for msas");
             }
 
-            int start = int.Parse(temp[0]);
-            int step = int.Parse(temp[1]);
-            int end = int.Parse(temp[2]);
+            int start = int.Parse(fields[0]);
+            int step = int.Parse(fields[1]);
+            int end = int.Parse(fields[2]);
             if (step <= 0)
             {
                 throw new Exception("ERROR: Must specify a step above zero for msas");
