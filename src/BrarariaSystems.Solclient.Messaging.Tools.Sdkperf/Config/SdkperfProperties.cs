@@ -119,7 +119,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
 
         #endregion
 
-        // the cloned message properties should NOT clone _toolData, because it is unique per publisher
+        // the cloned message properties should NOT clone m_toolData, because it is unique per publisher
         public object Clone()
         {
             // The new instance gets its own ToolData from the constructor, and ToolData has no
@@ -147,14 +147,14 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
                 // holds a destination of the same kind and name as the original.
                 try
                 {
-                    // For clone, use original also for defining APNs-queue or
-                    // topic (if the encoded name does not form an APNs-queue).
+                    // For clone, use original also for defining a QueuePrefix queue or
+                    // topic (if the encoded name does not form a queue).
                     newInstance.Topic = Helper.Destination.TopicFromEncodedName(
                                             Helper.Destination.GetEncodedName(m_topic));
                 }
                 catch (ArgumentOutOfRangeException)
                 {
-                    // The encoded name does not form a valid APNs-queue
+                    // The encoded name is QueuePrefix with no queue name
                     newInstance.Topic = ContextFactory.Instance.CreateTopic(
                                             Helper.Destination.GetEncodedName(m_topic));
                 }
