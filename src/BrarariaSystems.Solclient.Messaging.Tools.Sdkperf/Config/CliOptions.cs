@@ -537,7 +537,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             bool fixedObject = ClientProperties.SchemaRegistryUseStaticContent;
             ISchemaHelper helper = avro
                 ? (fixedObject ? new Utils.Serdes.Avro.StaticAvroHelper() : new Utils.Serdes.Avro.DynamicAvroHelper())
-                : (fixedObject ? new Utils.Serdes.JsonSchema.StaticJsonSchemaHelper() : (ISchemaHelper)new Utils.Serdes.JsonSchema.DynamicJsonSchemaHelper());
+                : (fixedObject ? new Utils.Serdes.JsonSchema.StaticJsonSchemaHelper() : new Utils.Serdes.JsonSchema.DynamicJsonSchemaHelper());
             helper.CreateObject(path);
             return helper;
         }
