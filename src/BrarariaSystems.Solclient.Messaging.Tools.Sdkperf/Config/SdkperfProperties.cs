@@ -102,10 +102,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             get { return m_httpContentType; }
             set { m_httpContentType = value; }
         }
-        /// <summary>
-        /// The property name is spelled this way, so callers must use this exact spelling.
-        /// </summary>
-        public MessageObjectType MessageObejctType
+        public MessageObjectType MessageObjectType
         {
             get { return m_messageObjectType; }
             set { m_messageObjectType = value; }
@@ -124,7 +121,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         {
             // The new instance gets its own ToolData from the constructor, and ToolData has no
             // setter, so it is never shared between publishers. HttpContentEncoding,
-            // HttpContentType, PartitionKey, ADAckImmediately and MessageObejctType are not
+            // HttpContentType, PartitionKey, ADAckImmediately and MessageObjectType are not
             // copied, so the clone starts with their defaults.
             MsgProperties newInstance = new MsgProperties();
             // The payload array is shared by reference with the original, so any in-place write to

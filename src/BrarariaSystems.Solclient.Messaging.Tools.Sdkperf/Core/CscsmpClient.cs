@@ -1174,17 +1174,17 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 {
                     // Only a binary attachment can carry tool data in front of the payload, and a
                     // serialized one must stay whole.
-                    bool toolDataInProps = ClientProps.WantUserPropToolData || msg.MessageObejctType != MessageObjectType.Binary || Serializes(msg);
+                    bool toolDataInProps = ClientProps.WantUserPropToolData || msg.MessageObjectType != MessageObjectType.Binary || Serializes(msg);
                     EncodeToolData(msg, producer.StreamId, toolDataInProps ? UserProps() : null);
                 }
-                SetPayload(message, msg.MessageObejctType, msg.Attachment, copyPayload);
+                SetPayload(message, msg.MessageObjectType, msg.Attachment, copyPayload);
                 if (m_txStatsProps.WantUDCheck)
                 {
                     message.UserData = UserDataCrc(msg.XmlPayload, msg.Attachment);
                 }
                 if (ClientProps.WantMessageObjTypeCheck)
                 {
-                    UserProps().AddString(PROP_OBJECT_TYPE, msg.MessageObejctType.ToString());
+                    UserProps().AddString(PROP_OBJECT_TYPE, msg.MessageObjectType.ToString());
                 }
                 if (!string.IsNullOrEmpty(msg.PartitionKey))
                 {
@@ -1298,7 +1298,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             {
                 return;
             }
-            SetPayload(message, msg.MessageObejctType, payload, false);
+            SetPayload(message, msg.MessageObjectType, payload, false);
             IMapContainer props = message.UserPropertyMap ?? message.CreateUserPropertyMap();
             foreach (KeyValuePair<string, object> header in headers)
             {

@@ -401,7 +401,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                     // Publish message object type
                     if (m_messageObjTypeList != null && m_messageObjTypeList.Count > 0)
                     {
-                        m_msgs[idx].MessageObejctType = m_messageObjTypeList.ElementAt(m_messageObjTypeIndex % m_messageObjTypeList.Count);
+                        m_msgs[idx].MessageObjectType = m_messageObjTypeList.ElementAt(m_messageObjTypeIndex % m_messageObjTypeList.Count);
                         m_messageObjTypeIndex++;
                     }
 
