@@ -101,7 +101,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         [CommandLineOption("rr", "session reconnect retries", GroupId = Clients)]
         private int ReconnectRetries { get => ClientProperties.ReconnectRetries; set => ClientProperties.ReconnectRetries = value; }
         [CommandLineOption("rwt", "wait between reconnect retries (ms)", GroupId = Clients)]
-        private int ReconnectWaitTime { get => ClientProperties.ReeconnectWaitTimeInMsecs; set => ClientProperties.ReeconnectWaitTimeInMsecs = value; }
+        private int ReconnectWaitTime { get => ClientProperties.ReconnectWaitTimeInMsecs; set => ClientProperties.ReconnectWaitTimeInMsecs = value; }
         [CommandLineOption("rfa", "what a session does when its reconnect retries run out", GroupId = Clients)]
         private string ReconnectFailAction { get => ClientProperties.ReconnectFailAction; set => ClientProperties.ReconnectFailAction = value; }
         [CommandLineOption("rpr", "after a replication failover reconnect, republish from the last acknowledged message", GroupId = Clients)]
@@ -341,7 +341,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         [CommandLineOption("ast", "flow acknowledgement threshold (% of window, -1: default)", GroupId = Guaranteed)]
         private int ADSubscribeWindowThreshold { get => ClientProperties.ADSubscribeWindowThreshold; set => ClientProperties.ADSubscribeWindowThreshold = value; }
         [CommandLineOption("asa", "flow acknowledgement timer (ms, -1: default)", GroupId = Guaranteed)]
-        private int ADSubscribeAckTimeout { get => ClientProperties.ADSubscirbeAckTimeout; set => ClientProperties.ADSubscirbeAckTimeout = value; }
+        private int ADSubscribeAckTimeout { get => ClientProperties.ADSubscribeAckTimeout; set => ClientProperties.ADSubscribeAckTimeout = value; }
         [CommandLineOption("aai", "ask for an immediate acknowledgement on every Nth message (0: never)", GroupId = Guaranteed)]
         private int ADAckImmediatelyInterval { get => PublishProperties.ADAckImmediatelyInterval; set => PublishProperties.ADAckImmediatelyInterval = value; }
         [CommandLineOption("txs", "transaction size: messages per commit on transacted sessions (0: no transactions)", GroupId = Guaranteed)]

@@ -176,7 +176,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             Host                        = "";
             // Three retries with a 3000 ms wait between them.
             ReconnectRetries            = 3;
-            ReeconnectWaitTimeInMsecs   = 3000;
+            ReconnectWaitTimeInMsecs    = 3000;
             ReconnectFailAction         = "";
             KeepAliveIntervalInMsecs    = -1;    // no keepalive
             KeepAliveIntervalsLimit     = -1;
@@ -184,7 +184,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             ADPublishAckTimerInMsecs    = -1;   // use default
             ADSubscribeWindowSize       = -1;   // use default
             ADSubscribeWindowThreshold  = -1;   // use default
-            ADSubscirbeAckTimeout       = -1;   // use default
+            ADSubscribeAckTimeout       = -1;   // use default
             MaxResends                  = 3;
             ADAckEventMode              = "";   // use default
             WantNonBlockingConnect      = false;
@@ -348,7 +348,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             get { return (string)GetPropertyValue(PROPERTY.CLIENT_RECONNECT_FAIL_ACTION.ToString()); }
             set { SetPropertyValue(PROPERTY.CLIENT_RECONNECT_FAIL_ACTION.ToString(), value); }
         }
-        public int ReeconnectWaitTimeInMsecs {
+        public int ReconnectWaitTimeInMsecs {
             get { return (int)GetPropertyValue(PROPERTY.CLIENT_RECONNECT_WAIT_IN_MS.ToString()); }
             set { SetPropertyValue(PROPERTY.CLIENT_RECONNECT_WAIT_IN_MS.ToString(), value); }
         }
@@ -376,7 +376,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             get { return (int)GetPropertyValue(PROPERTY.CLIENT_SUB_ACK_THRESH.ToString()); }
             set { SetPropertyValue(PROPERTY.CLIENT_SUB_ACK_THRESH.ToString(), value); }
         }
-        public int ADSubscirbeAckTimeout {
+        public int ADSubscribeAckTimeout {
             get { return (int)GetPropertyValue(PROPERTY.CLIENT_SUB_ACK_TIMER.ToString()); }
             set { SetPropertyValue(PROPERTY.CLIENT_SUB_ACK_TIMER.ToString(), value); }
         }
@@ -932,7 +932,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             propBuf.AppendFormat("Description           : {0}\n", Description);
             propBuf.AppendFormat("Host IP               : {0}\n", Host);
             propBuf.AppendFormat("Reconnect Retries     : {0}\n", ReconnectRetries);
-            propBuf.AppendFormat("Reconnect Wait Time   : {0}\n", ReeconnectWaitTimeInMsecs);
+            propBuf.AppendFormat("Reconnect Wait Time   : {0}\n", ReconnectWaitTimeInMsecs);
             propBuf.AppendFormat("KA Interval           : {0}\n", KeepAliveIntervalInMsecs);
             propBuf.AppendFormat("KA Limit              : {0}\n", KeepAliveIntervalsLimit);
             propBuf.AppendFormat("Non-Blocking Connect  : {0}\n", WantNonBlockingConnect);
@@ -940,7 +940,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             propBuf.AppendFormat("AD Pub Win            : {0}\n", ADPublishWindowSize);
             propBuf.AppendFormat("AD Pub Ack Timer      : {0}\n", ADPublishAckTimerInMsecs);
             propBuf.AppendFormat("Sub Ack Window Size   : {0}\n", ADSubscribeWindowSize);
-            propBuf.AppendFormat("Sub Ack Timeout       : {0}\n", ADSubscirbeAckTimeout);
+            propBuf.AppendFormat("Sub Ack Timeout       : {0}\n", ADSubscribeAckTimeout);
             propBuf.AppendFormat("Sub Ack Threshold     : {0}\n", ADSubscribeWindowThreshold);
             propBuf.AppendFormat("Max Resends           : {0}\n", MaxResends);
             propBuf.AppendFormat("Ack Event Mode        : {0}\n", ADAckEventMode);

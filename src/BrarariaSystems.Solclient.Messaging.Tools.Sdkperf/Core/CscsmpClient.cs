@@ -195,7 +195,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
                 Password = p.Password,
                 ClientDescription = p.Description,
                 ReconnectRetries = p.ReconnectRetries,
-                ReconnectRetriesWaitInMsecs = p.ReeconnectWaitTimeInMsecs,
+                ReconnectRetriesWaitInMsecs = p.ReconnectWaitTimeInMsecs,
                 SslValidateCertificate = p.SslValidateCertificate,
                 SslValidateCertificateDate = p.SslValidateCertificateDate,
                 SslValidateCertificateHostname = p.SslValidateCertificateHostname,
