@@ -125,13 +125,11 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       PubSubLog.ConsoleTarget logConsole = new PubSubLog.ConsoleTarget();
       logConfig.AddTarget("console", logConsole);
       logConsole.Layout = @"${date:format=HH\:mm\:ss} ${level} ${logger} ${message}";
-      // The "*" rule applies the chosen level to every logger name, so all components write to the
-      // same console target.
+      // The "*" rule names every logger. The console logger keeps this configuration but reads
+      // none of it; SetLogLevel below sets its levels after Init.
       PubSubLog.LoggingRule loggingRule = new PubSubLog.LoggingRule("*", loggerLevel, logConsole);
       logConfig.LoggingRules.Add(loggingRule);
 
-      // The configuration must be assigned before any logger is used, otherwise early messages go
-      // to the default setup.
       PubSubLog.LogManager.Configuration = logConfig;
 
       Console.WriteLine("Log level update to : " + loggerLevel.ToString().ToLower());
@@ -167,8 +165,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       // request is handled after it.
       ContextFactory.Instance.Init(contextProperties);
 
-      // Re-applies the level after Init. Emergency, Alert, Critical and any other value leave the
-      // level already set in the configuration above.
+      // Sets the console logger's levels after Init. Emergency, Alert, Critical and any other value
+      // leave them as the logger starts, with Debug to Error all on.
       if (cliProperties.SDKLogLevel == SolLogLevel.Debug)
       {
         PubSubLog.LogManager.SetLogLevel(PubSubLog.LogLevel.Debug);
@@ -262,9 +260,8 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       Console.WriteLine();
       Console.WriteLine("-------------------------------------------------");
       Console.WriteLine("Aggregate Msgs Sent Stats (Total # clients: {0})", cliProperties.ClientProperties.NumClients);
-      // The index is an offset into the SDK statistics array, shifted by the transmit offset to
-      // select the sent-message counter.
-      Console.WriteLine("Total Messages transmitted = {0}", clients.GetSdkStat(2 + CscsmpClient.TX_STAT_OFFSET));
+      // Transmit counters follow the receive counters, from TX_STAT_OFFSET on.
+      Console.WriteLine("Total Messages transmitted = {0}", clients.GetSdkStat((int)SessionTxStat.TotalMessages + CscsmpClient.TX_STAT_OFFSET));
       Console.WriteLine("Computed publish rate (msg/sec) = {0:0.##}", clients.GetTxThroughPut());
 
       Console.WriteLine();
@@ -292,11 +289,9 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       {
         Console.WriteLine();
         Console.WriteLine("AD Sub ACK/NACK stats:");
-        // Indices 37, 39 and 38 select the accepted, rejected and failed counters; the order
-        // differs from the printed order, so keep index and label paired.
-        Console.WriteLine("  Messages Received Accepted = {0}", clients.GetSdkStat(37));
-        Console.WriteLine("  Messages Received Rejected = {0}", clients.GetSdkStat(39));
-        Console.WriteLine("  Messages Received Failed   = {0}", clients.GetSdkStat(38));
+        Console.WriteLine("  Messages Received Accepted = {0}", clients.GetSdkStat((int)SessionRxStat.SettledAccepted));
+        Console.WriteLine("  Messages Received Rejected = {0}", clients.GetSdkStat((int)SessionRxStat.SettledRejected));
+        Console.WriteLine("  Messages Received Failed   = {0}", clients.GetSdkStat((int)SessionRxStat.SettledFailed));
       }
 
       if (cliProperties.StatsProperties.WantOrderCheck)
@@ -366,11 +361,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
 
       if (cliProperties.CacheName != "")
       {
-        // Index 22 selects the SDK cache access counter, passed so cache stats can relate accesses
-        // to received messages.
-        long cacheAccessCount = clients.GetSdkStat(22);
+        // Cache answers that arrived after their request had ended, shown as discarded responses.
+        long cacheResponsesDiscarded = clients.GetSdkStat((int)SessionRxStat.CacheResponsesDiscarded);
         Console.WriteLine();
-        Console.Write(DisplayUtils.CacheStats(rxStats, cacheAccessCount, "Cache Stats:"));
+        Console.Write(DisplayUtils.CacheStats(rxStats, cacheResponsesDiscarded, "Cache Stats:"));
       }
 
       // Demux stats print only when entries exist, since no option enables them.
@@ -944,10 +938,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       version.AppendLine("");
       try
       {
-        Brararia.Serdes.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.JsonSchema.Version.VersionInfo.GetInfo();
+        Brararia.Serdes.Version.IVersionInfo schemaRegJsonSchemaVersion = Brararia.SchemaRegistry.Serdes.JsonSchema.Version.VersionInfo.GetInfo();
         version.AppendLine("Brararia.SchemaRegistry.Serdes.JsonSchema Version Information:");
-        version.AppendFormat("\tVersion  : {0}\n", schemaRegCoreVersion.GetVersion());
-        version.AppendFormat("\tRevision : {0}\n", schemaRegCoreVersion.GetRevision());
+        version.AppendFormat("\tVersion  : {0}\n", schemaRegJsonSchemaVersion.GetVersion());
+        version.AppendFormat("\tRevision : {0}\n", schemaRegJsonSchemaVersion.GetRevision());
       }
       catch (Exception ex)
       {
@@ -957,10 +951,10 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf
       version.AppendLine("");
       try
       {
-        Brararia.Serdes.Version.IVersionInfo schemaRegCoreVersion = Brararia.SchemaRegistry.Serdes.Avro.Version.VersionInfo.GetInfo();
+        Brararia.Serdes.Version.IVersionInfo schemaRegAvroVersion = Brararia.SchemaRegistry.Serdes.Avro.Version.VersionInfo.GetInfo();
         version.AppendLine("Brararia.SchemaRegistry.Serdes.Avro Version Information:");
-        version.AppendFormat("\tVersion  : {0}\n", schemaRegCoreVersion.GetVersion());
-        version.AppendFormat("\tRevision : {0}\n", schemaRegCoreVersion.GetRevision());
+        version.AppendFormat("\tVersion  : {0}\n", schemaRegAvroVersion.GetVersion());
+        version.AppendFormat("\tRevision : {0}\n", schemaRegAvroVersion.GetRevision());
       }
       catch (Exception ex)
       {

@@ -102,10 +102,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
             get { return m_httpContentType; }
             set { m_httpContentType = value; }
         }
-        /// <summary>
-        /// The property name is spelled this way, so callers must use this exact spelling.
-        /// </summary>
-        public MessageObjectType MessageObejctType
+        public MessageObjectType MessageObjectType
         {
             get { return m_messageObjectType; }
             set { m_messageObjectType = value; }
@@ -119,12 +116,12 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
 
         #endregion
 
-        // the cloned message properties should NOT clone _toolData, because it is unique per publisher
+        // the cloned message properties should NOT clone m_toolData, because it is unique per publisher
         public object Clone()
         {
             // The new instance gets its own ToolData from the constructor, and ToolData has no
             // setter, so it is never shared between publishers. HttpContentEncoding,
-            // HttpContentType, PartitionKey, ADAckImmediately and MessageObejctType are not
+            // HttpContentType, PartitionKey, ADAckImmediately and MessageObjectType are not
             // copied, so the clone starts with their defaults.
             MsgProperties newInstance = new MsgProperties();
             // The payload array is shared by reference with the original, so any in-place write to
@@ -147,14 +144,14 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
                 // holds a destination of the same kind and name as the original.
                 try
                 {
-                    // For clone, use original also for defining APNs-queue or
-                    // topic (if the encoded name does not form an APNs-queue).
+                    // For clone, use original also for defining a QueuePrefix queue or
+                    // topic (if the encoded name does not form a queue).
                     newInstance.Topic = Helper.Destination.TopicFromEncodedName(
                                             Helper.Destination.GetEncodedName(m_topic));
                 }
                 catch (ArgumentOutOfRangeException)
                 {
-                    // The encoded name does not form a valid APNs-queue
+                    // The encoded name is QueuePrefix with no queue name
                     newInstance.Topic = ContextFactory.Instance.CreateTopic(
                                             Helper.Destination.GetEncodedName(m_topic));
                 }
@@ -716,15 +713,15 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Config
         /// </summary>
         internal int[] getAttachmentSizeListFromAttachmentSizeSweep(string attachmentSizeSweep)
         {
-            string[] temp = attachmentSizeSweep.Split(',');
-            if (temp.Length != 3)
+            string[] fields = attachmentSizeSweep.Split(',');
+            if (fields.Length != 3)
             {
                 throw new Exception("ERROR: Must specify start,step,end in bytes for msas");
             }
 
-            int start = int.Parse(temp[0]);
-            int step = int.Parse(temp[1]);
-            int end = int.Parse(temp[2]);
+            int start = int.Parse(fields[0]);
+            int step = int.Parse(fields[1]);
+            int end = int.Parse(fields[2]);
             if (step <= 0)
             {
                 throw new Exception("ERROR: Must specify a step above zero for msas");
