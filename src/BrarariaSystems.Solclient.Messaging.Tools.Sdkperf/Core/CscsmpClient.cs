@@ -652,7 +652,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Core
             byte[] payload = PayloadBytes(message);
             ITraceContext creation = message.GetCreationContext();
             ITraceContext transport = message.GetTransportContext();
-            string Hex(byte[] id) => (id == null) ? null : TraceUtils.ConvertByteArrayToHextString(id);
+            string Hex(byte[] id) => (id == null) ? null : TraceUtils.ConvertByteArrayToHexString(id);
             LastMessageDetails details = new LastMessageDetails
             {
                 Destination = message.Destination,

@@ -137,7 +137,7 @@ namespace BrarariaSystems.Solclient.Messaging.Tools.Sdkperf.Utils
         /// Two lowercase hex digits per byte, e.g. {0x0a, 0xff} gives "0aff"; an empty array gives
         /// an empty string.
         /// </summary>
-        public static string ConvertByteArrayToHextString(byte[] bytes)
+        public static string ConvertByteArrayToHexString(byte[] bytes)
         {
             StringBuilder hex = new StringBuilder(16);
             for(int i = 0; i < bytes.Length; i++)
